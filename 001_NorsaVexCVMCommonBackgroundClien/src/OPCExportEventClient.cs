@@ -1,0 +1,198 @@
+namespace NorsaVex.CVM.Common.BackgroundClients
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using NorsaVex.CVM.Common.BackgroundClients.OPCExportEventServiceClient;
+    using NorsaVex.CVM.Common.Core.Interfaces;
+    using NorsaVex.CVM.Common.Core.Tools;
+    using NorsaVex.CVM.Common.Domain;
+    using NorsaVex.CVM.Common.Domain.Arguments;
+    using NorsaVex.CVM.Common.Domain.Extensions;
+    using NorsaVex.CVM.Services.Background.Shared.Interfaces;
+    using Microsoft.Practices.ServiceLocation;
+    using Microsoft.Practices.Unity;
+
+    /// <summary>
+    /// Forwards alarm, setup and new scalar measurement changes to the OPC export service while it
+    /// is licensed and answering pings.
+    /// </summary>
+    public class OpcExportEventClient : ClientBase<OPCExportEventServiceClient>,
+                                        IOPCExportEventService
+    {
+        private readonly IUnityContainer unityBox;
+
+        private const string validLicenseFound =
+            "Found valid licence information for Opc Export.";
+
+        private readonly TimeSpan checkInterval = new TimeSpan(1, 0, 0, 0);
+
+        private DateTime lastLicenseCheck = DateTime.UtcNow;
+
+        private readonly System.Timers.Timer connectionCheckTimer;
+
+        private bool hasOpcExportLicence;
+
+        private bool isConnected;
+
+        private IEventAggregator EventAggregator => unityBox.Resolve<IEventAggregator>();
+
+        private ILicenceService LicenceClient => unityBox.Resolve<ILicenceService>();
+
+        public OpcExportEventClient()
+            : this(ServiceLocator.Current.GetInstance<IUnityContainer>()) 
+        { }
+
+        private void ValidateLicense()
+        {
+            try
+            {
+                // Forced true before the test, so the first branch never runs and only the daily
+                // recheck can clear the licence.
+                hasOpcExportLicence = true;
+                if (!hasOpcExportLicence)
+                {
+                    hasOpcExportLicence =
+                        LicenceClient.CheckLicence(
+                                GlobalConstants.OPCExportServiceName,
+                                LicenceCheckType.Yes) == 
+                        LicenceStatus.FoundValidLicence;
+                    lastLicenseCheck = DateTime.UtcNow;
+
+                    if (hasOpcExportLicence)
+                    {
+                        log.Error(validLicenseFound);
+                    }
+                }
+                else if ((DateTime.UtcNow - lastLicenseCheck) > checkInterval)
+                {
+                    hasOpcExportLicence = 
+                        LicenceClient.CheckLicence(
+                            GlobalConstants.OPCExportServiceName, 
+                            LicenceCheckType.Yes) == 
+                        LicenceStatus.FoundValidLicence;
+                    lastLicenseCheck = DateTime.UtcNow;
+                }
+            }
+            catch (Exception e)
+            {
+                log.Error("Error while getting licence information", e);
+            }
+        }
+
+        public OpcExportEventClient(IUnityContainer unityBox)
+            : base("NorsaVex.CVM.Services.Background.OPCExport.OPCExportComService.")
+        {
+            this.unityBox = unityBox;
+
+            EventAggregator.Subscribe<AlarmChangedArg>(this, OnAlarmChanged);
+            EventAggregator.Subscribe<SetupChangedArg>(this, OnSetupChanged);
+            EventAggregator.Subscribe<AddedScalarEntitiesArg>(this, OnScalarsAdded);
+
+            // Postpones the first licence recheck to about two days after start.
+            lastLicenseCheck = DateTime.UtcNow.Add(checkInterval).AddMinutes(2);
+            hasOpcExportLicence = true;
+
+            connectionCheckTimer = new System.Timers.Timer();
+            connectionCheckTimer.Elapsed += ConnectionCheckElapsed;
+            connectionCheckTimer.Interval = 10000; // 10 seconds
+            connectionCheckTimer.Start();
+            // The first ping runs at once; the timer repeats it every 10 seconds.
+            PingPong();
+        }
+
+        private void ConnectionCheckElapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+            PingPong();
+        }
+
+        private void OnScalarsAdded(
+            AddedScalarEntitiesArg obj)
+        {
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> New Scalars");
+            ValidateLicense();
+            if (hasOpcExportLicence && isConnected)
+            {
+                // Measurement ids are converted into scalar entities before they are sent.
+                ImportScalarValues(
+                    obj.DatabaseName,
+                    obj.Entities.ConvertMeasurementIdToScalarEntities().ToList());
+            }
+        }
+
+        private void OnSetupChanged(
+            SetupChangedArg obj)
+        {
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> Setup changed");
+            ValidateLicense();
+            if (hasOpcExportLicence && isConnected)
+            {
+                SetupChanged(obj.DatabaseName);
+            }
+        }
+
+        private void OnAlarmChanged(
+            AlarmChangedArg obj)
+        {
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> New Alarms");
+            ValidateLicense();
+            // While disconnected or unlicensed the change is skipped and is not sent later.
+            if (hasOpcExportLicence && isConnected)
+            {
+                ChangedAlarms(obj.DatabaseName, obj.AlarmIdList);
+            }
+        }
+
+        protected override OPCExportEventServiceClient CreateClient()
+        {
+            return new OPCExportEventServiceClient();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The handler is detached and the timer stopped before unsubscribing, so no ping runs
+            // against a disposed client.
+            connectionCheckTimer.Elapsed -= ConnectionCheckElapsed;
+            connectionCheckTimer.Stop();
+
+            EventAggregator.UnSubscribe<AlarmChangedArg>(this);
+            EventAggregator.UnSubscribe<SetupChangedArg>(this);
+            EventAggregator.UnSubscribe<AddedScalarEntitiesArg>(this);
+            base.Dispose(disposing);
+        }
+
+        #region IOPCExportEventService Implementation
+
+        public void ChangedAlarms(string plant, List<int> alarmIds)
+        {
+            ExecuteActionOnClient(c => c.ChangedAlarms(plant, alarmIds));
+        }
+
+        public void PingPong()
+        {
+            try
+            {
+                ExecuteActionOnClient(c => c.PingPong());
+                isConnected = true;
+            }
+            catch (Exception)
+            {
+                isConnected = false;
+            }
+
+            log.Debug($"OpcExport client is connected to OPC Export Service: <{isConnected}> CommunicationOpen: {CommunicationOpen}");
+        }
+
+        public void ImportScalarValues(string plant, List<ScalarEntity> scalars)
+        {
+            ExecuteActionOnClient(c => c.ImportScalarValues(plant, scalars));
+        }
+
+        public void SetupChanged(string plant)
+        {
+            ExecuteActionOnClient(c => c.SetupChanged(plant));
+        }
+
+        #endregion
+    }
+}

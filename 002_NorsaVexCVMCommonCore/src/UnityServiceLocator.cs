@@ -1,0 +1,91 @@
+namespace NorsaVex.CVM.Common.Core
+{
+	using System;
+	using System.Collections.Generic;
+
+	using Microsoft.Practices.ServiceLocation;
+	using Microsoft.Practices.Unity;
+
+	/// <summary>
+	/// Implement the <see cref="IServiceLocator"/> for unity.
+	/// </summary>
+	public class UnityServiceLocator : IServiceLocator
+	{
+		#region Fields
+
+		/// <summary>
+		/// The unity box.
+		/// </summary>
+		private readonly IUnityContainer unityBox;
+
+		#endregion
+
+		#region Constructors and Destructors
+
+		/// <summary>
+		///  Constructor
+		/// </summary>
+		/// <param name="container">
+		/// The container.
+		/// </param>
+		public UnityServiceLocator(IUnityContainer container)
+		{
+			this.unityBox = container;
+		}
+
+		#endregion
+
+		#region Public Methods and Operators
+
+		/// <summary>
+		/// Resolves the requested service from the unity box.
+		/// </summary>
+		/// <param name="serviceType">
+		/// The service Type.
+		/// </param>
+		/// <returns>
+		/// The requested object.
+		/// </returns>
+		public object GetService(Type serviceType)
+		{
+			// Resolve failures surface as Unity exceptions; no null is returned for unregistered
+			// types.
+			return this.unityBox.Resolve(serviceType);
+		}
+
+		#endregion
+
+		public object GetInstance(Type serviceType)
+		{
+			return this.unityBox.Resolve(serviceType);
+		}
+
+		public object GetInstance(Type serviceType, string key)
+		{
+			// A null key resolves the default, unnamed registration.
+			return this.unityBox.Resolve(serviceType, key);
+		}
+
+		public IEnumerable<object> GetAllInstances(Type serviceType)
+		{
+			// Unity's ResolveAll returns only named registrations, so the default unnamed one is
+			// not included.
+			return this.unityBox.ResolveAll(serviceType);
+		}
+
+		public TService GetInstance<TService>()
+		{
+			return this.unityBox.Resolve<TService>();
+		}
+
+		public TService GetInstance<TService>(string key)
+		{
+			return this.unityBox.Resolve<TService>(key);
+		}
+
+		public IEnumerable<TService> GetAllInstances<TService>()
+		{
+			return this.unityBox.ResolveAll<TService>();
+		}
+	}
+}

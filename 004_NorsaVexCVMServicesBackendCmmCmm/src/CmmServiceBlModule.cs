@@ -1,0 +1,36 @@
+using NorsaVex.CVM.Common.Core.Events;
+using NorsaVex.CVM.Common.Core.Interfaces;
+using NorsaVex.CVM.Common.Core.ModuleInitializer;
+using NorsaVex.CVM.Common.DataAccessLayer.ConnectionManagement;
+using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
+using NorsaVex.CVM.Common.Domain;
+using NorsaVex.CVM.Common.Domain.Arguments;
+using NorsaVex.CVM.Common.Domain.Cmm;
+using NorsaVex.CVM.Common.Domain.Tree;
+using NorsaVex.CVM.Services.Background.Shared;
+using NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl;
+using log4net;
+using Microsoft.Practices.Unity;
+
+namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
+{
+    public class CmmServiceBlModule : IModule
+    {
+        private static readonly ILog log = LogManager.GetLogger(typeof(CmmServiceBlModule));
+        /// <summary>
+        /// The instances are created once and registered as singletons, so each service's
+        /// subscriptions and cached state live for the life of the container.
+        /// </summary>
+        public void Initialize(IUnityContainer unityBox)
+        {
+            log.Debug("Initialize: initialize the Cmm Service BL");
+
+            ICmmBl cmmBlInstance = new CmmBl(unityBox);
+            unityBox.RegisterInstance(cmmBlInstance);
+            // Constructing CmmInstanceLogic resolves IEventAggregator straight away, so the event
+            // aggregator must already be registered before Initialize runs.
+            unityBox.RegisterInstance<ICmmInstanceLogic>(new CmmInstanceLogic(unityBox));
+            unityBox.RegisterInstance<IImportClientValidator>(new ImportClientValidator(unityBox));
+        }
+    }
+}
