@@ -9,8 +9,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     using NorsaVex.CVM.Common.Core.Tools;
     using NorsaVex.CVM.Common.Domain.Arguments;
     using NorsaVex.CVM.Services.Background.Shared.Interfaces;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
 
     /// <summary>
     /// Forwards alarm and setup changes to the alarm notification service, only while the service

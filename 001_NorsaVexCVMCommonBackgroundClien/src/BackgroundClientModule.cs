@@ -3,7 +3,7 @@ using NorsaVex.CVM.Common.Core.BaseClasses;
 using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
 
 namespace NorsaVex.CVM.Common.BackgroundClients

@@ -7,7 +7,7 @@ using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using log4net;
 using log4net.Core;
 

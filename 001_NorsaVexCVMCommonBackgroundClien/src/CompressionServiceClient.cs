@@ -13,8 +13,8 @@ using NorsaVex.CVM.Common.Domain.Compression;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using log4net;
 using log4net.Repository.Hierarchy;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.ServiceLocation;
+using Unity;
+using CommonServiceLocator;
 
 namespace NorsaVex.CVM.Common.BackgroundClients
 {

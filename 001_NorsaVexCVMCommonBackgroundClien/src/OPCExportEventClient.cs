@@ -10,8 +10,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     using NorsaVex.CVM.Common.Domain.Arguments;
     using NorsaVex.CVM.Common.Domain.Extensions;
     using NorsaVex.CVM.Services.Background.Shared.Interfaces;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
 
     /// <summary>
     /// Forwards alarm, setup and new scalar measurement changes to the OPC export service while it

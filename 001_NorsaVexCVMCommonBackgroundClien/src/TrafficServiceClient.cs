@@ -9,8 +9,8 @@ using NorsaVex.CVM.Common.Domain.TrafficLightService;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using log4net;
 using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 using System.Collections.Generic;
 using System.Linq;
 

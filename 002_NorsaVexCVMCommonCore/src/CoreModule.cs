@@ -13,7 +13,7 @@ namespace NorsaVex.CVM.Common.Core
 
 	using log4net;
 
-	using Microsoft.Practices.Unity;
+	using Unity;
 
 	/// <summary>
 	/// Module that contains all registration of the common components of the core assembly.

@@ -3,8 +3,8 @@ namespace NorsaVex.CVM.Common.Core
 	using System;
 	using System.Collections.Generic;
 
-	using Microsoft.Practices.ServiceLocation;
-	using Microsoft.Practices.Unity;
+	using CommonServiceLocator;
+	using Unity;
 
 	/// <summary>
 	/// Implement the <see cref="IServiceLocator"/> for unity.

@@ -31,7 +31,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
     using log4net.Core;
     using log4net.Util;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     ///     The CMM Business Layer which provides the required methods for storing the send data of the CMM systems in the

@@ -20,7 +20,7 @@ using NorsaVex.CVM.Common.Domain.Import;
 using NorsaVex.CVM.Common.Domain.Tree;
 using NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using CmmEntity = NorsaVex.CVM.Common.Domain.Cmm.Cmm;
 
 namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl

@@ -10,7 +10,7 @@ using NorsaVex.CVM.Common.Domain.Tree;
 using NorsaVex.CVM.Services.Background.Shared;
 using NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 {

@@ -8,7 +8,7 @@ using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
 using NorsaVex.CVM.Common.Domain.Import;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 {

@@ -4,7 +4,7 @@ using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport

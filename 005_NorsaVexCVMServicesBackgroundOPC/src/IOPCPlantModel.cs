@@ -4,8 +4,8 @@ using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Core.Tools;
 using log4net;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.ServiceLocation;
+using Unity;
+using CommonServiceLocator;
 using NorsaVex.CVM.Common.Core.Tools.Crypto;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport

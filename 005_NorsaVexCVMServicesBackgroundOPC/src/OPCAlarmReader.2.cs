@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using NorsaVex.CVM.Common.Domain.Common;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using NorsaVex.CVM.Common.DataAccessLayer;
 using System.Linq;
 

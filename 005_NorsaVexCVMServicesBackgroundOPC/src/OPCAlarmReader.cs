@@ -9,8 +9,8 @@ using NorsaVex.CVM.Common.DataAccessLayer.Interfaces.Connector;
 using NorsaVex.CVM.Common.Domain.Common;
 using log4net;
 using log4net.Util;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport
 {

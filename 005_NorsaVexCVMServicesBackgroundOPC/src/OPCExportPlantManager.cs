@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Practices.Unity;
+using Unity;
 using OpcAddresses = System.Collections.Generic.Dictionary<string, string>;
 using log4net;
 using System;
@@ -14,7 +14,7 @@ using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using NorsaVex.CVM.Common.Core.Exceptions;
 using NorsaVex.CVM.Common.Core.Tools;
 using System.IO;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 
 namespace NorsaVex.CVM.Services.Background.OPCExport

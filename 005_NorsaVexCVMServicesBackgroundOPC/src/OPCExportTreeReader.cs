@@ -16,7 +16,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
     using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.OPCExportNodes;
     using NorsaVex.CVM.Services.Background.OPCExport.Interfaces;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using log4net;
 

@@ -27,8 +27,8 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
     using NorsaVex.CVM.Services.Background.OPCExport.OPCExportComService;
 
     using log4net;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
 
     public class OPCPlantModel : IDisposable, IOPCPlantModel
     {

@@ -5,10 +5,10 @@ using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using NorsaVex.CVM.Common.Core.BaseClasses;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ServiceProcess;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport
 {

@@ -4,7 +4,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
     using NorsaVex.CVM.Services.Background.OPCExport.Interfaces;
     using NorsaVex.OPCServer.OPCBackendCommunicationLib;
     using NorsaVex.OPCServer.TCPLib;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     public class OpcExportServiceCommunication : IModule
     {

@@ -11,8 +11,8 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
     using NorsaVex.OPCServer.OPCBackendCommunicationLib;
     using NorsaVex.OPCServer.TCPLib;
     using log4net;
-    using Microsoft.Practices.ServiceLocation;
-    using Microsoft.Practices.Unity;
+    using CommonServiceLocator;
+    using Unity;
 
     /// <summary>
     /// Collects items for one address-space structure at a time in a single transfer container. A

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using NorsaVex.OPCServer.OPCUtils;
 using NorsaVex.OPCServer.TCPLib;
-using NorsaVex.OPCServer.TCPLib.Sockets;
 
 namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
 {
@@ -512,7 +511,7 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
 
                                     ackFlag = codec.decodeAck(payload);
 
-                                    if (ackFlag == OPCCodec.ACKFLAG.ACKFLAG_SUCCESS)
+                                    if (ackFlag == OPCCodec.ACKFLAG.ACKFLAG_OK)
                                     {
                                         Logger.Log.Debug(String.Format("OPCBackendClientProtocolHandler: address space OK: remote endpoint {0}, local endpoint: {1}, transmission state: {2}, instance id: {3}", RemoteEndPoint, (LocalEndPoint != null) ? LocalEndPoint.ToString() : "not available", transmissionState, InstanceId));
 
@@ -541,7 +540,7 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
 
                                     ackFlag = codec.decodeAck(payload);
 
-                                    if (ackFlag == OPCCodec.ACKFLAG.ACKFLAG_SUCCESS)
+                                    if (ackFlag == OPCCodec.ACKFLAG.ACKFLAG_OK)
                                     {
                                         Logger.Log.Debug(String.Format("OPCBackendClientProtocolHandler: last sent data acknowledged: remote endpoint {0}, local endpoint: {1}, transmission state: {2}, next message id: {3}, instance id: {4}", RemoteEndPoint, (LocalEndPoint != null) ? LocalEndPoint.ToString() : "not available", transmissionState, messageId, InstanceId));
 

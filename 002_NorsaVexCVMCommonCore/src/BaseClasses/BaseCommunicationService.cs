@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.Common.Core.Extensions;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace NorsaVex.CVM.Common.Core.BaseClasses
 {

@@ -1,6 +1,6 @@
 using NorsaVex.CVM.Common.Core.Interfaces;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 
 namespace NorsaVex.CVM.Common.Core.BaseClasses

@@ -6,8 +6,8 @@ using NorsaVex.CVM.Common.Core.Events;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
+using CommonServiceLocator;
+using Unity;
 
 namespace NorsaVex.CVM.Common.Core.BaseClasses
 {

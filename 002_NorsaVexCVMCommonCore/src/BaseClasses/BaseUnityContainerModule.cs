@@ -1,7 +1,7 @@
 using System;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Configuration;
 using System.ServiceModel.Configuration;
 

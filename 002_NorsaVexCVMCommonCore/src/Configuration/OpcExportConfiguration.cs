@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using NorsaVex.CVM.Common.Core.Tools;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace NorsaVex.CVM.Common.Core.Configuration
 {

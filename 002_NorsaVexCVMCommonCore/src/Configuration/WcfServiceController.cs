@@ -7,7 +7,7 @@ using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
 using log4net;
 using log4net.Config;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace NorsaVex.CVM.Common.Core.Configuration {
     /// <summary>

@@ -1,6 +1,6 @@
 #region using Directives
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 #endregion
 

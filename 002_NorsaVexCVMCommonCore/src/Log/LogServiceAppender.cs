@@ -13,8 +13,8 @@ namespace NorsaVex.CVM.Common.Core.Log
 	using log4net.Appender;
 	using log4net.Core;
 
-	using Microsoft.Practices.ServiceLocation;
-	using Microsoft.Practices.Unity;
+	using CommonServiceLocator;
+	using Unity;
 
 	using Queue = System.Collections.Generic.Queue<log4net.Core.LoggingEventData>;
 

@@ -9,7 +9,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
 
     using log4net;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     #endregion
 

@@ -4,7 +4,7 @@ using System;
 using NorsaVex.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using log4net;
-using Microsoft.Practices.Unity;
+using Unity;
 
 #endregion
 

@@ -5,7 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using NorsaVex.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 #endregion
 

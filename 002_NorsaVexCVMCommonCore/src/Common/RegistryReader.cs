@@ -1,0 +1,11 @@
+using NorsaVex.Common.Core.Interfaces;
+
+namespace NorsaVex.Common.Core.Tools
+{
+    /// <summary>
+    /// <see cref="IRegistryReader"/> over the registry.
+    /// </summary>
+    public class RegistryReader : IRegistryReader
+    {
+    }
+}
