@@ -1,0 +1,9 @@
+namespace NorsaVex.CVM.Common.Domain.Compression
+{
+    using System.Runtime.Serialization;
+
+    [DataContract]
+    public class Scalar10P3 : ScalarEntity
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace NorsaVex.CVM.Common.Domain.Compression
+{
+    using System.Runtime.Serialization;
+
+    [DataContract]
+    public class Seg10P3 : SegEntity
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace NorsaVex.CVM.Services.Background.Shared.Interfaces
+{
+    public enum LicenceCheckType
+    {
+        Yes,
+    }
+}
