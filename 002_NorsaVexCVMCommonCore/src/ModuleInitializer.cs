@@ -73,11 +73,10 @@ namespace NorsaVex.CVM.Common.Core
                     return;
                 }
 
-                // DLLs come before EXEs; the filter is case sensitive and matches against the full
-                // path, not only the file name.
+                // DLLs come before EXEs; the filter is case sensitive and matches the file name.
                 var executableFiles =
                     Directory.GetFiles(directoryPath, "*.dll").Concat(Directory.GetFiles(directoryPath, "*.exe"))
-                        .Where(item => item.Contains("NorsaVex.CVM."));
+                        .Where(item => Path.GetFileName(item).Contains("NorsaVex.CVM."));
 
                 foreach (var file in executableFiles)
                 {
