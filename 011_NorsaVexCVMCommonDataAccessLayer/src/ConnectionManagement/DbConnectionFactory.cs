@@ -1,0 +1,40 @@
+namespace NorsaVex.CVM.Common.DataAccessLayer.ConnectionManagement
+{
+    using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
+    using NorsaVex.CVM.Services.Background.Shared.Interfaces;
+
+    using Npgsql;
+
+    using Unity;
+
+    /// <summary>
+    /// Opens a plant's database with the connection string the admin service gives for the plant.
+    /// </summary>
+    public class DbConnectionFactory : IDbConnectionFactory
+    {
+        private readonly IUnityContainer unityBox;
+
+        public DbConnectionFactory(IUnityContainer container)
+        {
+            this.unityBox = container;
+        }
+
+        /// <summary>
+        /// Resolved on each use, so the admin client registered by any module serves.
+        /// </summary>
+        private IAdminServer AdminServer => this.unityBox.Resolve<IAdminServer>();
+
+        public IConnection Create(string databaseName)
+        {
+            string connectionString = this.AdminServer.GetConnectionString(databaseName);
+            if (string.IsNullOrEmpty(connectionString))
+            {
+                return null;
+            }
+
+            var db = new NpgsqlConnection(connectionString);
+            db.Open();
+            return new Connection(databaseName, db);
+        }
+    }
+}
