@@ -1,4 +1,5 @@
-using NorsaVex.CVM.Common.BackgroundClients.AdminService;
+using AdminServerClient = NorsaVex.CVM.Common.BackgroundClients.AdminService.AdminServerClient;
+using IAdminServerCallback = NorsaVex.CVM.Common.BackgroundClients.AdminService.IAdminServerCallback;
 using log4net;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 namespace NorsaVex.CVM.Common.BackgroundClients
 {
-    using NorsaVex.CVM.Common.BackgroundClients.AdminServiceConfiguration;
+    using AdminServerConfigClient = NorsaVex.CVM.Common.BackgroundClients.AdminServiceConfiguration.AdminServerConfigClient;
     using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 
     /// <summary>

@@ -3,7 +3,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using NorsaVex.CVM.Common.BackgroundClients.AlarmNotificationServiceClient;
     using NorsaVex.CVM.Common.Core.AlarmNotification;
     using NorsaVex.CVM.Common.Core.Interfaces;
     using NorsaVex.CVM.Common.Core.Tools;
@@ -17,7 +16,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     /// is active in its configuration file, licensed and answering pings.
     /// </summary>
     public class AlarmNotificationClient :
-                        ClientBase<AlarmNotificationServiceClient>,
+                        ClientBase<AlarmNotificationServiceClient.AlarmNotificationServiceClient>,
                         IAlarmNotificationService
     {
         private readonly IUnityContainer unityBox;
@@ -56,9 +55,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         {
             try
             {
-                // hasLicence is set true before the test, so the first branch never runs and only
-                // the daily recheck can set it false.
-                hasLicence = true;
                 if (!hasLicence)
                 {
                     hasLicence =
@@ -197,9 +193,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             }
         }
 
-        protected override AlarmNotificationServiceClient CreateClient()
+        protected override AlarmNotificationServiceClient.AlarmNotificationServiceClient CreateClient()
         {
-            return new AlarmNotificationServiceClient();
+            return new AlarmNotificationServiceClient.AlarmNotificationServiceClient();
         }
 
         public void PingPong(object sender, System.Timers.ElapsedEventArgs e)

@@ -2,7 +2,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 {
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using NorsaVex.CVM.Common.BackgroundClients.AlarmService;
+    using AlarmServerClient = NorsaVex.CVM.Common.BackgroundClients.AlarmService.AlarmServerClient;
     using NorsaVex.CVM.Common.Core;
     using NorsaVex.CVM.Common.Domain;
     using NorsaVex.CVM.Common.Domain.Common;

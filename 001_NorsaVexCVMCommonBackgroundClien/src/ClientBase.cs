@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.ServiceModel;
 using NorsaVex.CVM.Common.BackgroundClients.Extensions;
-using NorsaVex.CVM.Common.BackgroundClients.LicenceService;
+using LicenceServiceClient = NorsaVex.CVM.Common.BackgroundClients.LicenceService.LicenceServiceClient;
 using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Core.Tools;
@@ -299,7 +299,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// Parameterless constructor resolves the container through the service locator, which must
         /// be set up before use.
         /// </summary>
-        public LicenceServer() : this(Microsoft.Practices.ServiceLocation.ServiceLocator.Current
+        public LicenceServer() : this(CommonServiceLocator.ServiceLocator.Current
             .GetInstance<IUnityContainer>())
         {
         }

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
-using NorsaVex.CVM.Common.BackgroundClients.Compression;
+using ICompressionServiceCallback = NorsaVex.CVM.Common.BackgroundClients.Compression.ICompressionServiceCallback;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Domain.Arguments;

@@ -2,7 +2,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 {
     using System;
     using System.Threading.Tasks;
-    using NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient;
+    using LogServiceClient = NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient.LogServiceClient;
     using NorsaVex.CVM.Common.Core.Interfaces;
 
     /// <summary>

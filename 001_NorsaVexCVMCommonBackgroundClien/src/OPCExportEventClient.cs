@@ -3,7 +3,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using NorsaVex.CVM.Common.BackgroundClients.OPCExportEventServiceClient;
     using NorsaVex.CVM.Common.Core.Interfaces;
     using NorsaVex.CVM.Common.Core.Tools;
     using NorsaVex.CVM.Common.Domain;
@@ -17,7 +16,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     /// Forwards alarm, setup and new scalar measurement changes to the OPC export service while it
     /// is licensed and answering pings.
     /// </summary>
-    public class OpcExportEventClient : ClientBase<OPCExportEventServiceClient>,
+    public class OpcExportEventClient : ClientBase<OPCExportEventServiceClient.OPCExportEventServiceClient>,
                                         IOPCExportEventService
     {
         private readonly IUnityContainer unityBox;
@@ -47,9 +46,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         {
             try
             {
-                // Forced true before the test, so the first branch never runs and only the daily
-                // recheck can clear the licence.
-                hasOpcExportLicence = true;
                 if (!hasOpcExportLicence)
                 {
                     hasOpcExportLicence =
@@ -143,9 +139,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             }
         }
 
-        protected override OPCExportEventServiceClient CreateClient()
+        protected override OPCExportEventServiceClient.OPCExportEventServiceClient CreateClient()
         {
-            return new OPCExportEventServiceClient();
+            return new OPCExportEventServiceClient.OPCExportEventServiceClient();
         }
 
         protected override void Dispose(bool disposing)

@@ -1,7 +1,7 @@
 namespace NorsaVex.CVM.Common.BackgroundClients
 {
     using System.Collections.Generic;
-    using NorsaVex.CVM.Common.BackgroundClients.StatusService;
+    using StatusServiceClient = NorsaVex.CVM.Common.BackgroundClients.StatusService.StatusServiceClient;
     using NorsaVex.CVM.Services.Background.Shared;
     using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 

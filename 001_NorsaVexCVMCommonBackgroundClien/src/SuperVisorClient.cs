@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using NorsaVex.CVM.Common.Core.Configuration;
-using NorsaVex.CVM.Common.BackgroundClients.SuperVisor;
+using SupervisorServiceClient = NorsaVex.CVM.Common.BackgroundClients.SuperVisor.SupervisorServiceClient;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 
 namespace NorsaVex.CVM.Common.BackgroundClients

@@ -1,4 +1,4 @@
-using NorsaVex.CVM.Common.BackgroundClients.TrafficClient;
+using TrafficLightsServiceClient = NorsaVex.CVM.Common.BackgroundClients.TrafficClient.TrafficLightsServiceClient;
 using NorsaVex.CVM.Common.Core.Events;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Log;
@@ -8,7 +8,6 @@ using NorsaVex.CVM.Common.Domain.LogView;
 using NorsaVex.CVM.Common.Domain.TrafficLightService;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using log4net;
-using Microsoft.Practices.ObjectBuilder2;
 using CommonServiceLocator;
 using Unity;
 using System.Collections.Generic;
@@ -79,7 +78,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                 {
                     // The argument is dereferenced here before the null check below, so a null
                     // event argument reaches this line only when debug logging is off.
-                    specialLog.DebugFormat("Received following alarm ids. {0}", eventArg.AlarmIdList.JoinStrings(", "));
+                    specialLog.DebugFormat("Received following alarm ids. {0}", string.Join(", ", eventArg.AlarmIdList));
                 }
 
                 if (eventArg != null)

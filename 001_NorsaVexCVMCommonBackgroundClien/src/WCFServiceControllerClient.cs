@@ -7,7 +7,8 @@ using log4net;
 using System;
 using System.Diagnostics;
 using System.Threading;
-using NorsaVex.CVM.Common.BackgroundClients.WCFServiceController;
+using WCFStartStopServiceClient = NorsaVex.CVM.Common.BackgroundClients.WCFServiceController.WCFStartStopServiceClient;
+using IWCFStartStopServiceCallback = NorsaVex.CVM.Common.BackgroundClients.WCFServiceController.IWCFStartStopServiceCallback;
 
 namespace NorsaVex.CVM.Common.BackgroundClients
 {
@@ -112,9 +113,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("Init"))
             {
                 var watch = Stopwatch.StartNew();
-                log.DebugFormat("Received new command: <{0}>", WCFStateCommand.Init);
-                OnCommand?.Invoke(this, WCFStateCommand.Init);
-                log.DebugFormat("Executing event OnCommand <{0}> took {1} ms", WCFStateCommand.Init, watch.ElapsedMilliseconds);
+                log.DebugFormat("Received new command: <{0}>", WCFStateCommand.Initiate);
+                OnCommand?.Invoke(this, WCFStateCommand.Initiate);
+                log.DebugFormat("Executing event OnCommand <{0}> took {1} ms", WCFStateCommand.Initiate, watch.ElapsedMilliseconds);
             }
         }
 

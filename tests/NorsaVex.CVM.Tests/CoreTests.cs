@@ -37,6 +37,7 @@ namespace NorsaVex.CVM.Tests
         {
             // xunit.runner.json turns shadow copying off, so this assembly sits beside Core
             var container = new UnityContainer();
+            container.RegisterInstance<IEventAggregator>(new EventAggregator()); // as the programs do before loading modules
             new ModuleInitializer(container).LoadModules();
             Assert.Equal("initialized", container.Resolve<string>("TestModule"));
             Assert.True(container.IsRegistered<ITimeoutProvider>()); // CoreModule

@@ -108,6 +108,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
         }
     }
 
+    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
+    // Async methods the wrappers call run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class AdminServerClient : System.ServiceModel.DuplexClientBase<IAdminServer>, IAdminServer
@@ -234,7 +236,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
         
         public System.Threading.Tasks.Task StartDataAcquisitionAsync(string databaseName)
         {
-            return base.Channel.StartDataAcquisitionAsync(databaseName);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.StartDataAcquisition(databaseName));
         }
         
         public void StopDataAcquisition(string databaseName)
@@ -244,7 +246,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
         
         public System.Threading.Tasks.Task StopDataAcquisitionAsync(string databaseName)
         {
-            return base.Channel.StopDataAcquisitionAsync(databaseName);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.StopDataAcquisition(databaseName));
         }
         
         public bool VerifyIfDataAcquisitionIsRunning(string databaseName)

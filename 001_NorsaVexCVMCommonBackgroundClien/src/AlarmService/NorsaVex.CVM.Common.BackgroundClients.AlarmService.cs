@@ -207,6 +207,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
 }
 
 namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
+    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
+    // Async methods the wrappers call run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class AlarmServerClient : System.ServiceModel.ClientBase<NorsaVex.CVM.Common.BackgroundClients.AlarmService.IAlarmServer>, NorsaVex.CVM.Common.BackgroundClients.AlarmService.IAlarmServer {
@@ -235,7 +237,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
         }
 
         public System.Threading.Tasks.Task<NorsaVex.CVM.Common.Core.ReturnInfo[]> SaveAlarmsAsync(string databaseName, NorsaVex.CVM.Common.Domain.Common.Alarm[] alarms) {
-            return base.Channel.SaveAlarmsAsync(databaseName, alarms);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.SaveAlarms(databaseName, alarms));
         }
 
         public NorsaVex.CVM.Common.Domain.Common.Alarm[] GetAlarms(string databaseName, NorsaVex.CVM.Common.Domain.NodeKey nodeKey) {

@@ -1,4 +1,6 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
+    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
+    // Async methods the wrappers call run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class CompressionServiceClient : System.ServiceModel.DuplexClientBase<ICompressionService>, ICompressionService
@@ -35,7 +37,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task AddMeasurementsAsync(string dbName, NorsaVex.CVM.Common.Domain.Compression.MeasurementId[] scalars)
         {
-            return base.Channel.AddMeasurementsAsync(dbName, scalars);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.AddMeasurements(dbName, scalars));
         }
         
         public void Initialize()
@@ -45,7 +47,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task InitializeAsync()
         {
-            return base.Channel.InitializeAsync();
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Initialize());
         }
         
         public void Start(string dbName)
@@ -55,7 +57,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StartAsync(string dbName)
         {
-            return base.Channel.StartAsync(dbName);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Start(dbName));
         }
         
         public void Stop(string dbName)
@@ -65,7 +67,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StopAsync(string dbName)
         {
-            return base.Channel.StopAsync(dbName);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Stop(dbName));
         }
         
         public void StopAll()
@@ -75,7 +77,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StopAllAsync()
         {
-            return base.Channel.StopAllAsync();
+            return System.Threading.Tasks.Task.Run(() => base.Channel.StopAll());
         }
         
         public NorsaVex.CVM.Common.Domain.Compression.MeasurementId[] GetLastMeasurementValue(string dbName, int[] dbNodeIDs)

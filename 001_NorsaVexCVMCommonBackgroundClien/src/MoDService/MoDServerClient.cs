@@ -1,4 +1,6 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
+    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
+    // Async methods the wrappers call run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class MoDServerClient : System.ServiceModel.ClientBase<IMoDServer>, IMoDServer
@@ -34,7 +36,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
         
         public System.Threading.Tasks.Task PushAsync(string cmmIdentifier, string[] nodekeys)
         {
-            return base.Channel.PushAsync(cmmIdentifier, nodekeys);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Push(cmmIdentifier, nodekeys));
         }
         
         public NorsaVex.CVM.Services.Background.Shared.MoDRequest[] Pull(string cmmIdentifier)
@@ -54,7 +56,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
         
         public System.Threading.Tasks.Task ClearAsync(string cmmIdentifier)
         {
-            return base.Channel.ClearAsync(cmmIdentifier);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Clear(cmmIdentifier));
         }
     }
 }

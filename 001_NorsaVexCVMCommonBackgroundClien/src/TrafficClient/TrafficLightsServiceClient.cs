@@ -1,4 +1,6 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
+    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
+    // Async methods the wrappers call run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class TrafficLightsServiceClient : System.ServiceModel.ClientBase<ITrafficLightsService>, ITrafficLightsService
@@ -34,7 +36,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task AddNewAlarmsAsync(string Plant)
         {
-            return base.Channel.AddNewAlarmsAsync(Plant);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.AddNewAlarms(Plant));
         }
         
         public void UpdateAlarms(string Plant, int[] AlarmIds)
@@ -44,7 +46,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task UpdateAlarmsAsync(string Plant, int[] AlarmIds)
         {
-            return base.Channel.UpdateAlarmsAsync(Plant, AlarmIds);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.UpdateAlarms(Plant, AlarmIds));
         }
         
         public NorsaVex.CVM.Common.Domain.LogView.TrafficLight[] GetTrafficLights(NorsaVex.CVM.Common.Domain.NodeKey[] nodeKeys)
@@ -74,7 +76,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task InitializeAsync()
         {
-            return base.Channel.InitializeAsync();
+            return System.Threading.Tasks.Task.Run(() => base.Channel.Initialize());
         }
         
         public void UpdatePlantTree(string Plant)
@@ -84,7 +86,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task UpdatePlantTreeAsync(string Plant)
         {
-            return base.Channel.UpdatePlantTreeAsync(Plant);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.UpdatePlantTree(Plant));
         }
         
         public void ChangeTrafficLightCalculationForPlant(string Plant, bool Enable)
@@ -94,7 +96,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task ChangeTrafficLightCalculationForPlantAsync(string Plant, bool Enable)
         {
-            return base.Channel.ChangeTrafficLightCalculationForPlantAsync(Plant, Enable);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.ChangeTrafficLightCalculationForPlant(Plant, Enable));
         }
         
         public bool IsTrafficLightCalculationEnabled(string Plant)
@@ -114,7 +116,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task RemovePlantTreeAsync(string database)
         {
-            return base.Channel.RemovePlantTreeAsync(database);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.RemovePlantTree(database));
         }
     }
 }

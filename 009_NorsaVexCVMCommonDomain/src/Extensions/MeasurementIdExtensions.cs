@@ -7,8 +7,8 @@ namespace NorsaVex.CVM.Common.Domain.Extensions
     public static class MeasurementIdExtensions
     {
         /// <summary>
-        /// The scalar entities among the given measurements; any other measurement is skipped and,
-        /// with a log given, reported.
+        /// A plain scalar entity for each scalar among the given measurements (whatever its
+        /// compression type); any other measurement is skipped and, with a log given, reported.
         /// </summary>
         public static IEnumerable<ScalarEntity> ConvertMeasurementIdToScalarEntities(this IEnumerable<MeasurementId> measurements, ILog log = null)
         {
@@ -17,7 +17,7 @@ namespace NorsaVex.CVM.Common.Domain.Extensions
                 var scalar = measurement as ScalarEntity;
                 if (scalar != null)
                 {
-                    yield return scalar;
+                    yield return new ScalarEntity { NodeKey = scalar.NodeKey, NodeKeyId = scalar.NodeKeyId, TimeStamp = scalar.TimeStamp, Value = scalar.Value };
                 }
                 else if (log != null)
                 {
