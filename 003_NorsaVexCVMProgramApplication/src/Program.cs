@@ -162,7 +162,7 @@ namespace NorsaVex.CVM.Program.Application
                 }
                 
                 // Remove all singletons instances
-                unityBox.RemoveAllExtensions();
+                unityBox.Dispose();
 
                 log.Debug("CVM Service Closed");
 

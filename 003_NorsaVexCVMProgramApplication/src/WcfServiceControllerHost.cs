@@ -403,7 +403,7 @@ namespace NorsaVex.CVM.Program.Application
             // The loop runs until stop is set. The continuation then keeps driving services toward
             // TargetState in reverse level order, and it clears controlLoop only after all
             // registered services match. Start checks controlLoop, so it cannot begin a second
-            // loop until then.
+            // loop until then; the continuation begins the loop of a Start made meanwhile.
             controlLoop = Task.Factory.StartNew( ( ) =>
             {
                 using ( ThreadContext.Stacks[ LogConstants.Method ].Push( "Control Loop" ) )
@@ -467,7 +467,16 @@ namespace NorsaVex.CVM.Program.Application
                                     }
 
                                     log.SystemStatus( "------CVM v10 System Stopped-----" );
-                                    controlLoop = null;
+                                    // A Start made while this loop drained found controlLoop set:
+                                    // its new loop begins here.
+                                    lock ( ThreadSynchronization )
+                                    {
+                                        controlLoop = null;
+                                        if ( !stop )
+                                        {
+                                            Run( );
+                                        }
+                                    }
                                 }
                             }
             );
@@ -690,7 +699,7 @@ namespace NorsaVex.CVM.Program.Application
 
         /// <summary>
         /// Chooses the callback from the state last reported and the target: Stopped goes to Init,
-        /// Suspended goes to Start or Stop, and Started goes to Stop. Any other reported state,
+        /// ReadyToStart goes to Start or Stop, and Started goes to Stop. Any other reported state,
         /// such as a transitional one, is only logged, and the service is retried on the next pass.
         /// </summary>
         private void ChangeServiceState( ServiceMetaDataContainer container, WCFServiceState targetState )
@@ -736,7 +745,7 @@ namespace NorsaVex.CVM.Program.Application
 
                             break;
 
-                        case WCFServiceState.Suspended:
+                        case WCFServiceState.ReadyToStart:
                             if (targetState == WCFServiceState.Started)
                             {
                                 log.DebugFormat("Changing Service State of <{0}> from <{1}> to <{2}>", container.ServiceId, WCFServiceState.Started, targetState);

@@ -1,0 +1,80 @@
+// A stand-in for the Windows service control manager (SCM): the ServiceController that 002's
+// WinServiceManager uses, linked into the Core build on non-Windows only. Declared in
+// WinServiceManager's own namespace, so it is found before System.ServiceProcess.ServiceController.
+// An installed service is an appSettings entry whose key is the service name and whose value is the
+// path of its exe (relative to the folder of the program's config file). It is started with
+// `mono-service -l:<temp folder>/<name>.lock -d:<exe folder> <exe>` and is Running while the process
+// whose id the lock file holds lives; Stop sends it TERM.
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceProcess;
+
+namespace NorsaVex.CVM.Common.Core.Tools
+{
+    public class ServiceController : IDisposable
+    {
+        private readonly string name;
+        private readonly string exe;
+        private readonly string lockFile;
+
+        public ServiceController(string name)
+        {
+            this.name = name;
+            exe = ConfigurationManager.AppSettings[name];
+            lockFile = Path.Combine(Path.GetTempPath(), name + ".lock");
+        }
+
+        public ServiceControllerStatus Status
+        {
+            get
+            {
+                if (exe == null)
+                    throw new InvalidOperationException("Service " + name + " was not found on computer '.'.");
+                return ProcessId() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+            }
+        }
+
+        public void Start()
+        {
+            // mono-service refuses to start while a lock file is left over from a killed process.
+            File.Delete(lockFile);
+            var path = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe));
+            var arguments = string.Format("-l:\"{0}\" -d:\"{1}\" \"{2}\"", lockFile, Path.GetDirectoryName(path), path);
+            using (var starter = Process.Start(new ProcessStartInfo("mono-service", arguments) { UseShellExecute = false }))
+            {
+                starter.WaitForExit();
+            }
+        }
+
+        public void Stop()
+        {
+            using (var kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + ProcessId()) { UseShellExecute = false }))
+            {
+                kill.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+
+        /// <summary>
+        /// The id in the lock file while that process lives (a zombie counts as ended), else null.
+        /// </summary>
+        private string ProcessId()
+        {
+            try
+            {
+                var id = int.Parse(File.ReadAllText(lockFile));
+                var stat = File.ReadAllText("/proc/" + id + "/stat");
+                return stat.Substring(stat.LastIndexOf(')') + 2, 1) == "Z" ? null : id.ToString();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

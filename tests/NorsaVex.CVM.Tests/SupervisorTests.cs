@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceProcess;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using NorsaVex.CVM.Common.BackgroundClients;
+using NorsaVex.CVM.Common.Core.BaseClasses;
+using NorsaVex.CVM.Common.Core.Configuration;
+using NorsaVex.CVM.Common.Core.Interfaces;
+using NorsaVex.CVM.Common.Core.Tools;
+using NorsaVex.CVM.Program.Application;
+using Unity;
+using Xunit;
+
+namespace NorsaVex.CVM.Tests
+{
+    [ServiceContract]
+    public interface IEcho
+    {
+        [OperationContract]
+        string Echo(string text);
+    }
+
+    public class Echo : IEcho
+    {
+        string IEcho.Echo(string text) => text;
+    }
+
+    /// <summary>A CVM service module hosting Echo on net.tcp://127.0.0.1:port/Echo; notes each command it gets.</summary>
+    public class EchoModule : BaseCommunicationService
+    {
+        public static readonly List<string> Journal = new List<string>();
+        private readonly int port;
+
+        /// <summary>For ModuleInitializer, which builds every module beside Core.</summary>
+        public EchoModule() : this("Echo", 8603)
+        {
+        }
+
+        public EchoModule(string id, int port) : base(id)
+        {
+            this.port = port;
+        }
+
+        protected override void CreateHost()
+        {
+            Host = new ServiceHost(typeof(Echo));
+            Host.AddServiceEndpoint(typeof(IEcho), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + port + "/Echo");
+        }
+
+        public override void Init() { Note("Init"); base.Init(); }
+        public override void Start() { Note("Start"); base.Start(); }
+        public override void Stop() { Note("Stop"); base.Stop(); }
+
+        private void Note(string command)
+        {
+            lock (Journal) Journal.Add(ServiceId + " " + command);
+        }
+    }
+
+    /// <summary>
+    /// The supervisor (003): its controller host in this process, and the program itself under mono-service with
+    /// the test service (tests/NorsaVex.CVM.TestService) installed in the SCM stand-in.
+    /// </summary>
+    public class SupervisorTests
+    {
+        private static readonly string CvmXml = Path.Combine(GlobalConstants.ProgramDataCVM, "cvm.xml");
+        private static readonly string ServiceLock = Path.Combine(Path.GetTempPath(), "NorsaVex.TestService.lock");
+
+        [Fact]
+        public void ControllerHostStartsRegisteredServicesLevelByLevelAndStopsThemInReverse()
+        {
+            var controller = new WcfServiceControllerHost();
+            controller.AddControlledServices(new List<WinService> { Service("Level2", 2), Service("Level1", 1) });
+            var host = new ServiceHost(controller);
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
+            host.AddServiceEndpoint(typeof(IWCFStartStopService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8602/WcfServiceController");
+            host.Open();
+            var clients = new[] { new WCFServiceControllerClient("Level1"), new WCFServiceControllerClient("Level2") };
+            var modules = new[] { new EchoModule("Level1", 8603), new EchoModule("Level2", 8601) };
+            var services = new[] { Register(clients[0], modules[0]), Register(clients[1], modules[1]) };
+            try
+            {
+                EchoModule.Journal.Clear();
+                controller.Start();
+                Assert.True(Until(() => controller.GetServiceState("Level2") == WCFServiceState.Started));
+                Assert.True(Echoes(8601));
+                controller.Stop();
+                Assert.True(Until(() => controller.GetServiceState("Level1") == WCFServiceState.Stopped));
+                lock (EchoModule.Journal)
+                {
+                    Assert.Equal(new[] { "Level1 Init", "Level1 Start", "Level2 Init", "Level2 Start", "Level2 Stop", "Level1 Stop" }, EchoModule.Journal.Distinct());
+                }
+            }
+            finally
+            {
+                foreach (var service in services) service.Dispose();
+                foreach (var client in clients) client.Dispose();
+                foreach (var module in modules) module.Stop();
+                Until(() => modules.All(module => module.CurrentState == WCFServiceState.Stopped));
+                host.Abort();
+            }
+        }
+
+        [Fact]
+        public void SupervisorUnderMonoServiceDrivesAnswersWatchesAndStopsTheConfiguredService()
+        {
+            var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var supervisorLock = Path.Combine(folder, "supervisor.lock");
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Path.Combine(bin.FullName, "../../../../../003_NorsaVexCVMProgramApplication/bin", bin.Parent.Name, bin.Name)))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            var config = Path.Combine(folder, "NorsaVex.CVM.Program.Application.exe.config");
+            var xml = XDocument.Load(config);
+            var settings = xml.Root.Element("appSettings");
+            settings.Elements().Single(item => (string)item.Attribute("key") == "ServiceCheckInterval").SetAttributeValue("value", "6000");
+            settings.Add(new XElement("add", new XAttribute("key", "NorsaVex.TestService"), new XAttribute("value", Path.Combine(bin.FullName, "TestService", "NorsaVex.CVM.TestService.exe"))));
+            xml.Save(config);
+            File.WriteAllBytes(Path.Combine(folder, "WinServices.xml"), new List<WinService> { Service("NorsaVex.TestService", 1), Service("NorsaVex.NotInstalled", 2, ServiceStartMode.Manual) }.ToBytes());
+            Directory.CreateDirectory(GlobalConstants.ProgramDataCVM);
+            File.WriteAllBytes(CvmXml, new CvmConfig { CvmTargetStateIsStarted = false }.ToBytes());
+            var start = $"-l:{supervisorLock} -d:{folder} {folder}/NorsaVex.CVM.Program.Application.exe";
+            Run("mono-service", start);
+            try
+            {
+                Assert.True(Until(() => Listens(8601)));
+                using (var supervisor = new SuperVisorClient())
+                {
+                    // S1 and S2: the target state Stopped starts nothing; StartCvmServices stores Started, starts the
+                    // service through the SCM stand-in, and the controller drives it to Started.
+                    Assert.False(supervisor.CvmServicesStarted());
+                    Assert.False(File.Exists(ServiceLock));
+                    Assert.True(supervisor.StartCvmServices());
+                    Assert.True(supervisor.CvmServicesStarted());
+                    Assert.True(File.ReadAllBytes(CvmXml).ToObj<CvmConfig>().CvmTargetStateIsStarted);
+                    Assert.True(Until(() => Echoes(8603)));
+                    Assert.Equal(new[] { "NorsaVex.TestService Running Automatic 1", "NorsaVex.NotInstalled Stopped Manual 2" },
+                        supervisor.GetServiceStates().OrderBy(state => state.StartOrder).Select(state => $"{state.ServiceName} {state.State} {state.StartMode} {state.StartOrder}"));
+                    supervisor.ChangeStartOrder("NorsaVex.NotInstalled", 3);
+                    supervisor.ChangeStartMode("NorsaVex.NotInstalled", WinServiceStartMode.Disabled);
+                    var changed = File.ReadAllBytes(Path.Combine(folder, "WinServices.xml")).ToObj<List<WinService>>()[1];
+                    Assert.Equal("NorsaVex.NotInstalled|Disabled|3", changed.ToString());
+
+                    // S3: with the check off, a killed service is only dropped; with it on, started again and driven to Started.
+                    Assert.True(supervisor.ServiceCheckActive());
+                    supervisor.SetServiceCheck(false);
+                    Assert.False(supervisor.ServiceCheckActive());
+                    var killed = File.ReadAllText(ServiceLock);
+                    Run("kill", "-KILL " + killed);
+                    using (var controller = new WCFServiceControllerClient("SupervisorTests"))
+                    {
+                        Assert.True(Until(() => controller.GetServiceState("NorsaVex.TestService") == WCFServiceState.Stopped));
+                    }
+                    supervisor.SetServiceCheck(true);
+                    Assert.True(supervisor.ServiceCheckActive());
+                    Assert.True(Until(() => Echoes(8603) && File.ReadAllText(ServiceLock) != killed));
+                }
+
+                // S4: TERM stops the service, then the supervisor, and keeps the target state for the next start.
+                Run("kill", "-TERM " + File.ReadAllText(supervisorLock));
+                Assert.True(Until(() => !File.Exists(supervisorLock) && !File.Exists(ServiceLock)));
+                Assert.True(File.ReadAllBytes(CvmXml).ToObj<CvmConfig>().CvmTargetStateIsStarted);
+
+                // S1 from cvm.xml, then StopCvmServices stores Stopped and stops the service.
+                Run("mono-service", start);
+                Assert.True(Until(() => Echoes(8603)));
+                using (var supervisor = new SuperVisorClient())
+                {
+                    Assert.True(supervisor.StopCvmServices());
+                    Assert.False(supervisor.CvmServicesStarted());
+                }
+                Assert.False(File.ReadAllBytes(CvmXml).ToObj<CvmConfig>().CvmTargetStateIsStarted);
+                Assert.False(File.Exists(ServiceLock));
+                Run("kill", "-TERM " + File.ReadAllText(supervisorLock));
+                Assert.True(Until(() => !File.Exists(supervisorLock)));
+            }
+            finally
+            {
+                foreach (var lockFile in new[] { supervisorLock, ServiceLock }.Where(File.Exists))
+                {
+                    Run("kill", "-KILL " + File.ReadAllText(lockFile));
+                    File.Delete(lockFile);
+                }
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void WinServiceManagerStartsAutomaticServicesInStartOrderStopsThemInReverseAndSkipsOnesNotInstalled()
+        {
+            var services = new List<WinService> { Service("NorsaVex.TestB", 2), Service("NorsaVex.NotInstalled", 0), Service("NorsaVex.TestA", 1) };
+            var manager = new WinServiceManager();
+            var seen = new List<string>();
+            var done = false;
+            var watcher = Task.Run(() =>
+            {
+                var running = new Dictionary<string, bool> { ["NorsaVex.TestA"] = false, ["NorsaVex.TestB"] = false };
+                while (!done)
+                {
+                    foreach (var service in services.Where(item => running.ContainsKey(item.ServiceName)))
+                    {
+                        var now = manager.VerifyServiceState(service, ServiceControllerStatus.Running);
+                        if (now != running[service.ServiceName])
+                            seen.Add(service.ServiceName + (now ? " running" : " stopped"));
+                        running[service.ServiceName] = now;
+                    }
+                    Thread.Sleep(20);
+                }
+            });
+            try
+            {
+                Assert.True(manager.StartServices(services));
+                Assert.True(manager.StopServices(services));
+                Assert.True(Until(() => seen.Count == 4));
+            }
+            finally
+            {
+                done = true;
+                watcher.Wait();
+            }
+            Assert.Equal(new[] { "NorsaVex.TestA running", "NorsaVex.TestB running", "NorsaVex.TestB stopped", "NorsaVex.TestA stopped" }, seen);
+        }
+
+        private static WinService Service(string name, int order, ServiceStartMode mode = ServiceStartMode.Automatic)
+        {
+            return new WinService { ServiceName = name, DisplayName = name, ServiceStartType = mode, StartOrder = order };
+        }
+
+        private static WcfServiceController Register(IWCFStartStopService client, EchoModule module)
+        {
+            var unity = new UnityContainer();
+            unity.RegisterInstance(client);
+            var controller = new WcfServiceController(unity, module.ServiceId);
+            controller.AddServices(module);
+            controller.Run();
+            return controller;
+        }
+
+        private static bool Echoes(int port)
+        {
+            var factory = new ChannelFactory<IEcho>(new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + port + "/Echo");
+            try
+            {
+                return factory.CreateChannel().Echo("ping") == "ping";
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
+        private static bool Listens(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                    return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        private static bool Until(Func<bool> condition)
+        {
+            for (var watch = Stopwatch.StartNew(); watch.Elapsed < TimeSpan.FromMinutes(1); Thread.Sleep(200))
+            {
+                if (condition())
+                    return true;
+            }
+            return false;
+        }
+
+        private static void Run(string command, string arguments)
+        {
+            Process.Start(new ProcessStartInfo(command, arguments) { UseShellExecute = false }).WaitForExit();
+        }
+    }
+}
