@@ -224,6 +224,9 @@ namespace NorsaVex.CVM.Tests
             {
                 done = true;
                 watcher.Wait();
+                // A TERM within a service's first moments ends it without removing its lock file.
+                File.Delete(Path.Combine(Path.GetTempPath(), "NorsaVex.TestA.lock"));
+                File.Delete(Path.Combine(Path.GetTempPath(), "NorsaVex.TestB.lock"));
             }
             Assert.Equal(new[] { "NorsaVex.TestA running", "NorsaVex.TestB running", "NorsaVex.TestB stopped", "NorsaVex.TestA stopped" }, seen);
         }
