@@ -6,8 +6,6 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
     using System.Linq;
     using System.Threading.Tasks;
 
-    using AutoMapper;
-
     using NorsaVex.CVM.Common.Core;
     using NorsaVex.CVM.Common.Core.Enumerations;
     using NorsaVex.CVM.Common.Core.Exceptions;
@@ -147,7 +145,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
                     // The alarm list passed here no longer holds alarms with unknown node keys, so
                     // the connector's results cover only the remaining alarms and follow any
-                    // NodeKeyMissing entry.
+                    // KeyProblem entry.
                     returnInfos.AddRange(this.AlarmConnector.SaveAlarms(connection, alarmList, out changedAlarmIdList));
                 }
 
@@ -240,13 +238,13 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     using (IConnection connection = this.ConnectionFactory.Create(identity.DatabaseName))
                     {
                         // A null connection means no database is mapped for this plant; this is
-                        // reported as PlantMappingMissing instead of an exception.
+                        // reported as DbIllegalDb instead of an exception.
                         if (connection == null)
                         {
                             log.ErrorFormat(
                                 "SaveArrays: Could not save arrays to plant <{0}>. No such plant exists.",
                                 identity.DatabaseName);
-                            returnInfos.Add(ErrorCodeType.PlantMappingMissing.AsReturnInfo());
+                            returnInfos.Add(ErrorCodeType.DbIllegalDb.AsReturnInfo());
                             return returnInfos;
                         }
 
@@ -268,7 +266,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                         performance = Tools.StartStopWatch();
                         this.DutConnector.SaveDutsInDatabase(connection, dutEntities);
                         this.SpectrumConnector.SaveSpectrumsInDatabase(connection, spectrumEntities);
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.ArrayMeasuresDbProcessingCount, performance.ElapsedTicks);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.DurationArrayDbImport, performance.ElapsedTicks);
                         log.Performance($"Save arrays in database needed {performance.ElapsedMilliseconds}ms");
                         performance.Stop();
 
@@ -284,16 +282,16 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                                     this.EventAggregator.Publish(new AddedMeasurementEntitiesArg(identity.DatabaseName, dutEntities.OfType<MeasurementId>().ToList()));
                                 });
 
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.SaveArrayMeasuresCount, dutEntities.Count + spectrumEntities.Count);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.ArraysPerSecond, dutEntities.Count + spectrumEntities.Count);
 
-                        returnInfos.Add(ErrorCodeType.Success.AsReturnInfo());
+                        returnInfos.Add(ErrorCodeType.AllOk.AsReturnInfo());
                     }
                 }
                 catch (Exception ex)
                 {
                     log.Error("SaveArrays: Unexpected error during the save operation of the array values.", ex);
                     string fullMessageText = $"ExecuteMethod: An unexpected error occured. '{ex}'";
-                    returnInfos.Add(ErrorCodeType.UnexpectedError.AsReturnInfo(fullMessageText));
+                    returnInfos.Add(ErrorCodeType.InternalError.AsReturnInfo(fullMessageText));
                 }
 
                 log.Performance(string.Format(LogConstants.TimePerformanceText, performanceMeasure.ElapsedMilliseconds));
@@ -396,7 +394,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                             log.ErrorFormat(
                                 "Could not save segmented measurements to plant <{0}>. No such plant exists.",
                                 identity.DatabaseName);
-                            returnInfos.Add(ErrorCodeType.PlantMappingMissing.AsReturnInfo());
+                            returnInfos.Add(ErrorCodeType.DbIllegalDb.AsReturnInfo());
                             return returnInfos;
                         }
 
@@ -415,7 +413,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
                         performance = Tools.StartStopWatch();
                         this.SegConnector.SaveSegsInDatabase(connection, segEntities);
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.ArrayMeasuresDbProcessingCount, performance.ElapsedTicks);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.DurationArrayDbImport, performance.ElapsedTicks);
                         log.Performance($"Save arrays in database needed {performance.ElapsedMilliseconds}ms");
                         performance.Stop();
 
@@ -427,16 +425,16 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                                     this.EventAggregator.Publish(new AddedMeasurementEntitiesArg(identity.DatabaseName, segEntities.OfType<MeasurementId>().ToList()));
                                 });
 
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.SaveArrayMeasuresCount, segEntities.Count);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.ArraysPerSecond, segEntities.Count);
 
-                        returnInfos.Add(ErrorCodeType.Success.AsReturnInfo());
+                        returnInfos.Add(ErrorCodeType.AllOk.AsReturnInfo());
                     }
                 }
                 catch (Exception ex)
                 {
                     log.Error("Unexpected error during the save operation of the segmented measurement values.", ex);
                     string fullMessageText = $"An unexpected error occured. '{ex}'";
-                    returnInfos.Add(ErrorCodeType.UnexpectedError.AsReturnInfo(fullMessageText));
+                    returnInfos.Add(ErrorCodeType.InternalError.AsReturnInfo(fullMessageText));
                 }
 
                 log.Performance(string.Format(LogConstants.TimePerformanceText, performanceMeasure.ElapsedMilliseconds));
@@ -454,7 +452,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         ///     List of return infos about the status of each nodeKeyEntity entities which was saved in the database.
         ///     If multiple operations are used all returnInfos are stored in the list. For example for scalars
         ///     first all node keys are read and then all scalars are created.
-        ///     To recognize them the order and amount of non ErrorCodeType.Success types has to be verified.
+        ///     To recognize them the order and amount of non ErrorCodeType.AllOk types has to be verified.
         ///     If the list is empty no operation was done.
         /// </returns>
         private IEnumerable<ReturnInfo> PrepareNodeKeyBaseItemsAndSaveToDatabase<T>(
@@ -469,7 +467,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 List<T> sortedEntityList = entityList.ToList();
 
                 // If the plant's compression service is not in the Started state, nothing is
-                // written and one UnexpectedError is returned per submitted item, e.g. 5 scalars
+                // written and one InternalError is returned per submitted item, e.g. 5 scalars
                 // give 5 errors.
                 if (!this.VerifyIfCompressionOfPlantIsRunning(database, sortedEntityList.Count, returnInfos))
                 {
@@ -492,27 +490,27 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     {
                         Stopwatch saveWatch = Stopwatch.StartNew();
                         count = saveAction(connection, nodeKeyBaseItemList);
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.SaveDbProcessingCount, saveWatch.ElapsedTicks);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.DurationScalarDbImport, saveWatch.ElapsedTicks);
                         log.Performance($"Save of {count} scalars to database took {performanceMeasure.ElapsedMilliseconds}ms");
 
-                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.SaveMeasuresCount, count);
+                        this.PerformanceCounter.IncrementCounter(TypeOfCounter.ScalarsPerSecond, count);
                         // A save that reports fewer rows than items passed in is treated as a
-                        // failure of the whole call and returns early without a Success entry.
+                        // failure of the whole call and returns early without an AllOk entry.
                         if (count < nodeKeyBaseItemList.Count)
                         {
                             string message =
                                 $"Less scalars saved than new submitted. ({count} < {nodeKeyBaseItemList.Count})";
-                            returnInfos.Add(ErrorCodeType.UnexpectedError.AsReturnInfo(message));
+                            returnInfos.Add(ErrorCodeType.InternalError.AsReturnInfo(message));
                             log.Debug(message);
                             return returnInfos;
                         }
 
-                        // Success is only added when no step before it reported anything, so a
-                        // list that already holds NodeKeyMissing or stale entries gets no Success
+                        // AllOk is only added when no step before it reported anything, so a
+                        // list that already holds KeyProblem or stale entries gets no AllOk
                         // marker.
                         if (!returnInfos.Any())
                         {
-                            returnInfos.Add(ErrorCodeType.Success.AsReturnInfo());
+                            returnInfos.Add(ErrorCodeType.AllOk.AsReturnInfo());
                         }
                     }
                 }
@@ -539,7 +537,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 // Equality is decided by NodeKeyBaseComparer, and Distinct keeps the first
                 // occurrence in the input order, e.g. three items sharing a key and timestamp give
                 // one.
-                List<T> newList = listOfMeasurements.Distinct(new NodeKeyBaseComparer()).ToList();
+                List<T> newList = listOfMeasurements.Distinct<T>(new NodeKeyBaseComparer()).ToList();
 
                 if (newList.Count < listOfMeasurements.Count)
                 {
@@ -565,7 +563,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     // callers can match results to items by position.
                     for (int i = 0; i < amoutOfScalars; i++)
                     {
-                        returnInfos.Add(ErrorCodeType.UnexpectedError.AsReturnInfo(
+                        returnInfos.Add(ErrorCodeType.InternalError.AsReturnInfo(
                                             "Compression Service is not ready."));
                     }
                 }
@@ -616,7 +614,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 }
             }
 
-            // A single NodeKeyMissing entry is added for the whole request; the caller treats any
+            // A single KeyProblem entry is added for the whole request; the caller treats any
             // entry as a refusal of all arrays.
             if (error)
             {
@@ -624,7 +622,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 // items that were not matched, e.g. 2 unmatched DUTs and 1 unmatched spectrum
                 // report 3.
                 int amountOfFailedNodeKeys = listOfDut.Count(item => item.NodeKey.Id <= 0) + listOfSpectrum.Count(item => item.NodeKey.Id <= 0);
-                resultList.Add(ErrorCodeType.NodeKeyMissing.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
+                resultList.Add(ErrorCodeType.KeyProblem.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
             }
         }
 
@@ -658,7 +656,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 // Unmatched items keep the Id they were sent with, so those with an Id of zero or
                 // below are counted as missing.
                 int amountOfFailedNodeKeys = listOfSeg.Count(item => item.NodeKey.Id <= 0);
-                resultList.Add(ErrorCodeType.NodeKeyMissing.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
+                resultList.Add(ErrorCodeType.KeyProblem.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
             }
         }
 
@@ -704,10 +702,10 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
                 if (errorOccured)
                 {
-                    // One NodeKeyMissing entry is added for all failures together, so the result
+                    // One KeyProblem entry is added for all failures together, so the result
                     // list is not one entry per alarm; the connector's results are appended after
                     // it.
-                    resultList.Add(ErrorCodeType.NodeKeyMissing.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
+                    resultList.Add(ErrorCodeType.KeyProblem.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
                 }
             }
         }

@@ -14,10 +14,8 @@ using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
 using NorsaVex.CVM.Common.Domain;
 using NorsaVex.CVM.Common.Domain.Arguments;
 using NorsaVex.CVM.Common.Domain.Cmm;
-using NorsaVex.CVM.Common.Domain.Db;
 using NorsaVex.CVM.Common.Domain.Extensions;
 using NorsaVex.CVM.Common.Domain.Import;
-using NorsaVex.CVM.Common.Domain.Tree;
 using NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl;
 using log4net;
 using Unity;
@@ -65,8 +63,8 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
         /// <summary>
         /// Returns errors from the lookup unchanged. Otherwise valid is true only when the unit's
-        /// version equals the stored one; a mismatch yields IdentityProblem, and a version of -1
-        /// yields MissingData.
+        /// version equals the stored one; a mismatch yields SetupWrong, and a version of -1
+        /// yields NoSuchCmm.
         /// </summary>
         public IEnumerable<ReturnInfo> ValidateSetupVersion(Identity identity, out bool valid, out int setupVersion)
         {
@@ -81,18 +79,18 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 }
 
                 // Evaluated even when the lookup leaves -1, so a unit reporting -1 counts as valid
-                // while MissingData is still added by the branch below.
+                // while NoSuchCmm is still added by the branch below.
                 valid = setupVersion == identity.SetupVersion;
                 if (!valid && setupVersion > -1)
                 {
                     string text = string.Format("Wrong setup version: '{0}' != '{1}'", identity.SetupVersion, setupVersion);
-                    list.Add(ErrorCodeType.IdentityProblem.AsReturnInfo(-1, text));
+                    list.Add(ErrorCodeType.SetupWrong.AsReturnInfo(-1, text));
                     log.Info(text);
                 }
                 else if (setupVersion == -1)
                 {
                     string text = string.Format("Coud not find a matching cmm. (NodeId = '{0}')", nodeKey.NodeId);
-                    list.Add(ErrorCodeType.MissingData.AsReturnInfo(-1, text));
+                    list.Add(ErrorCodeType.NoSuchCmm.AsReturnInfo(-1, text));
                     log.Error(text);
                 }
 
@@ -131,7 +129,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                         log.Error(msg);
                         return
                             new[]
-                            {ErrorCodeType.DatabaseNotFound.AsReturnInfo(msg)};
+                            {ErrorCodeType.DbIllegalDb.AsReturnInfo(msg)};
                     }
 
                     // Matches on NodeId alone, while the cache is keyed by the whole NodeKey.
@@ -142,7 +140,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     {
                         string msg = string.Format(
                             "Data not exist. Could not find CMM with NodeId ({0})", nodeKey.NodeId);
-                        return new List<ReturnInfo> { ErrorCodeType.MissingData.AsReturnInfo(-1, msg) };
+                        return new List<ReturnInfo> { ErrorCodeType.NoSuchCmm.AsReturnInfo(-1, msg) };
                     }
 
                     // Re-checked under the lock because another thread may have created or dropped

@@ -1,12 +1,10 @@
 using NorsaVex.CVM.Common.Core.Events;
 using NorsaVex.CVM.Common.Core.Interfaces;
-using NorsaVex.CVM.Common.Core.ModuleInitializer;
 using NorsaVex.CVM.Common.DataAccessLayer.ConnectionManagement;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
 using NorsaVex.CVM.Common.Domain;
 using NorsaVex.CVM.Common.Domain.Arguments;
 using NorsaVex.CVM.Common.Domain.Cmm;
-using NorsaVex.CVM.Common.Domain.Tree;
 using NorsaVex.CVM.Services.Background.Shared;
 using NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl;
 using log4net;

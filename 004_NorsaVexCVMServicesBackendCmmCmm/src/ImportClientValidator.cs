@@ -47,14 +47,14 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 if (string.IsNullOrEmpty(identity.DatabaseName))
                 {
                     var msg = string.Format("Illegal database ('{0}')", identity.DatabaseName);
-                    returnInfos.Add(ErrorCodeType.DatabaseNotFound.AsReturnInfo(msg));
+                    returnInfos.Add(ErrorCodeType.DbIllegalDb.AsReturnInfo(msg));
                     log.Error(msg);
                     return returnInfos;
                 }
                 if (string.IsNullOrEmpty(identity.RequesterId))
                 {
                     var msg = string.Format("Illegal requester id ('{0}')", identity.RequesterId);
-                    returnInfos.Add(ErrorCodeType.CmmNotFound.AsReturnInfo(msg));
+                    returnInfos.Add(ErrorCodeType.NoSuchCmm.AsReturnInfo(msg));
                     log.Error(msg);
                     return returnInfos;
                 }
@@ -71,12 +71,12 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 // in the past pass as long as they fall in the legal range.
                 TimeSpan ts = timeStamp.Subtract(DateTime.UtcNow);
                 // Example: a timestamp 5 days ahead gives 432000 s, which exceeds 345600 s (4
-                // days), so it is rejected as TimeAhead.
+                // days), so it is rejected as FutureTimeStamp.
                 if (ts.IsPositive() && ts.TotalSeconds > HeaderMaxTimeAhead)
                 {
                     var msg = string.Format("Time ahead - Now: '{0}' TimeStamp: '{1}' Diff: '{2:##.##}' days > Max: '{3}'",
                         DateTime.Now, identity.TimeStampStr, ts.TotalDays, HeaderMaxTimeAhead/DayInSec);
-                    returnInfos.Add(ErrorCodeType.TimeAhead.AsReturnInfo(msg));
+                    returnInfos.Add(ErrorCodeType.FutureTimeStamp.AsReturnInfo(msg));
                     log.Fatal(msg);
                     return returnInfos;
                 }
@@ -87,7 +87,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         }
 
         /// <summary>
-        /// Exceptions from resolving or querying the handler are turned into UnknownError rather
+        /// Exceptions from resolving or querying the handler are turned into Unknown rather
         /// than thrown to the caller.
         /// </summary>
         public List<ReturnInfo> ValidateDatabase(string databaseName)
@@ -104,14 +104,14 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     {
                         string errorMessage = string.Format("Database does not exist: {0}", databaseName);
                         log.Error(errorMessage);
-                        returnInfos.Add(ErrorCodeType.DatabaseNotFound.AsReturnInfo(-1, errorMessage));
+                        returnInfos.Add(ErrorCodeType.DbIllegalDb.AsReturnInfo(-1, errorMessage));
                     }
                 }
                 catch (Exception e)
                 {
                     var msg = string.Format("Unknown exception: {0}", e.Message);
                     log.Error(msg, e);
-                    returnInfos.Add(ErrorCodeType.UnknownError.AsReturnInfo(-1, msg));
+                    returnInfos.Add(ErrorCodeType.Unknown.AsReturnInfo(-1, msg));
                 }
 
                 return returnInfos;
@@ -128,7 +128,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             if (dateTime.Equals(DateTime.MinValue))
             {
                 string msg = string.Format("Invalid. Cannot convert: '{0}'", timeStampStr);
-                returnInfos.Add(ErrorCodeType.IllegalTimeStamp.AsReturnInfo(msg));
+                returnInfos.Add(ErrorCodeType.DbIllegalTimeStamp.AsReturnInfo(msg));
                 log.Error(msg);
                 return returnInfos;
             }
@@ -136,7 +136,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             if (!LegalTicks(dateTime.Ticks))
             {
                 string msg = string.Format("Illegal time: (2000 < {0} < 2100).", new DateTime(dateTime.Ticks));
-                returnInfos.Add(ErrorCodeType.IllegalTimeStamp.AsReturnInfo(msg));
+                returnInfos.Add(ErrorCodeType.DbIllegalTimeStamp.AsReturnInfo(msg));
                 log.Error(msg);
                 return returnInfos;
             }

@@ -180,7 +180,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
             return (dateTime - new DateTime(1970, 1, 1)).TotalSeconds;
         }
 
-        public static DateTime IsoStringToDateTime(string isoDateTimeString)
+        public static DateTime IsoStringToDateTime(this string isoDateTimeString)
         {
             DateTime date;
             // If parsing fails, date keeps its default value, DateTime.MinValue. The caller cannot

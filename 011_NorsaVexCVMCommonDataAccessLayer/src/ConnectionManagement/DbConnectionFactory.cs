@@ -32,7 +32,9 @@ namespace NorsaVex.CVM.Common.DataAccessLayer.ConnectionManagement
                 return null;
             }
 
-            var db = new NpgsqlConnection(connectionString);
+            // Mono leaves an ambient transaction on a thread whose WCF client failed to open; the plant database
+            // takes no part in it.
+            var db = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ConnectionString);
             db.Open();
             return new Connection(databaseName, db);
         }
