@@ -59,11 +59,19 @@ namespace NorsaVex.CVM.Tests
             Container.RegisterInstance<IEventAggregator>(new EventAggregator());
             ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(Container));
             new ModuleInitializer(Container).LoadModules();
-            Container.Resolve<IAdminServer>().CreateEntry(Name);
+            AddPlant(Name);
             StartCompression();
         }
 
         public IUnityContainer Container { get; }
+
+        /// <summary>The admin client learns of the new plant through the stand-in's callback.</summary>
+        public void AddPlant(string plant)
+        {
+            var admin = Container.Resolve<IAdminServer>();
+            admin.CreateEntry(plant);
+            Assert.True(SpinWait.SpinUntil(() => admin.GetConnectionString(plant) != "", 10000));
+        }
 
         public void StartCompression()
         {
@@ -262,7 +270,7 @@ namespace NorsaVex.CVM.Tests
             Assert.Empty(validator.ValidateDatabase(CmmPlant.Name));
             Assert.Equal(new[] { ErrorCodeType.DbIllegalDb }, Codes(validator.ValidateDatabase("nosuchplant")));
             // a plant whose connection string Npgsql refuses
-            Resolve<IAdminServer>().CreateEntry("bad;Bogus=1");
+            plant.AddPlant("bad;Bogus=1");
             Assert.Equal(new[] { ErrorCodeType.Unknown }, Codes(validator.ValidateDatabase("bad;Bogus=1")));
         }
     }
