@@ -397,6 +397,15 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         }
 
         /// <summary>
+        /// The service's callback. Mono's duplex channel runs a callback on the thread that receives the replies, so
+        /// the list is reloaded on another thread: reloaded on this one, it would wait for a reply nobody receives.
+        /// </summary>
+        void IAdminServerCallback.DatabaseListChanged()
+        {
+            ExecuteInThread(DatabaseListChanged);
+        }
+
+        /// <summary>
         /// Implement the callback interface to AdminServer. This method
         /// gets called, if the list of plant databases is changed.
         /// </summary>

@@ -5,5 +5,7 @@ namespace NorsaVex.CVM.Services.Background.Shared
     [DataContract]
     public class MoDRequest
     {
+        [DataMember]
+        public string NodeKey { get; set; }
     }
 }

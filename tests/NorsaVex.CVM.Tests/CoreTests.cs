@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using CommonServiceLocator;
 using NorsaVex.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core;
 using NorsaVex.CVM.Common.Core.Enumerations;
@@ -38,6 +39,7 @@ namespace NorsaVex.CVM.Tests
             // xunit.runner.json turns shadow copying off, so this assembly sits beside Core
             var container = new UnityContainer();
             container.RegisterInstance<IEventAggregator>(new EventAggregator()); // as the programs do before loading modules
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
             new ModuleInitializer(container).LoadModules();
             Assert.Equal("initialized", container.Resolve<string>("TestModule"));
             Assert.True(container.IsRegistered<ITimeoutProvider>()); // CoreModule

@@ -5,5 +5,10 @@ namespace NorsaVex.CVM.Common.Domain.LogView
     [DataContract]
     public class DeltaStatus
     {
+        [DataMember]
+        public string Plant { get; set; }
+
+        [DataMember]
+        public int Version { get; set; }
     }
 }

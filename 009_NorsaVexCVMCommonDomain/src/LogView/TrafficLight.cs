@@ -5,5 +5,10 @@ namespace NorsaVex.CVM.Common.Domain.LogView
     [DataContract]
     public class TrafficLight
     {
+        [DataMember]
+        public NodeKey NodeKey { get; set; }
+
+        [DataMember]
+        public int AlarmCount { get; set; }
     }
 }
