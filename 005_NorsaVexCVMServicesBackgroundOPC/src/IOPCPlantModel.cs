@@ -6,7 +6,6 @@ using NorsaVex.CVM.Common.Core.Tools;
 using log4net;
 using Unity;
 using CommonServiceLocator;
-using NorsaVex.CVM.Common.Core.Tools.Crypto;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport
 {

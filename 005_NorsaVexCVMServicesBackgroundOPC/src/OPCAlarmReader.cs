@@ -14,6 +14,27 @@ using Unity;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport
 {
+    public interface IOPCAlarmReader
+    {
+        /// <summary>
+        /// Reads the alarms from the database that have an initial alarm type and have a day range according to
+        /// to the configuration settings.
+        /// This is used if the service starts up, to read initial alarm values, and when new alarms must be reinitialized.
+        /// </summary>
+        List<Alarm> ReadAlarmsFromDatabase(string plant);
+
+        /// <summary>
+        /// Updates the read alarms with the value, when they have on any dashboard appeared.
+        /// </summary>
+        List<Alarm> UpdateReadAlarmsFromDatabase(string plant, List<int> alarmIds);
+        
+        /// <summary>
+        /// Returns the alarms of every given node key, read from the plant's database, combined
+        /// into one list.
+        /// </summary>
+        List<Alarm> ReadNodeRelatedAlarmsFromDatabase(string plant, params uint[] nodekeyId);
+    }
+
     /// <summary>
     /// Reads alarms per plant; every public method turns failures and empty plant ids into an empty
     /// list and logs them instead of throwing.

@@ -439,7 +439,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
                             if (alarm.AlarmKind.HasValue)
                             {
-                                if (alarm.AlarmKind.Value == AlarmKind.System)
+                                if (alarm.AlarmKind.Value == AlarmKind.Blue)
                                 {
                                     SystemAlarmValues[id] = alarmNodeTuple.Item2;
                                     OPCExportNodes[id].SystemAlarmNode = alarmNodeTuple.Item2;
@@ -582,16 +582,16 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
                 foreach (var alarm in alarms)
                 {
-                    if (alarm.AlarmCode == AlarmCodeType.HighLimit1) { calculatedAlarmNode.AlertHigh.LastChange = alarm.TimeStamp; calculatedAlarmNode.AlertHigh.State = alarm.Active; }
-                    else if (alarm.AlarmCode == AlarmCodeType.LowLimit1) { calculatedAlarmNode.AlertLow.LastChange = alarm.TimeStamp; calculatedAlarmNode.AlertLow.State = alarm.Active; }
+                    if (alarm.AlarmCode == AlarmCodeType.AlertHigh) { calculatedAlarmNode.AlertHigh.LastChange = alarm.TimeStamp; calculatedAlarmNode.AlertHigh.State = alarm.Active; }
+                    else if (alarm.AlarmCode == AlarmCodeType.AlertLow) { calculatedAlarmNode.AlertLow.LastChange = alarm.TimeStamp; calculatedAlarmNode.AlertLow.State = alarm.Active; }
 
-                    else if (alarm.AlarmCode == AlarmCodeType.HighLimit2) { calculatedAlarmNode.DangerHigh.LastChange = alarm.TimeStamp; calculatedAlarmNode.DangerHigh.State = alarm.Active; }
+                    else if (alarm.AlarmCode == AlarmCodeType.DangerHigh) { calculatedAlarmNode.DangerHigh.LastChange = alarm.TimeStamp; calculatedAlarmNode.DangerHigh.State = alarm.Active; }
 
-                    else if (alarm.AlarmCode == AlarmCodeType.LowLimit2) { calculatedAlarmNode.DangerLow.LastChange = alarm.TimeStamp; calculatedAlarmNode.DangerLow.State = alarm.Active; }
+                    else if (alarm.AlarmCode == AlarmCodeType.DangerLow) { calculatedAlarmNode.DangerLow.LastChange = alarm.TimeStamp; calculatedAlarmNode.DangerLow.State = alarm.Active; }
 
                     else if (alarm.AlarmCode == AlarmCodeType.HlsvDeviceFailure || alarm.AlarmCode == AlarmCodeType.TrailyFaultyAssignment) { systemAlarmNode.CVMSystemAlarm.LastChange = alarm.TimeStamp; systemAlarmNode.CVMSystemAlarm.State |= alarm.Active; }
-                    else if (alarm.AlarmCode == AlarmCodeType.Disconnection || alarm.AlarmCode == AlarmCodeType.Sql || alarm.AlarmCode == AlarmCodeType.SqlSyncIssue || alarm.AlarmCode == AlarmCodeType.DeviceDisconnection || alarm.AlarmCode == AlarmCodeType.ServerDisconnection || alarm.AlarmCode == AlarmCodeType.StorageDisconnection) { if (systemAlarmNode.DataConnectionLost.State) continue; systemAlarmNode.DataConnectionLost.LastChange = alarm.TimeStamp; systemAlarmNode.DataConnectionLost.State = alarm.Active; }
-                    else if (alarm.AlarmCode == AlarmCodeType.InvalidSensorSignal || alarm.AlarmCode == AlarmCodeType.SensorOverload || alarm.AlarmCode == AlarmCodeType.SensorCableBreak || alarm.AlarmCode == AlarmCodeType.SensorShortCircuit) { systemAlarmNode.SensorFailureDetected.LastChange = alarm.TimeStamp; systemAlarmNode.SensorFailureDetected.State = alarm.Active; }
+                    else if (alarm.AlarmCode == AlarmCodeType.Disconnection || alarm.AlarmCode == AlarmCodeType.Sql || alarm.AlarmCode == AlarmCodeType.SqlSyncIssue || alarm.AlarmCode == AlarmCodeType.CmmConnectionLost || alarm.AlarmCode == AlarmCodeType.ServerUnavailable || alarm.AlarmCode == AlarmCodeType.StorageDisconnection) { if (systemAlarmNode.DataConnectionLost.State) continue; systemAlarmNode.DataConnectionLost.LastChange = alarm.TimeStamp; systemAlarmNode.DataConnectionLost.State = alarm.Active; }
+                    else if (alarm.AlarmCode == AlarmCodeType.InvalidSensorSignal || alarm.AlarmCode == AlarmCodeType.Overload || alarm.AlarmCode == AlarmCodeType.SensorCableBreak || alarm.AlarmCode == AlarmCodeType.SensorShortCircuit) { systemAlarmNode.SensorFailureDetected.LastChange = alarm.TimeStamp; systemAlarmNode.SensorFailureDetected.State = alarm.Active; }
                     else if (alarm.AlarmCode == AlarmCodeType.VelocityDataQuality) { systemAlarmNode.ChanellDataQualityIsBad.LastChange = alarm.TimeStamp; systemAlarmNode.ChanellDataQualityIsBad.State = alarm.Active; }
                 }
                 // Alarm quality is BAD whenever any system alarm flag is set, otherwise GOOD.
@@ -681,8 +681,12 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             using (ThreadContext.Stacks[LogConstants.Method].Push("ProcessSetupChanged"))
             {
                 OPCExportPlantNode newRoot = this.TreeReader.ReadFromDatabase(this.PlantName) as OPCExportPlantNode;
-                // The branch id is read before the null check further down, so a null result from
-                // the tree reader throws here and never reaches that check.
+                if (newRoot == null)
+                {
+                    log.Error("Failed to read plant from database. <" + plant + ">");
+                    return;
+                }
+
                 newRoot.StructureId = newRoot.GetBranchId();
                 OPCExportPlantNode oldRoot = this.PlantRoot;
                 // A plant seen for the first time compares against 0, so a new root whose branch
@@ -690,12 +694,6 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 var hasSameBranchId = newRoot.StructureId == (oldRoot?.StructureId ?? 0);
                 this.PlantRoot = newRoot;
                 this.StructureId = this.PlantRoot.GetBranchId();
-
-                if (this.PlantRoot == null)
-                {
-                    log.Error("Failed to read plant from database. <" + plant + ">");
-                    return;
-                }
 
                 if (!hasSameBranchId)
                 {
@@ -1041,11 +1039,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         private void UpdateOpcMeasurementValues(IEnumerable<int> nodeIds)
         {
             // Waits at most about five seconds, one second per try, for compression to report
-            // Running, then carries on and reads regardless.
+            // Started, then carries on and reads regardless.
             int tries = 5;
             try
             {
-                while (CompressionService.GetCompressionStatusOfPlant(PlantName) != CompressionStatus.Running && tries-- > 0)
+                while (CompressionService.GetCompressionStatusOfPlant(PlantName) != CompressionStatus.Started && tries-- > 0)
                 {
                     System.Threading.Thread.Sleep(1000);
                 }

@@ -6,6 +6,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
     using System.Threading;
     using System.Timers;
     using NorsaVex.CVM.Common.Core.Log;
+    using NorsaVex.CVM.Common.Core.Tools;
     using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer;
     using NorsaVex.CVM.Services.Background.OPCExport.Interfaces;
     using NorsaVex.OPCServer.OPCBackendCommunicationLib;
@@ -53,7 +54,6 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
             string logFileName = "Logger.log.config";
 
-            NorsaVex.OPCServer.OPCBackendCommunicationLib.Logger.SetConfigFile(logFileName);
             NorsaVex.OPCServer.TCPLib.Logger.SetConfigFile(logFileName);
 
         }
@@ -147,7 +147,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 {
                     if (this.sampleBufferTimer == null)
                     {
-                        NorsaVex.OPCServer.OPCBackendCommunicationLib.Logger.SetConfigFile($@"Logger.log.config");
+                        NorsaVex.OPCServer.TCPLib.Logger.SetConfigFile($@"Logger.log.config");
                         this.ConnectionEndpoint = NorsaVex.OPCServer.TCPLib.TCPHelper.getIPEndPoints(host, port).First();
 
                         var client = (OPCBackendClientProtocolHandler)this.unity.Resolve<TCPEndPointManager>().createProtocolHandler(this.ConnectionEndpoint);
@@ -190,11 +190,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 int retries = 0;
                 while (!this.adressSpaceSubmitSuccess)
                 {
-                    this.log.Error($@"({this.ConnectionEndpoint.Address}:{this.ConnectionEndpoint.Port}) Waiting for adress space response");
+                    this.log.Error($@"({this.ConnectionEndpoint?.Address}:{this.ConnectionEndpoint?.Port}) Waiting for adress space response");
                     System.Threading.Thread.Sleep(1000);
-                    if (retries++ < 100)
+                    if (retries++ >= 100)
                     {
-                        this.log.Error($@"({this.ConnectionEndpoint.Address}:{this.ConnectionEndpoint.Port}) After {retries} retries we continue. This might cause further errors.");
+                        this.log.Error($@"({this.ConnectionEndpoint?.Address}:{this.ConnectionEndpoint?.Port}) After {retries} retries we continue. This might cause further errors.");
                         break;
                     }
                 }
@@ -202,7 +202,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 this.adressSpaceSubmitSuccess = false;
                 
                 this.log.DebugFormat(
-                    $@"({this.ConnectionEndpoint.Address}:{this.ConnectionEndpoint.Port}) Send namespace size: {{0}}bytes to host",
+                    $@"({this.ConnectionEndpoint?.Address}:{this.ConnectionEndpoint?.Port}) Send namespace size: {{0}}bytes to host",
                     namespaceStructure.Length,
                     this.ConnectionEndpoint);
 
@@ -431,14 +431,14 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
         }
 
         /// <summary>
-        /// Reads ConnectionEndpoint after Close, so it expects Connect to have set it.
+        /// Reads ConnectionEndpoint after Close; it stays null when Connect failed.
         /// </summary>
         void IDisposable.Dispose()
         {
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("Dispose"))
             {
                 this.Close();
-                this.log.DebugFormat($@"({this.ConnectionEndpoint.Address}:{this.ConnectionEndpoint.Port}) Closed Client");
+                this.log.DebugFormat($@"({this.ConnectionEndpoint?.Address}:{this.ConnectionEndpoint?.Port}) Closed Client");
             }
         }
 

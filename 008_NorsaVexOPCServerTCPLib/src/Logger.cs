@@ -72,9 +72,9 @@ namespace NorsaVex.OPCServer.TCPLib {
         private Logger(string loggerName, string configFile) {
             log = LogManager.GetLogger(loggerName);
             try {
-                // BaseDirectory ends with a path separator, so plain concatenation gives a full
-                // path.
-                configFile = CurrentDirectory + configFile;
+                // BaseDirectory ends with a path separator on .NET but not on Mono, so the two are
+                // combined as paths.
+                configFile = Path.Combine(CurrentDirectory, configFile);
                 // ConfigureAndWatch re-reads the file whenever it changes; any failure here is
                 // swallowed and logging stays unconfigured.
                 log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(configFile));
@@ -93,7 +93,7 @@ namespace NorsaVex.OPCServer.TCPLib {
         /// </summary>
         public static void SetConfigFile(string configFile) {
             try {
-                configFile = AppDomain.CurrentDomain.BaseDirectory + configFile;
+                configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configFile);
                 log4net.Config.XmlConfigurator.ConfigureAndWatch(new FileInfo(configFile));
             }
             catch (Exception) {

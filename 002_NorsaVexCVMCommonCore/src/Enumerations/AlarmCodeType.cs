@@ -130,5 +130,18 @@ namespace NorsaVex.CVM.Common.Core.Enumerations
 		DemoLicense3Days = 177,
 		DemoLicense1Day = 178,
 		InsufficientLicense = 179,
+		/// <summary>
+		/// 180 to 189 are system alarms the OPC export maps to its system alarm flags.
+		/// </summary>
+		HlsvDeviceFailure = 180,
+		TrailyFaultyAssignment = 181,
+		Disconnection = 182,
+		Sql = 183,
+		SqlSyncIssue = 184,
+		StorageDisconnection = 185,
+		InvalidSensorSignal = 186,
+		SensorCableBreak = 187,
+		SensorShortCircuit = 188,
+		VelocityDataQuality = 189,
 	}
 }

@@ -13,5 +13,7 @@ namespace NorsaVex.CVM.Common.Core.OpcExport
         MachineState = 5,
         Measurement = 6,
         Plant = 7,
+        MessageBundle = 8,
+        Invalid = 9,
     }
 }

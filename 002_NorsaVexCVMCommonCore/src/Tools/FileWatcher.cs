@@ -144,13 +144,13 @@ namespace NorsaVex.CVM.Common.Core.Tools
 					}
 				}
 
-				// Watches every .xml file in the folder, not only FullPath, so sibling files also
-				// fire the event.
+				// Watches every file in the folder with FullPath's extension, not only FullPath, so
+				// sibling files also fire the event.
 				this.fileSystemWatcher = new FileSystemWatcher(this.FolderToWatch)
 					                         {
 						                         EnableRaisingEvents = true,
 						                         IncludeSubdirectories = false,
-						                         Filter = "*.xml",
+						                         Filter = "*" + Path.GetExtension(this.FullPath),
 						                         NotifyFilter = NotifyFilters.Size | NotifyFilters.LastWrite
 					                         };
 
