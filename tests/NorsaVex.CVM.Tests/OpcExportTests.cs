@@ -170,9 +170,9 @@ namespace NorsaVex.CVM.Tests
             return ids;
         }
 
-        public static Alarm Alarm(int id, AlarmCodeType code, AlarmKind kind, bool active = true)
+        public static Alarm Alarm(int id, AlarmCodeType code, AlarmKind kind)
         {
-            return new Alarm { NodeKeyId = id, AlarmCode = code, AlarmKind = kind, Active = active, TimeStamp = DateTime.UtcNow };
+            return new Alarm { NodeKeyId = id, AlarmCode = code, AlarmKind = kind, Active = true, TimeStamp = DateTime.UtcNow };
         }
 
         public static List<T> Received<T>(OpcServer server, string kind)
@@ -201,11 +201,13 @@ namespace NorsaVex.CVM.Tests
             Server.Stop();
             standIn.Kill();
             standIn.Dispose();
-            // The clients that the export's modules registered must not act in later tests; the subscription table is
-            // static. (The container stays: the export's finalizers resolve from it.)
+            // The clients that the export's modules registered must not act in later tests (closing one whose service
+            // is gone may throw); the subscription table is static. The container stays: the export's finalizers
+            // resolve from it.
             foreach (var registration in Container.Registrations.Where(item => item.RegisteredType.Namespace == typeof(IAdminServer).Namespace).ToList())
             {
-                (Container.Resolve(registration.RegisteredType, registration.Name) as IDisposable)?.Dispose();
+                try { (Container.Resolve(registration.RegisteredType, registration.Name) as IDisposable)?.Dispose(); }
+                catch (Exception) { }
             }
             new EventAggregator().Clear();
             Directory.Delete(folder, true);
