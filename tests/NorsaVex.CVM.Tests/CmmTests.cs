@@ -39,6 +39,8 @@ namespace NorsaVex.CVM.Tests
 
         public CmmPlant()
         {
+            // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
+            ThreadPool.SetMinThreads(100, 100);
             var folder = AppDomain.CurrentDomain.BaseDirectory;
             var plantDb = Path.Combine(folder, "../../../../../011_NorsaVexCVMCommonDataAccessLayer/plantdb.sh");
             using (var process = Process.Start("bash", "\"" + plantDb + "\" " + Name)) process.WaitForExit();

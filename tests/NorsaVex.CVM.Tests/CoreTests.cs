@@ -43,6 +43,7 @@ namespace NorsaVex.CVM.Tests
             new ModuleInitializer(container).LoadModules();
             Assert.Equal("initialized", container.Resolve<string>("TestModule"));
             Assert.True(container.IsRegistered<ITimeoutProvider>()); // CoreModule
+            new EventAggregator().Clear(); // the clients loaded here must not take later tests' events
         }
 
         [Fact]

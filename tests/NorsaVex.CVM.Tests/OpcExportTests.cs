@@ -84,6 +84,8 @@ namespace NorsaVex.CVM.Tests
 
         public OpcExport()
         {
+            // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
+            ThreadPool.SetMinThreads(100, 100);
             GlobalConstants.PathToOpcExportServiceDirectory = Path.Combine(folder, "OpcExport");
             GlobalConstants.PathToOpcExportServiceConfigFile = Path.Combine(folder, "OpcExport", "ServerConfig.xml");
             GlobalConstants.PathToMachineStateNamesConfiguration = Path.Combine(folder, "MachineStateNames.txt");
@@ -109,6 +111,9 @@ namespace NorsaVex.CVM.Tests
             {
                 Container.Resolve<IAdminServer>().CreateEntry(plant);
                 compression.Start(plant);
+                // the admin client learns of the new plant through the stand-in's callback
+                Assert.True(Until(() => Container.Resolve<IAdminServer>().GetConnectionString(plant) != ""));
+                Assert.True(Until(() => compression.GetCompressionStatusOfPlant(plant) == CompressionStatus.Started));
             }
             compression.AddMeasurements(Plant, new[] { Scalar(5, 3.3, DateTime.UtcNow.AddMinutes(-1)), Scalar(6, 1.2, DateTime.UtcNow.AddMinutes(-1)) });
             SaveServerConfig(Plant);

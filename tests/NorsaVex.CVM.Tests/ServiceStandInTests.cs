@@ -38,6 +38,8 @@ namespace NorsaVex.CVM.Tests
 
         public CvmServicesStandIn()
         {
+            // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
+            ThreadPool.SetMinThreads(100, 100);
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorsaVex.CVM.Stubs.CvmServices.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (sender, line) => { lock (output) output.Add(line.Data); };
@@ -178,7 +180,7 @@ namespace NorsaVex.CVM.Tests
             var mod = Resolve<IMoDServer>();
             mod.Push("CMM6", new List<string> { "a", "b" });
             var pulled = new List<string>();
-            Assert.True(SpinWait.SpinUntil(() => { pulled.AddRange(mod.Pull("CMM6").Select(request => request.NodeKey)); return pulled.Count == 2; }, 10000));
+            Assert.True(SpinWait.SpinUntil(() => { pulled.AddRange(mod.Pull("CMM6")?.Select(request => request.NodeKey) ?? Enumerable.Empty<string>()); return pulled.Count == 2; }, 10000));
             Assert.Equal(new[] { "a", "b" }, pulled);
         }
 
@@ -221,6 +223,7 @@ namespace NorsaVex.CVM.Tests
         public void W13AlarmNotificationForwardsOnlyWhileActive()
         {
             Assert.NotNull(Resolve<IAlarmNotificationService>());
+            Thread.Sleep(2000); // the client reads Notifications.xml in the background, half a second after it is made
             Publish(new AlarmChangedArg("W13", new List<int> { 1 }));
             standIn.SaveNotifications(true);
             Assert.True(SpinWait.SpinUntil(() =>
