@@ -3,8 +3,9 @@
 // WinServiceManager's own namespace, so it is found before System.ServiceProcess.ServiceController.
 // An installed service is an appSettings entry whose key is the service name and whose value is the
 // path of its exe (relative to the folder of the program's config file). It is started with
-// `mono-service -l:<temp folder>/<name>.lock -d:<exe folder> <exe>` and is Running while the process
-// whose id the lock file holds lives; Stop sends it TERM.
+// `mono-service -l:<temp folder>/<name>.lock -d:<exe folder> <exe>` and is Running while a process
+// started with that -l: argument lives, as the SCM reports a stopping service until its process has
+// ended (mono-service deletes the lock file as soon as it gets TERM); Stop sends it TERM.
 using System;
 using System.Configuration;
 using System.Diagnostics;
@@ -61,20 +62,26 @@ namespace NorsaVex.CVM.Common.Core.Tools
         }
 
         /// <summary>
-        /// The id in the lock file while that process lives (a zombie counts as ended), else null.
+        /// The id of a living process (a zombie counts as ended) started with this lock file, else null.
         /// </summary>
         private string ProcessId()
         {
-            try
+            foreach (var folder in Directory.GetDirectories("/proc"))
             {
-                var id = int.Parse(File.ReadAllText(lockFile));
-                var stat = File.ReadAllText("/proc/" + id + "/stat");
-                return stat.Substring(stat.LastIndexOf(')') + 2, 1) == "Z" ? null : id.ToString();
+                try
+                {
+                    if (Array.IndexOf(File.ReadAllText(folder + "/cmdline").Split('\0'), "-l:" + lockFile) < 0)
+                        continue;
+                    var stat = File.ReadAllText(folder + "/stat");
+                    if (stat.Substring(stat.LastIndexOf(')') + 2, 1) != "Z")
+                        return Path.GetFileName(folder);
+                }
+                catch (Exception)
+                {
+                    // not a process, or it has ended meanwhile
+                }
             }
-            catch (Exception)
-            {
-                return null;
-            }
+            return null;
         }
     }
 }

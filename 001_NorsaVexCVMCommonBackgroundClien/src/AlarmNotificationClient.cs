@@ -96,11 +96,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             EventAggregator.Subscribe<AlarmChangedArg>(this, OnAlarmChanged);
             EventAggregator.Subscribe<SetupChangedArg>(this, OnSetupChanged);
 
-            // Puts the last check one day and two minutes ahead, so no licence check happens for
-            // roughly the first two days.
-            lastLicenseCheck = DateTime.UtcNow.Add(checkInterval).AddMinutes(2);
-            hasLicence = true;
-
             connectionCheckTimer = new System.Timers.Timer();
             connectionCheckTimer.Elapsed += PingPong;
             // The first ping runs straight away; after that the timer pings every 10 seconds.

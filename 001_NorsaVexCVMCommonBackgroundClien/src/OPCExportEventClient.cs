@@ -85,10 +85,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             EventAggregator.Subscribe<SetupChangedArg>(this, OnSetupChanged);
             EventAggregator.Subscribe<AddedScalarEntitiesArg>(this, OnScalarsAdded);
 
-            // Postpones the first licence recheck to about two days after start.
-            lastLicenseCheck = DateTime.UtcNow.Add(checkInterval).AddMinutes(2);
-            hasOpcExportLicence = true;
-
             connectionCheckTimer = new System.Timers.Timer();
             connectionCheckTimer.Elapsed += ConnectionCheckElapsed;
             connectionCheckTimer.Interval = 10000; // 10 seconds

@@ -14,45 +14,10 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
     using log4net;
 
     /// <summary>
-    ///     The node key steps of <see cref="PrepareNodeKeyBaseItemsAndSaveToDatabase{T}" />.
+    ///     The stale-value step of <see cref="PrepareNodeKeyBaseItemsAndSaveToDatabase{T}" />.
     /// </summary>
     public partial class CmmBl
     {
-        /// <summary>
-        ///     Replaces the node key of each item of <paramref name="listOfItems" /> by the stored one and sets its id.
-        ///     Items whose node key does not exist in the database are removed from the list; one KeyProblem entry
-        ///     reports them all.
-        /// </summary>
-        private void ReadNodeKeysFromDatabaseForNodeKeyBase<T>(ICollection<T> listOfItems, IConnection connection, List<ReturnInfo> resultList)
-            where T : NodeKeyBase
-        {
-            using (ThreadContext.Stacks[LogConstants.Method].Push("ReadNodeKeysFromDatabaseForNodeKeyBase"))
-            {
-                int amountOfFailedNodeKeys = 0;
-                List<NodeKey> nodeKeyList = this.NodeKeyDbConnector.LoadNodeKeyBySQL(connection, listOfItems.Select(item => item.NodeKey)).ToList();
-                foreach (T item in listOfItems.ToList())
-                {
-                    NodeKey retrievedNodeKey = nodeKeyList.FirstOrDefault(entry => item.NodeKey.Equals(entry));
-                    if (retrievedNodeKey != null)
-                    {
-                        item.NodeKeyId = retrievedNodeKey.Id;
-                        item.NodeKey = retrievedNodeKey;
-                    }
-                    else
-                    {
-                        amountOfFailedNodeKeys++;
-                        listOfItems.Remove(item);
-                        log.ErrorFormat("Removed the value with the node key {0} since the node key does not exist in the database.", item.NodeKey);
-                    }
-                }
-
-                if (amountOfFailedNodeKeys > 0)
-                {
-                    resultList.Add(ErrorCodeType.KeyProblem.AsReturnInfo($"'{amountOfFailedNodeKeys}' NodeKeys not existing."));
-                }
-            }
-        }
-
         /// <summary>
         ///     Removes each item of <paramref name="listOfItems" /> that is not newer than the latest value the
         ///     compression service holds for its node key; one WrongTimeStamp entry reports each removed item.

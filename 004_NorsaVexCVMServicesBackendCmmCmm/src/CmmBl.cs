@@ -476,7 +476,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
                 using (IConnection connection = this.ConnectionFactory.Create(database))
                 {
-                    this.ReadNodeKeysFromDatabaseForNodeKeyBase(sortedEntityList, connection, returnInfos);
+                    this.ReadNodeKeysFromDatabaseForAlarms(sortedEntityList, connection, returnInfos);
                     // Order matters: node keys are resolved first so stale values can be compared
                     // per node key; duplicates are removed afterwards so only the first of several
                     // equal items in the request is saved.
@@ -669,7 +669,8 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// <param name="listOfAlarms">The list of alarms which should be updated with correct node keys.</param>
         /// <param name="connection">The database connection.</param>
         /// <param name="resultList">The list where the <cref="ReturnInfo"/> objects are placed, if node keys are missing.</param>
-        private void ReadNodeKeysFromDatabaseForAlarms(ICollection<Alarm> listOfAlarms, IConnection connection, List<ReturnInfo> resultList)
+        private void ReadNodeKeysFromDatabaseForAlarms<T>(ICollection<T> listOfAlarms, IConnection connection, List<ReturnInfo> resultList)
+            where T : NodeKeyBase
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("ReadNodeKeysFromDatabaseForAlarms"))
             {
@@ -681,7 +682,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 // listOfAlarms inside the loop; removing from the list being enumerated would
                 // throw. The caller's list is shrunk, so later steps only see alarms with a
                 // resolved node key.
-                foreach (Alarm alarm in listOfAlarms.ToList())
+                foreach (T alarm in listOfAlarms.ToList())
                 {
                     NodeKey retrievedNodeKey = nodeKeyList.FirstOrDefault(item => alarm.NodeKey.Equals(item));
                     if (retrievedNodeKey != null)

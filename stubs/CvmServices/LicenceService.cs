@@ -1,4 +1,5 @@
-// A stand-in for the CVM licence service (ILicenceService): it holds no licence, so it refuses every check.
+// A stand-in for the CVM licence service (ILicenceService): it holds no licence, so it refuses every check; it writes
+// each check it answers.
 namespace NorsaVex.CVM.Stubs.CvmServices
 {
     using System.ServiceModel;
@@ -11,6 +12,7 @@ namespace NorsaVex.CVM.Stubs.CvmServices
         [OperationContract]
         public LicenceStatus CheckLicence(object checkInfo, LicenceCheckType licenceType)
         {
+            Program.Write("Licence: check {0} {1} refused", checkInfo, licenceType);
             return LicenceStatus.NoValidLicenceFound;
         }
 

@@ -1,7 +1,7 @@
 // A stand-in program for the CVM services that are not in this code: admin (and its configuration contract),
 // compression, alarm, licence, MoD, traffic lights, status, log and alarm notification. It hosts each of them on
-// net.tcp at localhost with the addresses in its app.config, writes to its standard output the log events, commands
-// and alarm notifications it is sent, and runs until it is killed.
+// net.tcp at localhost with the addresses in its app.config, writes to its standard output the log events, commands,
+// alarm notifications and licence checks it is sent, and runs until it is killed.
 namespace NorsaVex.CVM.Stubs.CvmServices
 {
     using System;

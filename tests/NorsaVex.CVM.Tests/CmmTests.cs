@@ -220,6 +220,7 @@ namespace NorsaVex.CVM.Tests
             IEnumerable<int> deactivated;
             Assert.Equal(new[] { ErrorCodeType.AllOk }, Codes(bl.DeactivateOprhanedAlarms(CmmPlant.Name, out deactivated)));
             Assert.Equal(new[] { changed[1] }, deactivated);
+            Assert.Equal(1, plant.Count("alarm WHERE active"));
             Assert.Equal(3, plant.Execute("SELECT node_key_id FROM alarm WHERE active"));
         }
 

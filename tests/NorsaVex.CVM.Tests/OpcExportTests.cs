@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -18,8 +17,11 @@ using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces.Connector;
 using NorsaVex.CVM.Common.Domain;
+using NorsaVex.CVM.Common.Domain.Arguments;
 using NorsaVex.CVM.Common.Domain.Common;
+using NorsaVex.CVM.Common.Domain.Compression;
 using NorsaVex.CVM.Common.Domain.LogView;
+using NorsaVex.CVM.Program.Application;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.Enums;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.OPCExportNodes;
@@ -43,35 +45,8 @@ namespace NorsaVex.CVM.Tests
     }
 
     /// <summary>
-    /// The supervisor's start/stop controller as the OPC export's WcfServiceController sees it: commands sent on
-    /// demand, states as reported.
-    /// </summary>
-    public class ControllerDouble : IWCFStartStopService
-    {
-        public readonly ConcurrentDictionary<string, WCFServiceState> States = new ConcurrentDictionary<string, WCFServiceState>();
-
-        public event StateChangeCommand OnCommand;
-
-        public bool Command(WCFStateCommand command, WCFServiceState state)
-        {
-            OnCommand?.Invoke(this, command);
-            return OpcExport.Until(() => GetServiceState(GlobalConstants.OPCExportServiceName) == state);
-        }
-
-        public void SetState(string id, WCFServiceState serviceState) => States[id] = serviceState;
-
-        public void RegisterClient(string id) => States[id] = WCFServiceState.Stopped;
-
-        public void UnRegisterClient(string id) => States.TryRemove(id, out _);
-
-        public void Ping(string id, WCFServiceState serviceState) { }
-
-        public WCFServiceState GetServiceState(string id) => States.TryGetValue(id, out var state) ? state : WCFServiceState.Stopped;
-    }
-
-    /// <summary>
     /// The OPC export service in this process through its Program (modules, WcfServiceController, plant manager),
-    /// driven by a controller double, with the CVM services stand-in as its own process, the plant databases
+    /// registered with and driven by 003's controller host, with the CVM services stand-in as its own process, the plant databases
     /// OpcPlant and OpcPlant2 made by 011's plantdb.sh and filled from 005's samples/plant-tree.sql, and the OPC
     /// server stand-in on 8620. Its data files live in a temporary folder.
     /// </summary>
@@ -80,7 +55,7 @@ namespace NorsaVex.CVM.Tests
         public const string Plant = "OpcPlant", Plant2 = "OpcPlant2";
         private static readonly string Repo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../");
         private readonly string folder = Path.Combine(Path.GetTempPath(), "opcexport-" + Guid.NewGuid());
-        private readonly Process standIn;
+        private readonly ServiceHost controllerHost;
 
         public OpcExport()
         {
@@ -97,12 +72,9 @@ namespace NorsaVex.CVM.Tests
                 Execute(plant, File.ReadAllText(Repo + "005_NorsaVexCVMServicesBackgroundOPC/samples/plant-tree.sql"));
             }
 
-            var ready = new ManualResetEventSlim();
-            standIn = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorsaVex.CVM.Stubs.CvmServices.exe")}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            standIn.OutputDataReceived += (sender, line) => { if (line.Data == "CVM services stand-in ready") ready.Set(); };
-            standIn.BeginOutputReadLine();
-            Assert.True(ready.Wait(20000));
+            StandIn = new CvmServicesProcess();
             Server = StartServer("received");
+            controllerHost = SupervisorTests.HostController(Controller, SupervisorTests.Service(GlobalConstants.OPCExportServiceName, 1));
 
             Program = new OpcExportProgram();
             Container = ServiceLocator.Current.GetInstance<IUnityContainer>();
@@ -118,17 +90,19 @@ namespace NorsaVex.CVM.Tests
             compression.AddMeasurements(Plant, new[] { Scalar(5, 3.3, DateTime.UtcNow.AddMinutes(-1)), Scalar(6, 1.2, DateTime.UtcNow.AddMinutes(-1)) });
             SaveServerConfig(Plant);
 
-            Container.RegisterInstance<IWCFStartStopService>(Controller);
+            // The export registers with the controller through its own controller client (BackgroundClientModule).
             Program.Run();
-            Assert.True(Controller.Command(WCFStateCommand.Initiate, WCFServiceState.ReadyToStart));
-            Assert.True(Controller.Command(WCFStateCommand.Start, WCFServiceState.Started));
+            Controller.Start();
+            Assert.True(Until(() => Controller.GetServiceState(GlobalConstants.OPCExportServiceName) == WCFServiceState.Started, 60000));
         }
 
         public OpcExportProgram Program { get; }
 
         public IUnityContainer Container { get; }
 
-        public ControllerDouble Controller { get; } = new ControllerDouble();
+        public WcfServiceControllerHost Controller { get; } = new WcfServiceControllerHost();
+
+        public CvmServicesProcess StandIn { get; }
 
         public OpcServer Server { get; set; }
 
@@ -180,6 +154,20 @@ namespace NorsaVex.CVM.Tests
             return new Alarm { NodeKeyId = id, AlarmCode = code, AlarmKind = kind, Active = true, TimeStamp = DateTime.UtcNow };
         }
 
+        /// <summary>Calls the export's event service through its contract, as samples/ImportScalarValue.csx does.</summary>
+        public static void Send(Action<IOPCExportEventService> call)
+        {
+            var factory = new ChannelFactory<IOPCExportEventService>(new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8603/OPCExportEventService");
+            try
+            {
+                call(factory.CreateChannel());
+            }
+            finally
+            {
+                factory.Abort();
+            }
+        }
+
         public static List<T> Received<T>(OpcServer server, string kind)
         {
             var received = new List<T>();
@@ -204,8 +192,7 @@ namespace NorsaVex.CVM.Tests
             SaveServerConfig();
             Until(() => Namespaces().Count(root => !root.Children.Any()) > removed, 20000);
             Server.Stop();
-            standIn.Kill();
-            standIn.Dispose();
+            StandIn.Dispose();
             // The clients that the export's modules registered must not act in later tests (closing one whose service
             // is gone may throw); the subscription table is static. The container stays: the export's finalizers
             // resolve from it.
@@ -214,6 +201,10 @@ namespace NorsaVex.CVM.Tests
                 try { (Container.Resolve(registration.RegisteredType, registration.Name) as IDisposable)?.Dispose(); }
                 catch (Exception) { }
             }
+            // Its controller client unregisters and stops pinging before the controller goes.
+            (Container.Resolve<IWCFStartStopService>() as IDisposable)?.Dispose();
+            Controller.Stop();
+            controllerHost.Abort();
             new EventAggregator().Clear();
             Directory.Delete(folder, true);
         }
@@ -250,16 +241,26 @@ namespace NorsaVex.CVM.Tests
         }
 
         [Fact]
-        public void O2_EventsThroughTheClientReachTheOpcServerAsDynamicData()
+        public void O2_EventsThroughTheServiceReachTheOpcServerAsDynamicData()
         {
-            using (var client = new OpcExportEventClient(export.Container))
-            {
-                client.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(5, 4.2, DateTime.UtcNow) });
-                Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.SampleValues).Any(value => value.Id == 5 && value.Value == 4.2)));
+            OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(5, 4.2, DateTime.UtcNow) }));
+            Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.SampleValues).Any(value => value.Id == 5 && value.Value == 4.2)));
 
-                client.ChangedAlarms(OpcExport.Plant, export.SaveAlarms(OpcExport.Alarm(5, AlarmCodeType.DangerHigh, AlarmKind.Red)));
-                Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.AlarmNodes).Any(alarm => alarm.Id == 5 && alarm.AlertHigh.State && alarm.DangerHigh.State)));
-            }
+            var ids = export.SaveAlarms(OpcExport.Alarm(5, AlarmCodeType.DangerHigh, AlarmKind.Red));
+            OpcExport.Send(service => service.ChangedAlarms(OpcExport.Plant, ids));
+            Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.AlarmNodes).Any(alarm => alarm.Id == 5 && alarm.AlertHigh.State && alarm.DangerHigh.State)));
+        }
+
+        [Fact]
+        public void O2_W12_TheEventClientAsksTheLicenceServiceAndForwardsNothingWithoutALicence()
+        {
+            Assert.IsType<OpcExportEventClient>(export.Container.Resolve<IOPCExportEventService>());
+            var check = $"Licence: check {GlobalConstants.OPCExportServiceName} Yes refused";
+            var checks = export.StandIn.Count(check);
+            export.Container.Resolve<IEventAggregator>().Publish(new AddedScalarEntitiesArg(OpcExport.Plant, new MeasurementId[] { OpcExport.Scalar(5, 9.9, DateTime.UtcNow) }));
+            Assert.True(OpcExport.Until(() => export.StandIn.Count(check) > checks));
+            Thread.Sleep(2000);
+            Assert.DoesNotContain(export.Data().SelectMany(data => data.SampleValues), value => value.Value == 9.9);
         }
 
         [Fact]
@@ -267,10 +268,7 @@ namespace NorsaVex.CVM.Tests
         {
             var ids = export.SaveAlarms(OpcExport.Alarm(6, AlarmCodeType.AlertLow, AlarmKind.Yellow), OpcExport.Alarm(6, AlarmCodeType.DangerLow, AlarmKind.Red),
                 OpcExport.Alarm(6, AlarmCodeType.Overload, AlarmKind.Blue));
-            using (var client = new OpcExportEventClient(export.Container))
-            {
-                client.ChangedAlarms(OpcExport.Plant, ids);
-            }
+            OpcExport.Send(service => service.ChangedAlarms(OpcExport.Plant, ids));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.SampleValues).Any(value => value.Id == 6 && value.Quality == OPCQuality.BAD)));
             var data = export.Data();
             var alarm = data.SelectMany(item => item.AlarmNodes).Last(node => node.Id == 6);
@@ -289,10 +287,7 @@ namespace NorsaVex.CVM.Tests
 
             File.WriteAllText(GlobalConstants.PathToMachineStateNamesConfiguration, "3: \"Pump running\", \"Run\"\n");
             Thread.Sleep(2000);
-            using (var client = new OpcExportEventClient(export.Container))
-            {
-                client.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(3, 3, DateTime.UtcNow) });
-            }
+            OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(3, 3, DateTime.UtcNow) }));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.MachineStateValues).Any(value => value.Id == 3 && value.MachineState == "Pump running")));
         }
 
@@ -310,7 +305,8 @@ namespace NorsaVex.CVM.Tests
         {
             var admin = (AdminServer)export.Container.Resolve<IAdminServer>();
             Assert.True(admin.CommunicationOpen);
-            Assert.True(export.Controller.Command(WCFStateCommand.Stop, WCFServiceState.Stopped));
+            export.Controller.Stop();
+            Assert.True(OpcExport.Until(() => export.Controller.AllServiecesStopped));
             export.Program.Stop();
             Assert.False(admin.CommunicationOpen);
             Assert.False(((CompressionServiceClient)export.Container.Resolve<ICompressionService>()).CommunicationOpen);

@@ -27,25 +27,48 @@ using Xunit;
 
 namespace NorsaVex.CVM.Tests
 {
-    /// <summary>
-    /// Starts the CVM services stand-in as its own process, as the README does, and registers 001's clients the way
-    /// a CVM program does (bootstrap registrations, CoreModule, BackgroundClientModule).
-    /// </summary>
-    public sealed class CvmServicesStandIn : IDisposable
+    /// <summary>The CVM services stand-in as its own process, as the README starts it, and the lines it writes.</summary>
+    public sealed class CvmServicesProcess : IDisposable
     {
         private readonly Process process;
         private readonly List<string> output = new List<string>();
 
-        public CvmServicesStandIn()
+        public CvmServicesProcess()
         {
-            // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
-            ThreadPool.SetMinThreads(100, 100);
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorsaVex.CVM.Stubs.CvmServices.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
             process.OutputDataReceived += (sender, line) => { lock (output) output.Add(line.Data); };
             process.BeginOutputReadLine();
             Assert.True(Wrote("CVM services stand-in ready"));
+        }
 
+        /// <summary>Whether the stand-in wrote the line within the given time.</summary>
+        public bool Wrote(string line, int milliseconds = 20000) => SpinWait.SpinUntil(() => Count(line) > 0, milliseconds);
+
+        public int Count(string line)
+        {
+            lock (output) return output.Count(item => item == line);
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit(); // its listeners must be gone before the next stand-in starts
+            process.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Starts the CVM services stand-in and registers 001's clients the way a CVM program does (bootstrap
+    /// registrations, CoreModule, BackgroundClientModule).
+    /// </summary>
+    public sealed class CvmServicesStandIn : IDisposable
+    {
+        public CvmServicesStandIn()
+        {
+            // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
+            ThreadPool.SetMinThreads(100, 100);
+            Services = new CvmServicesProcess();
             Container = new UnityContainer();
             Container.RegisterInstance(Container);
             Container.RegisterInstance<IEventAggregator>(new EventAggregator());
@@ -58,16 +81,12 @@ namespace NorsaVex.CVM.Tests
 
         public IUnityContainer Container { get; }
 
+        public CvmServicesProcess Services { get; }
+
         public void SaveNotifications(bool serviceIsActive)
         {
             Container.Resolve<IConfigurationProvider<AlarmNotificationConfigurationContainer>>().SaveConfiguration(
                 new AlarmNotificationConfigurationContainer { EmailConfiguration = { ServiceIsActive = serviceIsActive } });
-        }
-
-        /// <summary>Whether the stand-in wrote the line within the given time.</summary>
-        public bool Wrote(string line, int milliseconds = 20000)
-        {
-            return SpinWait.SpinUntil(() => { lock (output) return output.Contains(line); }, milliseconds);
         }
 
         public void Dispose()
@@ -83,8 +102,7 @@ namespace NorsaVex.CVM.Tests
             // The subscription table is static: later publishers must not reach these clients.
             new EventAggregator().Clear();
             File.Delete(GlobalConstants.PathToAlarmNotificationConfigFile);
-            process.Kill();
-            process.Dispose();
+            Services.Dispose();
         }
     }
 
@@ -163,7 +181,7 @@ namespace NorsaVex.CVM.Tests
             Assert.Equal(new[] { 0, 1 }, saved.Select(info => info.Index));
             Assert.Equal(3, alarms.GetAlarms("W4", node).Single().NodeKey.NodeId);
             Assert.True(alarms.ExecuteCVMCommand(CVMCommandNames.ModifyDatabaseAccessRights, new ModifyDatabaseAccessRightsArgs()));
-            Assert.True(standIn.Wrote("Alarm: command ModifyDatabaseAccessRights (ModifyDatabaseAccessRightsArgs)"));
+            Assert.True(standIn.Services.Wrote("Alarm: command ModifyDatabaseAccessRights (ModifyDatabaseAccessRightsArgs)"));
         }
 
         [Fact]
@@ -211,7 +229,7 @@ namespace NorsaVex.CVM.Tests
             try
             {
                 LogManager.GetLogger("W10").Warn("sent to the log service");
-                Assert.True(standIn.Wrote("Log: WARN W10 sent to the log service"));
+                Assert.True(standIn.Services.Wrote("Log: WARN W10 sent to the log service"));
             }
             finally
             {
@@ -220,18 +238,16 @@ namespace NorsaVex.CVM.Tests
         }
 
         [Fact]
-        public void W13AlarmNotificationForwardsOnlyWhileActive()
+        public void W13AlarmNotificationAsksTheLicenceServiceAndForwardsNothingWithoutALicence()
         {
-            Assert.NotNull(Resolve<IAlarmNotificationService>());
-            Thread.Sleep(2000); // the client reads Notifications.xml in the background, half a second after it is made
-            Publish(new AlarmChangedArg("W13", new List<int> { 1 }));
+            Assert.IsType<AlarmNotificationClient>(Resolve<IAlarmNotificationService>());
             standIn.SaveNotifications(true);
-            Assert.True(SpinWait.SpinUntil(() =>
-            {
-                Publish(new AlarmChangedArg("W13", new List<int> { 2 }));
-                return standIn.Wrote("AlarmNotification: alarms W13 2", 500);
-            }, 20000));
-            Assert.False(standIn.Wrote("AlarmNotification: alarms W13 1", 0));
+            Thread.Sleep(2000); // the client reads Notifications.xml in the background, half a second after it is made
+            var check = $"Licence: check {GlobalConstants.AlarmNotificationServiceName} Yes refused";
+            var checks = standIn.Services.Count(check);
+            Publish(new AlarmChangedArg("W13", new List<int> { 1 }));
+            Assert.True(SpinWait.SpinUntil(() => standIn.Services.Count(check) > checks, 20000));
+            Assert.False(standIn.Services.Wrote("AlarmNotification: alarms W13 1", 2000));
         }
     }
 }

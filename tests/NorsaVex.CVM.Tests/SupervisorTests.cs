@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceProcess;
@@ -77,11 +79,7 @@ namespace NorsaVex.CVM.Tests
         public void ControllerHostStartsRegisteredServicesLevelByLevelAndStopsThemInReverse()
         {
             var controller = new WcfServiceControllerHost();
-            controller.AddControlledServices(new List<WinService> { Service("Level2", 2), Service("Level1", 1) });
-            var host = new ServiceHost(controller);
-            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
-            host.AddServiceEndpoint(typeof(IWCFStartStopService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8602/WcfServiceController");
-            host.Open();
+            var host = HostController(controller, Service("Level2", 2), Service("Level1", 1));
             var clients = new[] { new WCFServiceControllerClient("Level1"), new WCFServiceControllerClient("Level2") };
             var modules = new[] { new EchoModule("Level1", 8603), new EchoModule("Level2", 8601) };
             var services = new[] { Register(clients[0], modules[0]), Register(clients[1], modules[1]) };
@@ -122,7 +120,13 @@ namespace NorsaVex.CVM.Tests
             var settings = xml.Root.Element("appSettings");
             settings.Elements().Single(item => (string)item.Attribute("key") == "ServiceCheckInterval").SetAttributeValue("value", "6000");
             settings.Add(new XElement("add", new XAttribute("key", "NorsaVex.TestService"), new XAttribute("value", Path.Combine(bin.FullName, "TestService", "NorsaVex.CVM.TestService.exe"))));
+            settings.Elements().Single(item => (string)item.Attribute("key") == "log.configfile").SetAttributeValue("value", Path.Combine(folder, "Supervisor.log4net.config"));
             xml.Save(config);
+            // 003's log4net file, writing into this folder
+            var log = Path.Combine(folder, "Supervisor.log");
+            var logConfig = XDocument.Load(Path.Combine(bin.FullName, "../../../../../003_NorsaVexCVMProgramApplication/Supervisor.log4net.config"));
+            logConfig.Descendants("file").Single().SetAttributeValue("value", log);
+            logConfig.Save(Path.Combine(folder, "Supervisor.log4net.config"));
             File.WriteAllBytes(Path.Combine(folder, "WinServices.xml"), new List<WinService> { Service("NorsaVex.TestService", 1), Service("NorsaVex.NotInstalled", 2, ServiceStartMode.Manual) }.ToBytes());
             Directory.CreateDirectory(GlobalConstants.ProgramDataCVM);
             File.WriteAllBytes(CvmXml, new CvmConfig { CvmTargetStateIsStarted = false }.ToBytes());
@@ -154,10 +158,7 @@ namespace NorsaVex.CVM.Tests
                     Assert.False(supervisor.ServiceCheckActive());
                     var killed = File.ReadAllText(ServiceLock);
                     Run("kill", "-KILL " + killed);
-                    using (var controller = new WCFServiceControllerClient("SupervisorTests"))
-                    {
-                        Assert.True(Until(() => controller.GetServiceState("NorsaVex.TestService") == WCFServiceState.Stopped));
-                    }
+                    Assert.True(Until(() => File.ReadAllText(log).Contains("Client <NorsaVex.TestService> is no longer available.")));
                     supervisor.SetServiceCheck(true);
                     Assert.True(supervisor.ServiceCheckActive());
                     Assert.True(Until(() => Echoes(8603) && File.ReadAllText(ServiceLock) != killed));
@@ -231,7 +232,27 @@ namespace NorsaVex.CVM.Tests
             Assert.Equal(new[] { "NorsaVex.TestA running", "NorsaVex.TestB running", "NorsaVex.TestB stopped", "NorsaVex.TestA stopped" }, seen);
         }
 
-        private static WinService Service(string name, int order, ServiceStartMode mode = ServiceStartMode.Automatic)
+        /// <summary>
+        /// Hosts 003's controller on its address for the given services, as the supervisor does. The controller keeps
+        /// its services in static fields, one controller per process: those of an earlier one here are cleared first.
+        /// </summary>
+        public static ServiceHost HostController(WcfServiceControllerHost controller, params WinService[] services)
+        {
+            foreach (var name in new[] { "RegisteredServices", "servicesToControl", "orderedList" })
+            {
+                var value = typeof(WcfServiceControllerHost).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                (value as IList)?.Clear();
+                (value as IDictionary)?.Clear();
+            }
+            controller.AddControlledServices(services);
+            var host = new ServiceHost(controller);
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
+            host.AddServiceEndpoint(typeof(IWCFStartStopService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8602/WcfServiceController");
+            host.Open();
+            return host;
+        }
+
+        public static WinService Service(string name, int order, ServiceStartMode mode = ServiceStartMode.Automatic)
         {
             return new WinService { ServiceName = name, DisplayName = name, ServiceStartType = mode, StartOrder = order };
         }

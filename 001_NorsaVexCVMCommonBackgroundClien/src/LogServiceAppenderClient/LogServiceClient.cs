@@ -1,8 +1,6 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
-    // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
-    // Async methods run the synchronous operation on a task.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class LogServiceClient : System.ServiceModel.DuplexClientBase<ILogService>, ILogService
