@@ -8,7 +8,6 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
     using NorsaVex.CVM.Common.Core.Enumerations;
     using NorsaVex.CVM.Common.Core.Log;
     using NorsaVex.CVM.Common.Core.Tools;
-    using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
     using NorsaVex.CVM.Common.Domain;
 
     using log4net;

@@ -33,18 +33,6 @@ namespace NorsaVex.CVM.TestService
         }
     }
 
-    [ServiceContract]
-    public interface IEcho
-    {
-        [OperationContract]
-        string Echo(string text);
-    }
-
-    public class Echo : IEcho
-    {
-        string IEcho.Echo(string text) => text;
-    }
-
     public class EchoModule : BaseCommunicationService
     {
         public EchoModule() : base("Echo")

@@ -34,8 +34,7 @@ namespace NorsaVex.CVM.Tests
     public sealed class CmmPlant : IDisposable
     {
         public const string Name = "cmmtests";
-        private readonly Process standIn;
-        private readonly List<string> output = new List<string>();
+        private readonly CvmServicesProcess standIn;
 
         public CmmPlant()
         {
@@ -50,11 +49,7 @@ namespace NorsaVex.CVM.Tests
                     "INSERT INTO cmm (node_key_id, version) VALUES (2, 3);" +
                     "INSERT INTO tree_node (db_node_key, node_type, name) VALUES (3, 'Channel', 'c')");
 
-            var exe = Path.Combine(folder, "NorsaVex.CVM.Stubs.CvmServices.exe");
-            standIn = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            standIn.OutputDataReceived += (sender, line) => { lock (output) output.Add(line.Data); };
-            standIn.BeginOutputReadLine();
-            Assert.True(SpinWait.SpinUntil(() => { lock (output) return output.Contains("CVM services stand-in ready"); }, 20000));
+            standIn = new CvmServicesProcess();
 
             Container = new UnityContainer();
             Container.RegisterInstance(Container);
@@ -82,10 +77,13 @@ namespace NorsaVex.CVM.Tests
             Assert.True(SpinWait.SpinUntil(() => compression.GetCompressionStatusOfPlant(Name) == CompressionStatus.Started, 10000));
         }
 
-        public object Execute(string sql)
+        public object Execute(string sql) => Execute(Name, sql);
+
+        /// <summary>Runs the SQL on the plant's database and returns the first column of its first row.</summary>
+        public static object Execute(string plant, string sql)
         {
             // Enlist=false: a client that failed to open left an ambient transaction on this thread (Mono)
-            using (var db = new NpgsqlConnection("Host=127.0.0.1;Port=54329;Username=postgres;Enlist=false;Database=" + Name))
+            using (var db = new NpgsqlConnection("Host=127.0.0.1;Port=54329;Username=postgres;Enlist=false;Database=" + plant))
             {
                 db.Open();
                 return new NpgsqlCommand(sql, db).ExecuteScalar();
@@ -108,7 +106,6 @@ namespace NorsaVex.CVM.Tests
             finally
             {
                 new EventAggregator().Clear();
-                standIn.Kill();
                 standIn.Dispose();
             }
         }

@@ -7,7 +7,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Transactions;
 using CommonServiceLocator;
-using Npgsql;
 using NorsaVex.CVM.Common.BackgroundClients;
 using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Enumerations;
@@ -69,7 +68,7 @@ namespace NorsaVex.CVM.Tests
             using (var process = Process.Start("bash", $"\"{Repo}011_NorsaVexCVMCommonDataAccessLayer/plantdb.sh\" {Plant} {Plant2}")) process.WaitForExit();
             foreach (var plant in new[] { Plant, Plant2 })
             {
-                Execute(plant, File.ReadAllText(Repo + "005_NorsaVexCVMServicesBackgroundOPC/samples/plant-tree.sql"));
+                CmmPlant.Execute(plant, File.ReadAllText(Repo + "005_NorsaVexCVMServicesBackgroundOPC/samples/plant-tree.sql"));
             }
 
             StandIn = new CvmServicesProcess();
@@ -116,15 +115,6 @@ namespace NorsaVex.CVM.Tests
         public static ScalarEntity Scalar(int id, double value, DateTime timeStamp)
         {
             return new ScalarEntity { NodeKeyId = id, NodeKey = new NodeKey { Id = id, NodeId = id }, Value = value, TimeStamp = timeStamp };
-        }
-
-        public static void Execute(string plant, string sql)
-        {
-            using (var db = new NpgsqlConnection("Host=127.0.0.1;Port=54329;Username=postgres;Enlist=false;Database=" + plant))
-            {
-                db.Open();
-                new NpgsqlCommand(sql, db).ExecuteNonQuery();
-            }
         }
 
         public void SaveServerConfig(params string[] plants)

@@ -17,23 +17,12 @@ using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core.Tools;
 using NorsaVex.CVM.Program.Application;
+using NorsaVex.CVM.TestService;
 using Unity;
 using Xunit;
 
 namespace NorsaVex.CVM.Tests
 {
-    [ServiceContract]
-    public interface IEcho
-    {
-        [OperationContract]
-        string Echo(string text);
-    }
-
-    public class Echo : IEcho
-    {
-        string IEcho.Echo(string text) => text;
-    }
-
     /// <summary>A CVM service module hosting Echo on net.tcp://127.0.0.1:port/Echo; notes each command it gets.</summary>
     public class EchoModule : BaseCommunicationService
     {
