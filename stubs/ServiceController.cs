@@ -5,12 +5,16 @@
 // path of its exe (relative to the folder of the program's config file). It is started with
 // `mono-service -l:<temp folder>/<name>.lock -d:<exe folder> <exe>` and is Running while a process
 // started with that -l: argument lives, as the SCM reports a stopping service until its process has
-// ended (mono-service deletes the lock file as soon as it gets TERM); Stop sends it TERM.
+// ended. Stop sends it TERM; mono-service deletes the lock file when its Main ends, after the service's
+// OnStop. On Windows the process then ends; under Mono it can stay, waiting at exit for a thread pool
+// thread that is inside a call, so a process still there a few seconds after the lock file has gone is
+// ended with KILL.
 using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.ServiceProcess;
+using System.Threading;
 
 namespace NorsaVex.CVM.Common.Core.Tools
 {
@@ -51,7 +55,21 @@ namespace NorsaVex.CVM.Common.Core.Tools
 
         public void Stop()
         {
-            using (var kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + ProcessId()) { UseShellExecute = false }))
+            var id = ProcessId();
+            Signal("-TERM", id);
+            new Thread(() =>
+            {
+                while (File.Exists(lockFile) && ProcessId() == id)
+                    Thread.Sleep(100);
+                Thread.Sleep(3000);
+                if (ProcessId() == id)
+                    Signal("-KILL", id);
+            }) { IsBackground = true }.Start();
+        }
+
+        private static void Signal(string signal, string id)
+        {
+            using (var kill = Process.Start(new ProcessStartInfo("kill", signal + " " + id) { UseShellExecute = false }))
             {
                 kill.WaitForExit();
             }
