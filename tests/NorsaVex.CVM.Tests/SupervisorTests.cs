@@ -89,7 +89,8 @@ namespace NorsaVex.CVM.Tests
             {
                 foreach (var service in services) service.Dispose();
                 foreach (var client in clients) client.Dispose();
-                foreach (var module in modules) module.Stop();
+                // A stopped module would report its stop again, and that call could reach the next test's controller.
+                foreach (var module in modules.Where(module => module.CurrentState != WCFServiceState.Stopped)) module.Stop();
                 Until(() => modules.All(module => module.CurrentState == WCFServiceState.Stopped));
                 host.Abort();
             }
