@@ -56,6 +56,8 @@ namespace NorsaVex.CVM.Common.Core.Tools
         public void Stop()
         {
             var id = ProcessId();
+            if (id == null)
+                return;
             Signal("-TERM", id);
             new Thread(() =>
             {

@@ -31,6 +31,7 @@ namespace NorsaVex.CVM.Stubs.CvmServices
         private readonly Dictionary<string, CompressionStatus> status = new Dictionary<string, CompressionStatus>();
         private readonly Dictionary<Tuple<string, int>, MeasurementId> lastValues = new Dictionary<Tuple<string, int>, MeasurementId>();
         private readonly ConcurrentDictionary<string, ICompressionServiceCallback> listeners = new ConcurrentDictionary<string, ICompressionServiceCallback>();
+        private Task callbacks = Task.CompletedTask;
 
         [OperationContract]
         public void AddMeasurements(string dbName, MeasurementId[] scalars)
@@ -118,19 +119,20 @@ namespace NorsaVex.CVM.Stubs.CvmServices
         }
 
         /// <summary>
-        /// Calls back off the operation's thread; a client that cannot be reached is dropped from the list.
+        /// Calls back off the operation's thread, each change after the one before, so a client learns the changes in
+        /// the order they were made; a client that cannot be reached is dropped from the list.
         /// </summary>
         private void SetStatus(string plant, CompressionStatus plantStatus)
         {
             status[plant] = plantStatus;
-            foreach (var listener in listeners)
+            callbacks = callbacks.ContinueWith(previous =>
             {
-                Task.Run(() =>
+                foreach (var listener in listeners)
                 {
                     try { listener.Value.CompressionOfPlantChanged(plant, plantStatus); }
                     catch (Exception) { listeners.TryRemove(listener.Key, out _); }
-                });
-            }
+                }
+            });
         }
     }
 }
