@@ -29,6 +29,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         protected ILog log = LogManager.GetLogger(typeof(ClientBase<TClient>));
         /// <summary>
         /// Guards the single client proxy; every open, call and dispose of it runs under this lock.
+        /// A call also holds the proxy's own lock, which the tasks of its Async operations take too, so one request
+        /// at a time is on the channel.
         /// </summary>
         protected readonly object threadSynchronizer = new object();
         private TClient client;
@@ -198,7 +200,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     {
                         stopwatch.Stop();
                         stopwatch = Tools.StartStopWatch();
-                        retrun = function(client);
+                        lock (client) retrun = function(client);
                         log.Performance(string.Format("Execute of function to service needed {0}ms", stopwatch.ElapsedMilliseconds));
                         stopwatch.Stop();
                     }

@@ -9,7 +9,6 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Xml.Linq;
 using NorsaVex.CVM.Common.BackgroundClients;
 using NorsaVex.CVM.Common.Core.BaseClasses;
@@ -188,38 +187,25 @@ namespace NorsaVex.CVM.Tests
         {
             var services = new List<WinService> { Service("NorsaVex.TestB", 2), Service("NorsaVex.NotInstalled", 0), Service("NorsaVex.TestA", 1) };
             var manager = new WinServiceManager();
-            var seen = new List<string>();
-            var done = false;
-            var watcher = Task.Run(() =>
-            {
-                var running = new Dictionary<string, bool> { ["NorsaVex.TestA"] = false, ["NorsaVex.TestB"] = false };
-                while (!done)
-                {
-                    foreach (var service in services.Where(item => running.ContainsKey(item.ServiceName)))
-                    {
-                        var now = manager.VerifyServiceState(service, ServiceControllerStatus.Running);
-                        if (now != running[service.ServiceName])
-                            seen.Add(service.ServiceName + (now ? " running" : " stopped"));
-                        running[service.ServiceName] = now;
-                    }
-                    Thread.Sleep(20);
-                }
-            });
+            var console = Console.Out;
+            var written = new StringWriter();
+            Console.SetOut(written);
             try
             {
                 Assert.True(manager.StartServices(services));
+                Assert.True(manager.VerifyServiceState(services[0], ServiceControllerStatus.Running) && manager.VerifyServiceState(services[2], ServiceControllerStatus.Running));
                 Assert.True(manager.StopServices(services));
-                Assert.True(Until(() => seen.Count == 4));
             }
             finally
             {
-                done = true;
-                watcher.Wait();
+                Console.SetOut(console);
                 // A TERM within a service's first moments ends it without removing its lock file.
                 File.Delete(Path.Combine(Path.GetTempPath(), "NorsaVex.TestA.lock"));
                 File.Delete(Path.Combine(Path.GetTempPath(), "NorsaVex.TestB.lock"));
             }
-            Assert.Equal(new[] { "NorsaVex.TestA running", "NorsaVex.TestB running", "NorsaVex.TestB stopped", "NorsaVex.TestA stopped" }, seen);
+            // The manager writes a change once it has seen the service in the new state.
+            Assert.Equal(new[] { "NorsaVex.TestA to state Running", "NorsaVex.TestB to state Running", "NorsaVex.TestB to state Stopped", "NorsaVex.TestA to state Stopped" },
+                written.ToString().Split('\n').Where(line => line.StartsWith("Successfully changed Service ")).Select(line => line.Substring(29).Trim()));
         }
 
         /// <summary>

@@ -110,6 +110,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
 
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class AdminServerClient : System.ServiceModel.DuplexClientBase<IAdminServer>, IAdminServer
@@ -236,7 +238,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
         
         public System.Threading.Tasks.Task StartDataAcquisitionAsync(string databaseName)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.StartDataAcquisition(databaseName));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.StartDataAcquisition(databaseName); });
         }
         
         public void StopDataAcquisition(string databaseName)
@@ -246,7 +248,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AdminService {
         
         public System.Threading.Tasks.Task StopDataAcquisitionAsync(string databaseName)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.StopDataAcquisition(databaseName));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.StopDataAcquisition(databaseName); });
         }
         
         public bool VerifyIfDataAcquisitionIsRunning(string databaseName)

@@ -209,6 +209,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
 namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class AlarmServerClient : System.ServiceModel.ClientBase<NorsaVex.CVM.Common.BackgroundClients.AlarmService.IAlarmServer>, NorsaVex.CVM.Common.BackgroundClients.AlarmService.IAlarmServer {
@@ -237,7 +239,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.AlarmService {
         }
 
         public System.Threading.Tasks.Task<NorsaVex.CVM.Common.Core.ReturnInfo[]> SaveAlarmsAsync(string databaseName, NorsaVex.CVM.Common.Domain.Common.Alarm[] alarms) {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.SaveAlarms(databaseName, alarms));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.SaveAlarms(databaseName, alarms); });
         }
 
         public NorsaVex.CVM.Common.Domain.Common.Alarm[] GetAlarms(string databaseName, NorsaVex.CVM.Common.Domain.NodeKey nodeKey) {

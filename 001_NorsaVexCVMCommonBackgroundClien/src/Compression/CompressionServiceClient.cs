@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class CompressionServiceClient : System.ServiceModel.DuplexClientBase<ICompressionService>, ICompressionService
@@ -37,7 +39,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task AddMeasurementsAsync(string dbName, NorsaVex.CVM.Common.Domain.Compression.MeasurementId[] scalars)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.AddMeasurements(dbName, scalars));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.AddMeasurements(dbName, scalars); });
         }
         
         public void Initialize()
@@ -47,7 +49,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task InitializeAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Initialize());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Initialize(); });
         }
         
         public void Start(string dbName)
@@ -57,7 +59,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StartAsync(string dbName)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Start(dbName));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Start(dbName); });
         }
         
         public void Stop(string dbName)
@@ -67,7 +69,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StopAsync(string dbName)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Stop(dbName));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Stop(dbName); });
         }
         
         public void StopAll()
@@ -77,7 +79,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.Compression {
         
         public System.Threading.Tasks.Task StopAllAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.StopAll());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.StopAll(); });
         }
         
         public NorsaVex.CVM.Common.Domain.Compression.MeasurementId[] GetLastMeasurementValue(string dbName, int[] dbNodeIDs)

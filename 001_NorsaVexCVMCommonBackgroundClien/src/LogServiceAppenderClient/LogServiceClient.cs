@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class LogServiceClient : System.ServiceModel.DuplexClientBase<ILogService>, ILogService
@@ -17,7 +19,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task ImportLogEntriesAsync(log4net.Core.LoggingEventData[] logData)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ImportLogEntries(logData));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.ImportLogEntries(logData); });
         }
         
         public log4net.Core.LoggingEvent[] ExportLogEntries(System.DateTime Start, System.DateTime Stop)
@@ -27,7 +29,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task<log4net.Core.LoggingEvent[]> ExportLogEntriesAsync(System.DateTime Start, System.DateTime Stop)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ExportLogEntries(Start, Stop));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.ExportLogEntries(Start, Stop); });
         }
         
         public void RegisterSource()
@@ -37,7 +39,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task RegisterSourceAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.RegisterSource());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.RegisterSource(); });
         }
         
         public void DeRegisterSource()
@@ -47,7 +49,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task DeRegisterSourceAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.DeRegisterSource());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.DeRegisterSource(); });
         }
         
         public void RegisterSink()
@@ -57,7 +59,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task RegisterSinkAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.RegisterSink());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.RegisterSink(); });
         }
         
         public void DeRegisterSink()
@@ -67,7 +69,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.LogServiceAppenderClient {
         
         public System.Threading.Tasks.Task DeRegisterSinkAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.DeRegisterSink());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.DeRegisterSink(); });
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class MoDServerClient : System.ServiceModel.ClientBase<IMoDServer>, IMoDServer
@@ -36,7 +38,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
         
         public System.Threading.Tasks.Task PushAsync(string cmmIdentifier, string[] nodekeys)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Push(cmmIdentifier, nodekeys));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Push(cmmIdentifier, nodekeys); });
         }
         
         public NorsaVex.CVM.Services.Background.Shared.MoDRequest[] Pull(string cmmIdentifier)
@@ -56,7 +58,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.MoDService {
         
         public System.Threading.Tasks.Task ClearAsync(string cmmIdentifier)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Clear(cmmIdentifier));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Clear(cmmIdentifier); });
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class SupervisorServiceClient : System.ServiceModel.ClientBase<ISupervisorService>, ISupervisorService
@@ -16,7 +18,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task<bool> StartCvmServicesAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.StartCvmServices());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.StartCvmServices(); });
         }
         
         public bool StopCvmServices()
@@ -26,7 +28,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task<bool> StopCvmServicesAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.StopCvmServices());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.StopCvmServices(); });
         }
         
         public bool CvmServicesStarted()
@@ -36,7 +38,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task<bool> CvmServicesStartedAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.CvmServicesStarted());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.CvmServicesStarted(); });
         }
         
         public void ChangeStartMode(string service, NorsaVex.CVM.Common.Core.Configuration.WinServiceStartMode mode)
@@ -46,7 +48,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task ChangeStartModeAsync(string service, NorsaVex.CVM.Common.Core.Configuration.WinServiceStartMode mode)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ChangeStartMode(service, mode));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.ChangeStartMode(service, mode); });
         }
         
         public void ChangeStartOrder(string service, int order)
@@ -56,7 +58,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task ChangeStartOrderAsync(string service, int order)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ChangeStartOrder(service, order));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.ChangeStartOrder(service, order); });
         }
         
         public NorsaVex.CVM.Common.Core.Configuration.WinServiceInformation[] GetServiceStates()
@@ -66,7 +68,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task<NorsaVex.CVM.Common.Core.Configuration.WinServiceInformation[]> GetServiceStatesAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.GetServiceStates());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.GetServiceStates(); });
         }
         
         public bool ServiceCheckActive()
@@ -76,7 +78,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task<bool> ServiceCheckActiveAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ServiceCheckActive());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.ServiceCheckActive(); });
         }
         
         public void SetServiceCheck(bool newState)
@@ -86,7 +88,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.SuperVisor {
         
         public System.Threading.Tasks.Task SetServiceCheckAsync(bool newState)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.SetServiceCheck(newState));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.SetServiceCheck(newState); });
         }
     }
 }

@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods the wrappers call run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class TrafficLightsServiceClient : System.ServiceModel.ClientBase<ITrafficLightsService>, ITrafficLightsService
@@ -36,7 +38,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task AddNewAlarmsAsync(string Plant)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.AddNewAlarms(Plant));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.AddNewAlarms(Plant); });
         }
         
         public void UpdateAlarms(string Plant, int[] AlarmIds)
@@ -46,7 +48,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task UpdateAlarmsAsync(string Plant, int[] AlarmIds)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.UpdateAlarms(Plant, AlarmIds));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.UpdateAlarms(Plant, AlarmIds); });
         }
         
         public NorsaVex.CVM.Common.Domain.LogView.TrafficLight[] GetTrafficLights(NorsaVex.CVM.Common.Domain.NodeKey[] nodeKeys)
@@ -76,7 +78,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task InitializeAsync()
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Initialize());
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Initialize(); });
         }
         
         public void UpdatePlantTree(string Plant)
@@ -86,7 +88,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task UpdatePlantTreeAsync(string Plant)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.UpdatePlantTree(Plant));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.UpdatePlantTree(Plant); });
         }
         
         public void ChangeTrafficLightCalculationForPlant(string Plant, bool Enable)
@@ -96,7 +98,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task ChangeTrafficLightCalculationForPlantAsync(string Plant, bool Enable)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.ChangeTrafficLightCalculationForPlant(Plant, Enable));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.ChangeTrafficLightCalculationForPlant(Plant, Enable); });
         }
         
         public bool IsTrafficLightCalculationEnabled(string Plant)
@@ -116,7 +118,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.TrafficClient {
         
         public System.Threading.Tasks.Task RemovePlantTreeAsync(string database)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.RemovePlantTree(database));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.RemovePlantTree(database); });
         }
     }
 }

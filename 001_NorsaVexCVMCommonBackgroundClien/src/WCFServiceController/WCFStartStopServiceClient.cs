@@ -1,6 +1,8 @@
 namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
     // Mono's WCF has no task-based operations (it would send an Async method as an operation of its own), so the
     // Async methods run the synchronous operation on a task.
+    // The task holds the proxy's lock, as ClientBase's calls do: Mono's client hands the next reply on a channel to
+    // whichever request waits for one.
     [System.Diagnostics.DebuggerStepThrough()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class WCFStartStopServiceClient : System.ServiceModel.DuplexClientBase<IWCFStartStopService>, IWCFStartStopService
@@ -17,7 +19,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
         
         public System.Threading.Tasks.Task SetStateAsync(string id, NorsaVex.CVM.Common.Core.Interfaces.WCFServiceState serviceState)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.SetState(id, serviceState));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.SetState(id, serviceState); });
         }
         
         public void RegisterClient(string id)
@@ -27,7 +29,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
         
         public System.Threading.Tasks.Task RegisterClientAsync(string id)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.RegisterClient(id));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.RegisterClient(id); });
         }
         
         public void UnRegisterClient(string id)
@@ -37,7 +39,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
         
         public System.Threading.Tasks.Task UnRegisterClientAsync(string id)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.UnRegisterClient(id));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.UnRegisterClient(id); });
         }
         
         public void Ping(string id, NorsaVex.CVM.Common.Core.Interfaces.WCFServiceState serviceState)
@@ -47,7 +49,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
         
         public System.Threading.Tasks.Task PingAsync(string id, NorsaVex.CVM.Common.Core.Interfaces.WCFServiceState serviceState)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.Ping(id, serviceState));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) base.Channel.Ping(id, serviceState); });
         }
         
         public NorsaVex.CVM.Common.Core.Interfaces.WCFServiceState GetServiceState(string id)
@@ -57,7 +59,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients.WCFServiceController {
         
         public System.Threading.Tasks.Task<NorsaVex.CVM.Common.Core.Interfaces.WCFServiceState> GetServiceStateAsync(string id)
         {
-            return System.Threading.Tasks.Task.Run(() => base.Channel.GetServiceState(id));
+            return System.Threading.Tasks.Task.Run(() => { lock (this) return base.Channel.GetServiceState(id); });
         }
     }
 }
