@@ -158,7 +158,8 @@ namespace NorsaVex.OPCServer.TCPLib
 				// Removing a new delegate works because delegate equality compares target and
 				// method, so this unsubscribes the handlers added in startListening.
 				tcpServer.OnEndPointAdded -= new EventHandler<TCPBaseProtocolHandler>(OnEndPointAdded);
-                tcpServer.OnEndPointRemoved -= new EventHandler<TCPBaseProtocolHandler>(OnEndPointRemoved);
+                // OnEndPointRemoved stays subscribed: the connection threads that the listen thread has signalled raise it
+                // as they end, which can be after this point, and only this handler closes their connections.
                 tcpServer.OnListenThreadTerminated -= new EventHandler<IPEndPoint>(OnListenThreadTerminated);
 				
 				Logger.Log.Debug(String.Format("server for {0} removed from server list", tcpServer.LocalEndPoint));
