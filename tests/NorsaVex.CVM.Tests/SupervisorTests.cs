@@ -204,8 +204,9 @@ namespace NorsaVex.CVM.Tests
                 File.Delete(Path.Combine(Path.GetTempPath(), "NorsaVex.TestB.lock"));
             }
             // The manager writes a change once it has seen the service in the new state.
+            const string changed = "Successfully changed Service ";
             Assert.Equal(new[] { "NorsaVex.TestA to state Running", "NorsaVex.TestB to state Running", "NorsaVex.TestB to state Stopped", "NorsaVex.TestA to state Stopped" },
-                written.ToString().Split('\n').Where(line => line.StartsWith("Successfully changed Service ")).Select(line => line.Substring(29).Trim()));
+                written.ToString().Split('\n').Where(line => line.StartsWith(changed)).Select(line => line.Substring(changed.Length).Trim()));
         }
 
         /// <summary>
