@@ -1,17 +1,28 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
 using System.Threading;
 using CommonServiceLocator;
+using log4net;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using NorsaVex.Common.Core.Interfaces;
 using NorsaVex.CVM.Common.Core;
+using NorsaVex.CVM.Common.Core.BaseClasses;
+using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Enumerations;
 using NorsaVex.CVM.Common.Core.Events;
 using NorsaVex.CVM.Common.Core.Interfaces;
+using NorsaVex.CVM.Common.Core.Log;
 using NorsaVex.CVM.Common.Core.Timeout;
 using NorsaVex.CVM.Common.Core.Tools;
+using NorsaVex.CVM.TestService;
 using Unity;
 using Xunit;
 
@@ -29,6 +40,85 @@ namespace NorsaVex.CVM.Tests
     public class K4Arg : BaseArg
     {
         public K4Arg(string databaseName) : base(databaseName) { }
+    }
+
+    /// <summary>The coordinator's side of IWCFStartStopService in this process: sends commands, notes the states reported.</summary>
+    public class Coordinator : IWCFStartStopService
+    {
+        private readonly BlockingCollection<WCFServiceState> states = new BlockingCollection<WCFServiceState>();
+        public event StateChangeCommand OnCommand;
+
+        /// <summary>Sends the command and waits for the controller to report the state.</summary>
+        public bool Answers(WCFStateCommand command, WCFServiceState state)
+        {
+            while (states.TryTake(out _)) { }
+            OnCommand(this, command);
+            for (var watch = Stopwatch.StartNew(); states.TryTake(out var reported, TimeSpan.FromSeconds(20) - watch.Elapsed);)
+                if (reported == state) return true;
+            return false;
+        }
+
+        public void SetState(string id, WCFServiceState serviceState) => states.Add(serviceState);
+        public void RegisterClient(string id) { }
+        public void UnRegisterClient(string id) { }
+        public void Ping(string id, WCFServiceState serviceState) { }
+        public WCFServiceState GetServiceState(string id) => WCFServiceState.Stopped;
+    }
+
+    /// <summary>A service module hosting Echo on 127.0.0.1:8604 that fails its Init or Start when told to.</summary>
+    public class FailingModule : BaseCommunicationService
+    {
+        public bool FailInit, FailStart;
+        private readonly Type serviceType;
+
+        /// <summary>For ModuleInitializer, which builds every module beside Core.</summary>
+        public FailingModule() : this(typeof(Echo))
+        {
+        }
+
+        public FailingModule(Type serviceType) : base("Failing")
+        {
+            this.serviceType = serviceType;
+        }
+
+        protected override void CreateHost()
+        {
+            Host = new ServiceHost(serviceType);
+            Host.AddServiceEndpoint(typeof(IEcho), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8604/Echo");
+        }
+
+        public override void Init() { if (FailInit) throw new InvalidOperationException("Init"); base.Init(); }
+        public override void Start() { if (FailStart) throw new InvalidOperationException("Start"); base.Start(); }
+    }
+
+    /// <summary>An Echo whose initialization fails.</summary>
+    public class UninitializableEcho : Echo, IInitializable
+    {
+        public event EventHandler OnInitialized { add { } remove { } }
+        public void Initialize() => throw new InvalidOperationException("Initialize");
+    }
+
+    /// <summary>A log service in this process whose first import fails; notes the messages it gets afterwards.</summary>
+    public class FlakyLogService : ILogService
+    {
+        public readonly ConcurrentQueue<LoggingEventData> Received = new ConcurrentQueue<LoggingEventData>();
+        private bool failed;
+
+        public void ImportLogEntries(LoggingEventData[] logData)
+        {
+            if (!failed)
+            {
+                failed = true;
+                throw new InvalidOperationException("The channel is faulted.");
+            }
+            foreach (var data in logData) Received.Enqueue(data);
+        }
+
+        public LoggingEvent[] ExportLogEntries(DateTime Start, DateTime Stop) => null;
+        public void RegisterSource() { }
+        public void DeRegisterSource() { }
+        public void RegisterSink() { }
+        public void DeRegisterSink() { }
     }
 
     public class CoreTests
@@ -103,13 +193,15 @@ namespace NorsaVex.CVM.Tests
         {
             var events = new EventAggregator();
             var subscriber = new object();
+            var once = new object();
             var got = new List<string>();
+            Assert.True(events.Subscribe<K4Arg>(once, a => { got.Add("once " + a.DatabaseName); events.UnSubscribe<K4Arg>(once); }));
             Assert.True(events.Subscribe<K4Arg>(subscriber, a => got.Add(a.DatabaseName)));
-            events.Publish(new K4Arg("first"));
+            events.Publish(new K4Arg("first")); // one subscriber leaves while the publish runs
             events.Publish(new BaseArg("other type"));
             Assert.True(events.UnSubscribe<K4Arg>(subscriber));
             events.Publish(new K4Arg("after"));
-            Assert.Equal(new[] { "first" }, got);
+            Assert.Equal(new[] { "first", "once first" }, got.OrderBy(text => text));
         }
 
         [Fact]
@@ -121,13 +213,94 @@ namespace NorsaVex.CVM.Tests
             var cb = table.NewCondition(() => b);
             table.AddRule("a and b", () => { }, ca.True, cb.True);
             table.AddRule("a not b", () => { }, ca.True, cb.False);
+            table.AddRule("a", () => { }, false, ca.True);
+            table.AddRule("neither", () => { }, true, ca.False, cb.False);
             table.AddRule("otherwise", () => { }, true);
             table.AddRule("second exclusive", () => { }, true);
-            Assert.Equal(new[] { "a not b" }, table.Execute());
+            Assert.Equal(new[] { "a not b", "a" }, table.Execute());
             b = true;
-            Assert.Equal(new[] { "a and b" }, table.Execute());
+            Assert.Equal(new[] { "a and b", "a" }, table.Execute());
             a = false;
             Assert.Equal(new[] { "otherwise" }, table.Execute());
+            b = false;
+            Assert.Equal(new[] { "neither" }, table.Execute());
+        }
+
+        [Fact]
+        public void WcfServiceControllerEndsACommandThatAServiceFailsOrThatHasNoServiceAndTakesTheNext()
+        {
+            var none = Driven();
+            Assert.True(none.Answers(WCFStateCommand.Initiate, WCFServiceState.ReadyToStart));
+            Assert.True(none.Answers(WCFStateCommand.Start, WCFServiceState.Started));
+            Assert.True(none.Answers(WCFStateCommand.Stop, WCFServiceState.Stopped));
+
+            var module = new FailingModule(typeof(Echo)) { FailInit = true };
+            var coordinator = Driven(module);
+            try
+            {
+                Assert.True(coordinator.Answers(WCFStateCommand.Initiate, WCFServiceState.Stopped));
+                module.FailInit = false;
+                Assert.True(coordinator.Answers(WCFStateCommand.Initiate, WCFServiceState.ReadyToStart));
+                module.FailStart = true;
+                Assert.True(coordinator.Answers(WCFStateCommand.Start, WCFServiceState.Stopped));
+                module.FailStart = false;
+                Assert.True(coordinator.Answers(WCFStateCommand.Initiate, WCFServiceState.ReadyToStart));
+                var taken = new TcpListener(IPAddress.Loopback, 8604);
+                taken.Start();
+                try
+                {
+                    Assert.True(coordinator.Answers(WCFStateCommand.Start, WCFServiceState.Stopped)); // the host cannot open
+                }
+                finally
+                {
+                    taken.Stop();
+                }
+                Assert.True(coordinator.Answers(WCFStateCommand.Initiate, WCFServiceState.ReadyToStart));
+                Assert.True(coordinator.Answers(WCFStateCommand.Start, WCFServiceState.Started));
+                Assert.True(coordinator.Answers(WCFStateCommand.Stop, WCFServiceState.Stopped));
+
+                Assert.True(Driven(new FailingModule(typeof(UninitializableEcho))).Answers(WCFStateCommand.Initiate, WCFServiceState.Stopped));
+            }
+            finally
+            {
+                module.Stop();
+            }
+        }
+
+        private static Coordinator Driven(params ICommunicationService[] services)
+        {
+            var coordinator = new Coordinator();
+            var unity = new UnityContainer();
+            unity.RegisterInstance<IWCFStartStopService>(coordinator);
+            var controller = new WcfServiceController(unity, "K6");
+            controller.AddServices(services);
+            controller.Run();
+            return coordinator;
+        }
+
+        [Fact]
+        public void LogServiceAppenderSendsAgainAfterAFailureWithoutLoggingTheFailureIntoItself()
+        {
+            var service = new FlakyLogService();
+            var container = new UnityContainer();
+            container.RegisterInstance<ILogService>(service);
+            ServiceLocator.SetLocatorProvider(() => new UnityServiceLocator(container));
+            var hierarchy = (Hierarchy)LogManager.GetRepository();
+            hierarchy.Configured = true;
+            var appender = new LogServiceAppender();
+            hierarchy.Root.AddAppender(appender);
+            try
+            {
+                LogManager.GetLogger("K7").Warn("sent after a failure");
+                Assert.True(SpinWait.SpinUntil(() => service.Received.Any(data => data.LoggerName == "K7"), 5000));
+                Thread.Sleep(500);
+                Assert.Equal(new[] { "sent after a failure" }, service.Received
+                    .Where(data => data.LoggerName == "K7" || data.LoggerName == typeof(LogServiceAppender).FullName).Select(data => data.Message));
+            }
+            finally
+            {
+                hierarchy.Root.RemoveAppender(appender);
+            }
         }
 
         [Fact]

@@ -110,19 +110,28 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     CurrentState = WCFServiceState.Initiating;
 
                     // Initialization runs on a pool thread, so Init returns while CurrentState is
-                    // still Initiating; callers must wait for InitFinished.
+                    // still Initiating; callers must wait for InitFinished, or StopFinished when it
+                    // fails.
                     Task.Factory.StartNew(() =>
                     {
-                        // A separate instance of the service type is created just to run
-                        // Initialize; it is not the instance the host uses for calls. The false
-                        // argument allows only a public parameterless constructor.
-                        var i = (IInitializable) Activator.CreateInstance(Host.Description.ServiceType, false);
+                        try
+                        {
+                            // A separate instance of the service type is created just to run
+                            // Initialize; it is not the instance the host uses for calls. The false
+                            // argument allows only a public parameterless constructor.
+                            var i = (IInitializable) Activator.CreateInstance(Host.Description.ServiceType, false);
 
-                        // The handler is attached before Initialize is called so a synchronous
-                        // completion event is not lost.
-                        i.OnInitialized += OnOnInitialized;
+                            // The handler is attached before Initialize is called so a synchronous
+                            // completion event is not lost.
+                            i.OnInitialized += OnOnInitialized;
 
-                        i.Initialize();
+                            i.Initialize();
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Error("Exception while Initializing service <{0}>.".FormatWith(ServiceName), ex);
+                            ServiceStopped(this, EventArgs.Empty);
+                        }
                     });
                 }
                 else
@@ -141,6 +150,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     serviceType = Host.Description.ServiceType.ToString();
                 }
                 log.Error("Exception while Initializing service <{0}>.".FormatWith(serviceType), ex);
+                ServiceStopped(this, EventArgs.Empty);
             }
         }
 
@@ -209,7 +219,8 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     try
                     {
                         // The handlers are attached before Open so the Opened event is observed. A
-                        // failed Open is only logged, and no event is raised in that case.
+                        // failed Open aborts the host, so the next Init builds a new one, and
+                        // reports the service stopped.
                         Host.Opened += ServiceStarted;
                         Host.Closed += ServiceStopped;
 
@@ -218,6 +229,9 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     catch (Exception ex)
                     {
                         log.Error("Failed to open host <" + ServiceName + ">", ex);
+                        Host.Closed -= ServiceStopped;
+                        Host.Abort();
+                        ServiceStopped(this, EventArgs.Empty);
                     }
                    
                 });
@@ -299,11 +313,10 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     else
                     {
                         // A graceful close waits up to 10 seconds for pending calls before it
-                        // throws, which leads to the abort path in the catch.
+                        // throws, which leads to the abort path in the catch. The Closed handler
+                        // is detached first here too, so ServiceStopped runs only once.
+                        Host.Closed -= ServiceStopped;
                         Host.Close(new TimeSpan(0, 0, 10));
-                        // ServiceStopped is called directly here, and the Closed handler stays
-                        // attached until after this, so StopFinished can be raised twice on this
-                        // path.
                         ServiceStopped(this, EventArgs.Empty);
                     }
                     Host.Opened -= ServiceStarted;

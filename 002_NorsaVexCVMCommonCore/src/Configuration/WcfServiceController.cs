@@ -155,7 +155,9 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
 
         /// <summary>
         /// Runs on each service's StopFinished; reports Stopped only once every tracked service is
-        /// Stopped, so with no services the first call reports Stopped.
+        /// Stopped, so with no services the first call reports Stopped. A service that stops, or
+        /// throws, while the services initiate or start has failed that command: it ends with
+        /// Stopped, and the next Initiate runs it again.
         /// </summary>
         private void ServiceFinishedStop(object sender, EventArgs e) {
             using (ThreadContext.Stacks[LogConstants.Method].Push("ServiceFinishedStop")) {
@@ -171,9 +173,13 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
                         // All on an empty map is true, so a controller with no services counts as
                         // stopped at once.
                         if (services.Values.All(serviceState => serviceState == WCFServiceState.Stopped)) {
-                            CurrentState = WCFServiceState.Stopped;
+                            CurrentState = TargetState = WCFServiceState.Stopped;
                             client.SetState(Id, CurrentState);
                             log.Info("All registered services finished stop with state <" + WCFServiceState.Stopped + ">");                            
+                        } else if (CurrentState == WCFServiceState.Initiating || CurrentState == WCFServiceState.Starting) {
+                            CurrentState = TargetState = WCFServiceState.Stopped;
+                            client.SetState(Id, CurrentState);
+                            log.Info("Service " + sender + " failed to initiate or start; reporting <" + WCFServiceState.Stopped + ">");
                         } else {
                             log.Info("Not all services have stopped yet.");
                             log.Info("Not completed services: " + services.Where(s => s.Value != WCFServiceState.Stopped).Aggregate("", (result, pair) => result += pair.Key.ServiceId + ", ").TrimEnd(' ', ','));
@@ -274,7 +280,11 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
                                 }
                             } catch (Exception exc) {
                                 log.Error(string.Format("Failed initializing service <{0}> ({1})", service.ServiceId, Process.GetCurrentProcess().ProcessName), exc);
+                                ServiceFinishedStop(service, EventArgs.Empty);
                             }
+                        }
+                        if (services.Count == 0) {
+                            ServiceFinishedInit(this, EventArgs.Empty);
                         }
                     } catch (Exception ex) {
                         log.Error("InitializeServices", ex);
@@ -289,15 +299,21 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
                     try {
                         log.Info("Starting " + Id);
                         foreach (var service in services.Keys.ToList()) {
-                            // Unlike init, any exception here ends the whole loop, so later
-                            // services are not started.
-                            if (service.CurrentState != WCFServiceState.Started) {
-                                service.Start();
-                            }
+                            try {
+                                if (service.CurrentState != WCFServiceState.Started) {
+                                    service.Start();
+                                }
 
-                            if (service.CurrentState == WCFServiceState.Started) {
-                                ServiceFinishedStart(service, EventArgs.Empty);
+                                if (service.CurrentState == WCFServiceState.Started) {
+                                    ServiceFinishedStart(service, EventArgs.Empty);
+                                }
+                            } catch (Exception exc) {
+                                log.Error(string.Format("Failed starting service <{0}> ({1})", service.ServiceId, Process.GetCurrentProcess().ProcessName), exc);
+                                ServiceFinishedStop(service, EventArgs.Empty);
                             }
+                        }
+                        if (services.Count == 0) {
+                            ServiceFinishedStart(this, EventArgs.Empty);
                         }
                     } catch (Exception ex) {
                         log.Error("StartServices", ex);
@@ -316,6 +332,9 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
                             // relies on each raising StopFinished.
                             service.Stop();
                         }
+                        if (services.Count == 0) {
+                            ServiceFinishedStop(this, EventArgs.Empty);
+                        }
                     } catch (Exception ex) {
                         log.Error("StopServices", ex);
                     }
@@ -324,13 +343,12 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
         }
 
         /// <summary>
-        /// Unregisters first, then detaches the command handler; if unregistering throws, the
-        /// handler stays attached.
+        /// Detaches the command handler first, so it is gone even if unregistering throws.
         /// </summary>
         public void Dispose() {
             try {
-                client.UnRegisterClient(Id);
                 client.OnCommand -= OnCommand;
+                client.UnRegisterClient(Id);
             } catch (Exception ex) {
                 log.Error("Failed to unregister client on dispose", ex);
             }

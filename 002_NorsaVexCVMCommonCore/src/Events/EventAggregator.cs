@@ -11,14 +11,14 @@ using log4net.Core;
 namespace NorsaVex.CVM.Common.Core.Events
 {
     /// <summary>
-    /// Passes events to subscribers by argument type; the subscription table is static and shared
-    /// by all instances, but each instance has its own lock.
+    /// Passes events to subscribers by argument type; the subscription table and its lock are static
+    /// and shared by all instances.
     /// </summary>
     public class EventAggregator : IEventAggregator
     {
         #region private members
         private static Dictionary<object, List<Delegate>> subscriptions; 
-        private readonly ReaderWriterLockSlim rwLock = new ReaderWriterLockSlim();
+        private static readonly ReaderWriterLockSlim rwLock = new ReaderWriterLockSlim();
         private static readonly ILog log = LogManager.GetLogger(typeof (EventAggregator));
         #endregion
 
@@ -28,17 +28,15 @@ namespace NorsaVex.CVM.Common.Core.Events
             {
                 bool retVal = false;
 
-                // This null check and creation happen outside the lock, so two first subscriptions
-                // at the same time can each create a table.
-                if (subscriptions == null)
-                {
-                    subscriptions = new Dictionary<object, List<Delegate>>();
-                }
-
                 rwLock.EnterUpgradeableReadLock();
                 try
                 {
                     rwLock.EnterWriteLock();
+
+                    if (subscriptions == null)
+                    {
+                        subscriptions = new Dictionary<object, List<Delegate>>();
+                    }
 
                     if (!subscriptions.ContainsKey(subscriber))
                     {
@@ -79,17 +77,17 @@ namespace NorsaVex.CVM.Common.Core.Events
             {
                 bool retVal = false;
 
-                if (subscriptions == null)
-                {
-                    var msg = "Nothing to unsubscribe. List of actions is empty.";
-                    log.Debug(msg);
-                    return false;
-                }
-
                 rwLock.EnterUpgradeableReadLock();
                 try
                 {
                     rwLock.EnterWriteLock();
+
+                    if (subscriptions == null)
+                    {
+                        var msg = "Nothing to unsubscribe. List of actions is empty.";
+                        log.Debug(msg);
+                        return false;
+                    }
 
                     var subscriptionKeysMarkedForRemoval = new List<KeyValuePair<object, List<Delegate>>>();
                     foreach (var pair in subscriptions)
@@ -147,12 +145,22 @@ namespace NorsaVex.CVM.Common.Core.Events
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("Publish"))
             {
-                if (subscriptions == null)
-                    return;
+                List<List<Delegate>> lists;
+                // The callbacks run on copies taken under the lock, so a callback or another thread
+                // may subscribe or unsubscribe meanwhile.
+                rwLock.EnterReadLock();
+                try
+                {
+                    if (subscriptions == null)
+                        return;
+                    lists = subscriptions.Values.Select(list => list.ToList()).ToList();
+                }
+                finally
+                {
+                    rwLock.ExitReadLock();
+                }
 
-                // Reads without the lock; a Subscribe or UnSubscribe running at the same time can
-                // make this enumeration throw.
-                foreach (List<Delegate> list in subscriptions.Values)
+                foreach (List<Delegate> list in lists)
                 {
                     var actions = list.OfType<Action<T>>();
 
@@ -185,7 +193,15 @@ namespace NorsaVex.CVM.Common.Core.Events
             using (ThreadContext.Stacks[LogConstants.Method].Push("Clear"))
             {
                 // Drops every subscriber of every instance, because the table is static.
-                subscriptions = null;
+                rwLock.EnterWriteLock();
+                try
+                {
+                    subscriptions = null;
+                }
+                finally
+                {
+                    rwLock.ExitWriteLock();
+                }
 
                 var msg = "All subscribers cleared.";
                 log.Debug(msg);

@@ -162,7 +162,8 @@ namespace NorsaVex.CVM.Common.Core.Log
 							// the WCF channel is available, and the Logging message queue is empty. The worker thread may now gracefully terminate.
 							loop = false;
 							// The worker decides to exit only while holding the lock with an empty
-							// queue.
+							// queue, and clears its field, so the next append starts a new worker.
+							this.workerThread = null;
 							continue;
 						}
 
@@ -192,9 +193,12 @@ namespace NorsaVex.CVM.Common.Core.Log
 					}
 					catch (System.Exception exc)
 					{
-						// The message stays queued and is retried on the next pass; one message
-						// goes out per call.
-						log.Error("Received unexpected error when sending the received log messages.", exc);
+						// The message stays queued and is retried on the next pass, after a pause and
+						// with the client resolved again; one message goes out per call. The error
+						// goes to the appender's error handler, not back into the log.
+						this.ErrorHandler.Error("Received unexpected error when sending the received log messages.", exc);
+						this.logClient = null;
+						Thread.Sleep(100);
 					}
 				}
 			}

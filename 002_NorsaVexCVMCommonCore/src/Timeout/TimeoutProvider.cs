@@ -173,9 +173,9 @@ namespace NorsaVex.CVM.Common.Core.Timeout
 					}
 					catch (Exception e)
 					{
-						// If the action throws, StopTimeout is skipped and the entry stays in the
-						// table.
+						// If the action throws, the entry is removed here instead.
 						log.Error("CreateTimerCallback: Could not dispose connection to database after occurred timeout.", e);
+						this.StopTimeout(id);
 					}
 				};
 		}

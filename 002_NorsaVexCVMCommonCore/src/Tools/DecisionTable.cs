@@ -99,14 +99,9 @@ namespace NorsaVex.CVM.Common.Core.Tools
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("AddRule (Excl.)"))
             {
-                // Only a call with isExclusive true and no outcomes adds a rule. Any other
-                // combination returns without adding anything.
-                if (isExclusive && outcomes.Length == 0)
-                {
-                    rules.Add(new Rule(actionName, action, true, outcomes));
+                rules.Add(new Rule(actionName, action, isExclusive, outcomes));
 
-                    log.DebugFormat("Added 'exclusive' rule: {0}", actionName);
-                }
+                log.DebugFormat(isExclusive ? "Added 'exclusive' rule: {0}" : "Added rule: {0}", actionName);
             }
         }
 
@@ -133,8 +128,8 @@ namespace NorsaVex.CVM.Common.Core.Tools
                 // After all other rules are executed if none of them was executed - exclusive rules are evaluated
                 var exclusive = rules.Except(all).ToList();
                 // An exclusive rule runs only when no ordinary rule fired. Only the first
-                // exclusive rule added is run, even if several exist.
-                if (executed.Count == 0 && exclusive.Any()) executed.Add(exclusive.First().Execute(setOfAutcomes));
+                // exclusive rule whose outcomes are met is run, even if several are.
+                if (executed.Count == 0 && exclusive.Any()) executed.AddRange(exclusive.Select(rule => rule.Execute(setOfAutcomes)).Where(actName => actName != null).Take(1));
 
                 log.DebugFormat("Executed");
                 return executed;

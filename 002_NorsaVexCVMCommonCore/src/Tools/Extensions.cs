@@ -263,13 +263,15 @@ namespace NorsaVex.CVM.Common.Core.Tools
             var view = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
             using (var baseRegKey = RegistryKey.OpenBaseKey(baseKey, view))
             {
-                var targKey = baseRegKey.OpenSubKey(keyPath);
-                if (targKey == null)
+                using (var targKey = baseRegKey.OpenSubKey(keyPath))
                 {
-                    return retStr;
+                    if (targKey == null)
+                    {
+                        return retStr;
+                    }
+                    // Only the value names are returned, not their data. Subkeys are not listed.
+                    return targKey.GetValueNames().ToList();
                 }
-                // Only the value names are returned, not their data. Subkeys are not listed.
-                return targKey.GetValueNames().ToList();
             }
         }
 

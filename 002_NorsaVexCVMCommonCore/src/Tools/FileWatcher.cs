@@ -39,8 +39,9 @@ namespace NorsaVex.CVM.Common.Core.Tools
 			{
 				if (string.IsNullOrEmpty(this.folder))
 				{
-					// Derived lazily from FullPath and cached once it is non-empty.
-					this.folder = Path.GetDirectoryName(this.FullPath);
+					// Derived lazily from FullPath and cached once it is non-empty; a bare file name
+					// is in the current directory.
+					this.folder = Path.GetDirectoryName(Path.GetFullPath(this.FullPath));
 				}
 
 				return this.folder;
@@ -188,8 +189,11 @@ namespace NorsaVex.CVM.Common.Core.Tools
 				if (this.fileSystemWatcher != null)
 				{
 					this.fileSystemWatcher.Changed -= this.FileSystemWatcherOnChanged;
+					this.fileSystemWatcher.Error -= this.FileSystemWatcher_Error;
 					this.fileSystemWatcher.Dispose();
 				}
+
+				this.timer.Dispose();
 
 				this.log.Info("File monitoring for configuration file disabled.");
 			}           

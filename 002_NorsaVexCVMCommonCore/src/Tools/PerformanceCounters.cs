@@ -17,10 +17,9 @@ namespace NorsaVex.CVM.Common.Core.Tools
         private static readonly ILog log = LogManager.GetLogger(typeof (PerformanceCounters));
 
         /// <summary>
-        /// Static, so one successful initialization enables IncrementCounter on every instance,
-        /// even an instance whose own dictionary is still empty.
+        /// Set by this instance's own initialization, which fills its dictionary of counters.
         /// </summary>
-        private static bool perfomanceCounterInitialized = false;
+        private bool perfomanceCounterInitialized = false;
         #endregion
 
         #region Definitions of Names and Descriptions of Performance Counters
