@@ -105,7 +105,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             setupVersion = -1;
 
             // Only the fetch of the inner dictionary is locked. The later ContainsKey and indexer
-            // run on a dictionary that another thread may write to under the lock.
+            // need no lock: a cached inner dictionary is never written, a new one replaces it.
             lock (ThreadSynchronizer)
             {
                 // The cache is keyed first by database and then by the full node key, so the same
@@ -151,10 +151,10 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                         {
                             cachedSetupVersions[nodeKey.Database] = new Dictionary<NodeKey, int>();
                         }
-                        cachedSetupVersions[nodeKey.Database][nodeKey] = cmm.Version;
-                        // Reassigned to the live cached dictionary so the read below finds the
-                        // entry just written.
-                        versions = cachedSetupVersions[nodeKey.Database];
+                        // A copy with the new entry replaces the cached dictionary, which other
+                        // threads may be reading without the lock; the read below finds the entry.
+                        versions = new Dictionary<NodeKey, int>(cachedSetupVersions[nodeKey.Database]) { [nodeKey] = cmm.Version };
+                        cachedSetupVersions[nodeKey.Database] = versions;
                     }
                 }
             }
