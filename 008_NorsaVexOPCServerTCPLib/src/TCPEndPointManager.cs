@@ -55,12 +55,6 @@ namespace NorsaVex.OPCServer.TCPLib {
 
         private readonly Object terminationLock = new Object();
 
-        /// <summary>
-        /// Shared by all connections and replaced for each start, so two overlapping starts can
-        /// wait on or set each other's event.
-        /// </summary>
-        private ManualResetEvent connectionThreadAlive;
-
         Type protocolHandlerType;
 
         bool limitToSingleConnection;
@@ -135,32 +129,33 @@ namespace NorsaVex.OPCServer.TCPLib {
                 return;
             }
 
-            foreach (Guid instanceId in connectionList.Keys) {
-                if (((TCPBaseProtocolHandler)connectionList[instanceId].ManagedEntry).RemoteEndPoint.ToString() == remoteEndPoint.ToString()) {
-                    destroyProtocolHandler(instanceId);
+            foreach (KeyValuePair<Guid, TCPConnectionListEntry> instance in connectionList) {
+                if (((TCPBaseProtocolHandler)instance.Value.ManagedEntry).RemoteEndPoint.ToString() == remoteEndPoint.ToString()) {
+                    destroyProtocolHandler(instance.Key);
                 }
             }
         }
 
         /// <summary>
-        /// Signals every worker and empties the list. Workers receive no per-entry removal, but
-        /// each still raises OnEndPointRemoved as it exits.
+        /// Removes and signals every worker in the list. Each still raises OnEndPointRemoved as
+        /// it exits.
         /// </summary>
         public void destroyAllProtocolHandlers() {
             lock (terminationLock) {
                 Logger.Log.Debug(string.Format("clear connection list"));
                 foreach (Guid key in connectionList.Keys) {
-                    connectionList[key].CancelEvent.Set();
+                    TCPConnectionListEntry entry;
+                    connectionList.TryRemove(key, out entry);
+                    entry.CancelEvent.Set();
                     Logger.Log.Debug(string.Format("termination to thread signaled, instance id: {0}", key));
                 }
-                connectionList.Clear();
             }
         }
 
         public List<TCPBaseProtocolHandler> getCurrentProtocolHandlers() {
             List<TCPBaseProtocolHandler> result = new List<TCPBaseProtocolHandler>();
-            foreach (Guid key in connectionList.Keys) {
-                result.Add(connectionList[key].ManagedEntry as TCPBaseProtocolHandler);
+            foreach (TCPConnectionListEntry entry in connectionList.Values) {
+                result.Add(entry.ManagedEntry as TCPBaseProtocolHandler);
             }
             return result;
         }
@@ -169,8 +164,8 @@ namespace NorsaVex.OPCServer.TCPLib {
             List<TCPBaseProtocolHandler> result = new List<TCPBaseProtocolHandler>();
             if (remoteEndPoint != null) {
                 TCPBaseProtocolHandler obj;
-                foreach (Guid key in connectionList.Keys) {
-                    obj = connectionList[key].ManagedEntry as TCPBaseProtocolHandler;
+                foreach (TCPConnectionListEntry entry in connectionList.Values) {
+                    obj = entry.ManagedEntry as TCPBaseProtocolHandler;
                     if (obj.RemoteEndPoint.ToString() == remoteEndPoint.ToString()) {
                         result.Add(obj);
                     }
@@ -201,6 +196,8 @@ namespace NorsaVex.OPCServer.TCPLib {
         protected TCPBaseProtocolHandler startConnectionThread(TCPConnection connection) {
 
             ManualResetEvent connectionThreadTerminator;
+            // Each start has its own event, so overlapping starts never wait on each other's.
+            ManualResetEvent connectionThreadAlive = new ManualResetEvent(false);
             TCPBaseProtocolHandler protocolHandler = null;
             Thread connectionThread = null;
             // Stays in place if handler creation throws, so the cleanup in the catch removes
@@ -214,8 +211,7 @@ namespace NorsaVex.OPCServer.TCPLib {
 
                 // create a thread for connection handling
                 connectionThreadTerminator = new ManualResetEvent(false);
-                connectionThreadAlive = new ManualResetEvent(false);
-                connectionThread = new Thread(() => connectionThreadWorker(protocolHandler, connectionThreadTerminator));
+                connectionThread = new Thread(() => connectionThreadWorker(protocolHandler, connectionThreadTerminator, connectionThreadAlive));
                 connectionThread.IsBackground = true;
 
                 // create a connection entry and start the connection thread
@@ -240,6 +236,9 @@ namespace NorsaVex.OPCServer.TCPLib {
                 protocolHandler = null;
                 Logger.Log.Error(new StackFrame().GetMethod().Name + " Exception: " + e.GetType() + " from " + e.Source + ": " + e.Message + " instance id: " + connectionKey.ToString());
             }
+            finally {
+                connectionThreadAlive.Dispose();
+            }
             return protocolHandler;
         }
 
@@ -247,7 +246,7 @@ namespace NorsaVex.OPCServer.TCPLib {
         /// Body of a connection thread. It only raises the events and then blocks until its cancel
         /// event is set; protocol work happens elsewhere.
         /// </summary>
-        private void connectionThreadWorker(TCPBaseProtocolHandler protocolHandler, ManualResetEvent connectionThreadTerminator) {
+        private void connectionThreadWorker(TCPBaseProtocolHandler protocolHandler, ManualResetEvent connectionThreadTerminator, ManualResetEvent connectionThreadAlive) {
             Guid connectionKey = protocolHandler.InstanceId;
             Thread.CurrentThread.Name = string.Format("connection thread: id {0} ({1})", Thread.CurrentThread.ManagedThreadId, AppDomain.GetCurrentThreadId());
 
@@ -267,6 +266,9 @@ namespace NorsaVex.OPCServer.TCPLib {
                 destroyProtocolHandler(connectionKey); // tidy up in case of error
             }
             finally {
+                // the entry is out of the list by now, so no one sets the cancel event any more
+                connectionThreadTerminator.Dispose();
+
                 // inform the adapter
                 OnEndPointRemoved(this, protocolHandler);
 
