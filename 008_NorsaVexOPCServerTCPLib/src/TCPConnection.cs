@@ -313,6 +313,9 @@ namespace NorsaVex.OPCServer.TCPLib
                 catch (Exception generalException)
                 {
                     Logger.Log.Error(new System.Diagnostics.StackFrame().GetMethod().Name + " Exception: " + generalException.GetType() + " from " + generalException.Source + ": " + generalException.Message + " instance id:" + ConnectionKey.ToString()  );
+                    // A failed or partial write leaves the stream unusable: closing it ends the
+                    // pending read, which raises OnTerminating.
+                    disconnect();
                 }
             }
         }

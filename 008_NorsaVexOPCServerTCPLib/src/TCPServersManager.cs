@@ -109,16 +109,16 @@ namespace NorsaVex.OPCServer.TCPLib
                         tcpServer.RcvBufferSize = 20000000;
                         tcpServer.SendBufferSize = 3000;
 
+                        // register/subscribe the events of the server when the server signals the message with the following names
+                        // (before it listens, so a client that connects at once is not missed)
+                        tcpServer.OnEndPointAdded += new EventHandler<TCPBaseProtocolHandler>(OnEndPointAdded);
+                        tcpServer.OnEndPointRemoved += new EventHandler<TCPBaseProtocolHandler>(OnEndPointRemoved);
+                        tcpServer.OnListenThreadTerminated += new EventHandler<IPEndPoint>(OnListenThreadTerminated);
+
                         // TCPServer.startListening() follows the same inverted convention, so
                         // false means it is listening.
                         if (!tcpServer.startListening())
                         {
-                            // register/subscribe the events of the server when the server signals the message with the following names
-                            tcpServer.OnEndPointAdded += new EventHandler<TCPBaseProtocolHandler>(OnEndPointAdded);
-                            tcpServer.OnEndPointRemoved += new EventHandler<TCPBaseProtocolHandler>(OnEndPointRemoved);
-                            tcpServer.OnListenThreadTerminated += new EventHandler<IPEndPoint>(OnListenThreadTerminated);
-
-
                             // since the packet information is shared in both dispatcher and each listener thread
                             // the TryAdd() is used for thread-safe mode
                             serverList.TryAdd(localEndPoint, tcpServer);
@@ -145,15 +145,10 @@ namespace NorsaVex.OPCServer.TCPLib
         /// </summary>
         public void stopListening()
         {
-			TCPServer tcpServer;
-			
-			// Enumerating the keys of a ConcurrentDictionary does not throw if
-			// OnListenThreadTerminated removes entries meanwhile, but then the indexer can throw
-			// KeyNotFoundException for a removed key.
-			foreach (IPEndPoint localEndPoint in serverList.Keys)
+			// The values are a snapshot, so a server that OnListenThreadTerminated removes meanwhile
+			// is still stopped and unsubscribed.
+			foreach (TCPServer tcpServer in serverList.Values)
             {				
-                tcpServer = serverList[localEndPoint];
-				
                 tcpServer.stopListening();
 				// Removing a new delegate works because delegate equality compares target and
 				// method, so this unsubscribes the handlers added in startListening.
@@ -181,12 +176,8 @@ namespace NorsaVex.OPCServer.TCPLib
         /// <param name="connectionKey"></param>
         public void stopConnection(Guid connectionKey)
         {
-            TCPServer tcpServer;
-
-            foreach (IPEndPoint localEndPoint in serverList.Keys)
+            foreach (TCPServer tcpServer in serverList.Values)
             {
-                tcpServer = serverList[localEndPoint];
-            
                 foreach (TCPBaseProtocolHandler protocol in tcpServer.getCurrentProtocolHandlers())
                 {
                     // Stops at the first handler with this key, so only one server is ever asked
@@ -210,9 +201,9 @@ namespace NorsaVex.OPCServer.TCPLib
             // A snapshot list; servers removed or added later are not reflected in it.
             List<TCPServer> serverList = new List<TCPServer>();
 
-            foreach(IPEndPoint localEndPoint in this.serverList.Keys)
+            foreach(TCPServer tcpServer in this.serverList.Values)
             {
-                serverList.Add(this.serverList[localEndPoint]);
+                serverList.Add(tcpServer);
             }
 
             return serverList;
