@@ -288,12 +288,12 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
 
             ret.Add(position + ": " +
                 String.Format("time: {0} remote endpoint {1}, local endpoint: {2}, current transmission state: {3}, instance id {4}",
-                DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff"),
+                DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff"),
                 RemoteEndPoint, localEndPointInfo, transmissionState, InstanceId));
 
             ret.Add(position + ": " +
                 String.Format("time: {0} currentMessageId: {1}, pulseId: {2}",
-                DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff"),
+                DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff"),
                 currentMessageId, pulseId));
 
             return ret;
@@ -453,7 +453,11 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
 
                 List<OPCMessage> messages;
 
-                this.codec.decodeHeader(rcvBuffer, out messages);
+                if (!this.codec.decodeHeader(rcvBuffer, out messages))
+                {
+                    // a frame that cannot be read leaves the stream out of step: reconnect
+                    this.disconnect();
+                }
 
                 if (messages != null)
                 {

@@ -162,7 +162,11 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
                 List<OPCMessage> receivedMessages;
                 // The codec keeps partial frames between calls; a buffer can yield no message
                 // (null list), one message or several.
-                codec.decodeHeader(rcvBuffer, out receivedMessages);
+                if (!codec.decodeHeader(rcvBuffer, out receivedMessages))
+                {
+                    // a frame that cannot be read leaves the stream out of step
+                    closeConnection();
+                }
 
                 if (receivedMessages != null)
                 {
@@ -355,7 +359,10 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
             return (ACKFLAG)payload[0];
         }
 
-        public void decodeHeader(TCPExtendedBuffer buffer, out List<OPCMessage> messages)
+        /// <summary>
+        /// Returns false when a frame cannot be read; the caller then has to drop the connection.
+        /// </summary>
+        public bool decodeHeader(TCPExtendedBuffer buffer, out List<OPCMessage> messages)
         {
             messages = null;
             try
@@ -381,8 +388,7 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
                             long payloadLength = BitConverter.ToInt64(headerBuf, OFFSET_LENGTH);
                             if (payloadLength < 0)
                             {
-                                // A throw here leaves the header state as is and is only logged by
-                                // the catch below, so later receives go on from a corrupt state.
+                                // The catch below starts over at a header and reports the failure.
                                 throw new Exception("negative size of payload");
                             }
                             if (payloadLength > int.MaxValue)
@@ -443,13 +449,20 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
                 // call.
                 messages = currentMessages;
                 currentMessages = null;
-
+                return true;
             }
             catch (Exception ex)
             {
                 Logger.Log.Error(new StackFrame().GetMethod().Name + " Exception: " + ex.GetType() + " from " + ex.Source + ": " + ex.Message);
                 int messageSize = message != null ? message.Length : -1;
                 Logger.Log.Error($"waitingForHeader: {waitingForHeader}, command: {_cmd}, messageId: {_messageId}, NoOfBytes: {buffer.NoOfBytes}, sizeOfPayload: {sizeOfPayload}, bufferPosition: {bufferPosition}, messageBufferSize: {messageSize}, remainingNoOfBytes: {remainingNoOfBytes}, bytesToCopy: {bytesToCopy}");
+                // the next connection starts at a header
+                waitingForHeader = true;
+                headerBufPosition = 0;
+                remainingNoOfBytes = -1;
+                message = null;
+                currentMessages = null;
+                return false;
             }
         }
 
@@ -462,17 +475,14 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
                 messageLength = message.Length;
                 if (messageLength > 0)
                 {
-                    // The result of the conversion is discarded.
-                    DumpConverter.Convert(message, 16, false, false, true);
+                    result.Add(DumpConverter.Convert(message, 16, false, false, true));
                 }
             }
             else
             {
                 messageLength = -99;
             }
-            // "hh" is a 12-hour clock with no AM/PM marker, so morning and evening times look the
-            // same.
-            result.Add($"{position}: time: {DateTime.Now.ToString("MM/dd/yyyy hh:mm:ss.fff")} waitingForHeader: {waitingForHeader}, cmd: {_cmd}, messageId: {_messageId}, offset: {bufferPosition}, bytesToCopy: {bytesToCopy}, remainingNoOfBytes. {remainingNoOfBytes}, messageLength: {messageLength}");
+            result.Add($"{position}: time: {DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff")} waitingForHeader: {waitingForHeader}, cmd: {_cmd}, messageId: {_messageId}, offset: {bufferPosition}, bytesToCopy: {bytesToCopy}, remainingNoOfBytes. {remainingNoOfBytes}, messageLength: {messageLength}");
             return result;
         }
 
