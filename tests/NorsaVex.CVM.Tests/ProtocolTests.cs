@@ -118,6 +118,59 @@ namespace NorsaVex.CVM.Tests
             }
         }
 
+        [Fact]
+        public void ServerClosesAConnectionWhoseFrameCannotBeRead()
+        {
+            using (var raw = new TcpClient())
+            {
+                raw.ReceiveTimeout = 5000;
+                raw.Connect(EndPoint);
+                var stream = raw.GetStream();
+                Assert.Equal(CMD.REQUEST_VERSION, Read(stream, new OPCCodec()).Command);
+
+                // a header announcing a negative payload length: the link is dropped at once, not after 2 s of silence
+                var frame = new OPCCodec().encodeMessage(CMD.REQUEST_HEARTBEAT, 1);
+                BitConverter.GetBytes(-1L).CopyTo(frame, 1);
+                stream.Write(frame, 0, frame.Length);
+                var closing = Stopwatch.StartNew();
+                Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+                Assert.InRange(closing.ElapsedMilliseconds, 0, 1000);
+            }
+        }
+
+        [Fact]
+        public void HandlersCreatedTogetherEachWaitForTheirOwnConnectionThread()
+        {
+            var manager = new TCPEndPointManager(typeof(OPCBackendClientProtocolHandler), false);
+            var firstAdding = new ManualResetEventSlim();
+            var releaseFirst = new ManualResetEventSlim();
+            int added = 0;
+            bool firstAdded = false;
+            manager.OnEndPointAdded += (s, handler) =>
+            {
+                if (Interlocked.Increment(ref added) == 1)
+                {
+                    firstAdding.Set();
+                    releaseFirst.Wait();
+                    firstAdded = true;
+                }
+            };
+            try
+            {
+                // the first creator returns with its handler once its own connection thread is up, not before or never
+                var first = System.Threading.Tasks.Task.Run(() => manager.createProtocolHandler(EndPoint) != null && firstAdded);
+                Assert.True(firstAdding.Wait(5000));
+                Assert.NotNull(manager.createProtocolHandler(EndPoint));
+                releaseFirst.Set();
+                Assert.True(first.Result);
+            }
+            finally
+            {
+                releaseFirst.Set();
+                manager.destroyAllProtocolHandlers();
+            }
+        }
+
         // one byte at a time through the codec, so frames also arrive split
         static OPCMessage Read(NetworkStream stream, OPCCodec codec)
         {
