@@ -100,12 +100,8 @@ namespace NorsaVex.CVM.Tests
         {
             using (var raw = new TcpClient())
             {
-                raw.ReceiveTimeout = 5000;
-                raw.Connect(EndPoint);
-                var stream = raw.GetStream();
+                var stream = Connect(raw);
                 var codec = new OPCCodec();
-                Assert.Equal(CMD.REQUEST_VERSION, Read(stream, codec).Command);
-
                 var version = codec.encodeResponseVersion("1.0.0", 0);
                 stream.Write(version, 0, version.Length);
                 var ack = Read(stream, codec);
@@ -123,11 +119,7 @@ namespace NorsaVex.CVM.Tests
         {
             using (var raw = new TcpClient())
             {
-                raw.ReceiveTimeout = 5000;
-                raw.Connect(EndPoint);
-                var stream = raw.GetStream();
-                Assert.Equal(CMD.REQUEST_VERSION, Read(stream, new OPCCodec()).Command);
-
+                var stream = Connect(raw);
                 // a header announcing a negative payload length: the link is dropped at once, not after 2 s of silence
                 var frame = new OPCCodec().encodeMessage(CMD.REQUEST_HEARTBEAT, 1);
                 BitConverter.GetBytes(-1L).CopyTo(frame, 1);
@@ -169,6 +161,16 @@ namespace NorsaVex.CVM.Tests
                 releaseFirst.Set();
                 manager.destroyAllProtocolHandlers();
             }
+        }
+
+        // a raw connection that has got the server's version request
+        static NetworkStream Connect(TcpClient raw)
+        {
+            raw.ReceiveTimeout = 5000;
+            raw.Connect(EndPoint);
+            var stream = raw.GetStream();
+            Assert.Equal(CMD.REQUEST_VERSION, Read(stream, new OPCCodec()).Command);
+            return stream;
         }
 
         // one byte at a time through the codec, so frames also arrive split
