@@ -27,6 +27,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
         private readonly object blockTester = new object();
 
+        /// <summary>
+        /// Guards TransferContainer and its lists; it stays the same when the container is replaced.
+        /// </summary>
+        private readonly object transferContainerLock = new object();
+
         private System.Timers.Timer sampleBufferTimer;
 
         private OPCExportDynamicsTransferContainer TransferContainer = new OPCExportDynamicsTransferContainer();
@@ -82,28 +87,31 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
         {
             this.SendOpcSamples();
 
-            if (this.TransferContainer.SampleValues.Count > 1000000)
+            lock (this.transferContainerLock)
             {
-                this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.SampleValues.Count - 1000000}) oldest measurement values.");
-                this.TransferContainer.SampleValues.RemoveRange(0, this.TransferContainer.SampleValues.Count - 1000000);
-            }
+                if (this.TransferContainer.SampleValues.Count > 1000000)
+                {
+                    this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.SampleValues.Count - 1000000}) oldest measurement values.");
+                    this.TransferContainer.SampleValues.RemoveRange(0, this.TransferContainer.SampleValues.Count - 1000000);
+                }
 
-            if (this.TransferContainer.AlarmNodes.Count > MaxCachedElements)
-            {
-                this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.AlarmNodes.Count - MaxCachedElements}) oldest alarm notifications.");
-                this.TransferContainer.AlarmNodes.RemoveRange(0, this.TransferContainer.AlarmNodes.Count - MaxCachedElements);
-            }
+                if (this.TransferContainer.AlarmNodes.Count > MaxCachedElements)
+                {
+                    this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.AlarmNodes.Count - MaxCachedElements}) oldest alarm notifications.");
+                    this.TransferContainer.AlarmNodes.RemoveRange(0, this.TransferContainer.AlarmNodes.Count - MaxCachedElements);
+                }
 
-            if (this.TransferContainer.SystemAlarmNodes.Count > MaxCachedElements)
-            {
-                this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.SystemAlarmNodes.Count - MaxCachedElements}) oldest system alarm notifications.");
-                this.TransferContainer.SystemAlarmNodes.RemoveRange(0, this.TransferContainer.SystemAlarmNodes.Count - MaxCachedElements);
-            }
+                if (this.TransferContainer.SystemAlarmNodes.Count > MaxCachedElements)
+                {
+                    this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.SystemAlarmNodes.Count - MaxCachedElements}) oldest system alarm notifications.");
+                    this.TransferContainer.SystemAlarmNodes.RemoveRange(0, this.TransferContainer.SystemAlarmNodes.Count - MaxCachedElements);
+                }
 
-            if (this.TransferContainer.MachineStateValues.Count > MaxCachedElements)
-            {
-                this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.MachineStateValues.Count - MaxCachedElements}) oldest machinestate values.");
-                this.TransferContainer.MachineStateValues.RemoveRange(0, this.TransferContainer.MachineStateValues.Count - MaxCachedElements);
+                if (this.TransferContainer.MachineStateValues.Count > MaxCachedElements)
+                {
+                    this.log.Error($@"Maximum buffer size reached. Dropping ({this.TransferContainer.MachineStateValues.Count - MaxCachedElements}) oldest machinestate values.");
+                    this.TransferContainer.MachineStateValues.RemoveRange(0, this.TransferContainer.MachineStateValues.Count - MaxCachedElements);
+                }
             }
         }
 
@@ -236,7 +244,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
                 if (!this.adressSpaceSubmitSuccess)
                 {
-                    this.TransferContainer = new OPCExportDynamicsTransferContainer();
+                    lock (this.transferContainerLock)
+                    {
+                        this.TransferContainer = new OPCExportDynamicsTransferContainer();
+                    }
                     this.log.Debug("Address space has not been accepted yet. Skipping send data.");
                     return;
                 }
@@ -248,7 +259,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                     {
                         // Holding the container lock during serialization means no Send* call can
                         // add items halfway through.
-                        lock (this.TransferContainer.Lock)
+                        lock (this.transferContainerLock)
                         {
                             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("SendOpcSamples"))
                             {
@@ -317,7 +328,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
         /// </summary>
         public void SendData(ulong structureId, params OPCSampleValue[] data)
         {
-            lock (this.TransferContainer.Lock)
+            lock (this.transferContainerLock)
             {
                 using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("SendData"))
                 {
@@ -346,7 +357,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
         /// </summary>
         public void SendAlarm(ulong structureId, params OPCAlarmNode[] data)
         {
-            lock (this.TransferContainer.Lock)
+            lock (this.transferContainerLock)
             {
                 if (structureId == this.TransferContainer.StructureId || this.TransferContainer.StructureId == 0)
                 {
@@ -362,7 +373,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
         public void SendSystemAlarm(ulong structureId, params OPCSystemAlarmNode[] data)
         {
-            lock (this.TransferContainer.Lock)
+            lock (this.transferContainerLock)
             {
                 if (structureId == this.TransferContainer.StructureId || this.TransferContainer.StructureId == 0)
                 {
@@ -378,7 +389,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
         public void SendMachinestate(ulong structureId, params OPCMachineStateValue[] data)
         {
-            lock (this.TransferContainer.Lock)
+            lock (this.transferContainerLock)
             {
                 if (structureId == this.TransferContainer.StructureId || this.TransferContainer.StructureId == 0)
                 {
