@@ -323,8 +323,9 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
         /// <summary>
         /// Items are appended only when the ids match or the container has structure id 0. A
-        /// different id first sends the current container and then calls this method again. Items
-        /// with id 0 are logged as errors but still enqueued.
+        /// different id first sends the current container and then calls this method again; what
+        /// that send leaves buffered (failed, skipped or blocked) goes on with the new id, as after
+        /// SendNamespace. Items with id 0 are logged as errors but still enqueued.
         /// </summary>
         public void SendData(ulong structureId, params OPCSampleValue[] data)
         {
@@ -347,6 +348,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                     }
 
                     this.SendOpcSamples();
+                    this.TransferContainer.StructureId = 0;
                     this.SendData(structureId, data);
                 }
             }
@@ -367,6 +369,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 }
 
                 this.SendOpcSamples();
+                this.TransferContainer.StructureId = 0;
                 this.SendAlarm(structureId, data);
             }
         }
@@ -383,6 +386,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 }
 
                 this.SendOpcSamples();
+                this.TransferContainer.StructureId = 0;
                 this.SendSystemAlarm(structureId, data);
             }
         }
@@ -399,6 +403,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                 }
 
                 this.SendOpcSamples();
+                this.TransferContainer.StructureId = 0;
                 this.SendMachinestate(structureId, data);
             }
         }

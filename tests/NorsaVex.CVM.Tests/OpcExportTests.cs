@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Transactions;
 using CommonServiceLocator;
 using NorsaVex.CVM.Common.BackgroundClients;
@@ -24,6 +25,7 @@ using NorsaVex.CVM.Program.Application;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.Enums;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.OPCExportNodes;
+using NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunication;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using OpcServerStandIn;
 using Unity;
@@ -239,6 +241,22 @@ namespace NorsaVex.CVM.Tests
             var ids = export.SaveAlarms(OpcExport.Alarm(5, AlarmCodeType.DangerHigh, AlarmKind.Red));
             OpcExport.Send(service => service.ChangedAlarms(OpcExport.Plant, ids));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.AlarmNodes).Any(alarm => alarm.Id == 5 && alarm.AlertHigh.State && alarm.DangerHigh.State)));
+        }
+
+        [Fact]
+        public void O2_DataForANewStructureWhileTheHostIsUnreachableStaysBuffered()
+        {
+            var client = new OpcExportServiceCommunicator(export.Container);
+            client.Connect("127.0.0.1", 8621);
+            try
+            {
+                client.SendData(1, new OPCSampleValue { Id = 5, Value = 1 });
+                Assert.True(Task.Run(() => client.SendData(2, new OPCSampleValue { Id = 5, Value = 2 })).Wait(10000));
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         [Fact]
