@@ -273,7 +273,6 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         };
 
                         this.SendSetupToOpcHosts();
-                        this.SignalNewWork.Set();
                     }
                     else
                     {
@@ -281,9 +280,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                     }
 
                     this.log.Debug("(" + this.PlantName + ") Stopping workloop");
-                    // The loop only sees this flag after its wait is released; the wait is bounded
-                    // at 100 ms and does not check whether the loop finished.
+                    // The flag is cleared before the signal releases the loop's wait, so the loop
+                    // ends after its current pass; the wait for it is bounded at 100 ms.
                     this.EndlessLoop = false;
+                    this.SignalNewWork.Set();
                     this.WorkTask.Wait(100);
 
                     List<string> removeItems = new List<string>();
@@ -347,8 +347,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             {
                 while (this.EndlessLoop)
                 {
-                    // Waits until an event handler or UpdateOpcData sets the signal.
+                    // Waits until an event handler or UpdateOpcData sets the signal. It is reset
+                    // before the queue is drained, so work enqueued meanwhile sets it again.
                     this.SignalNewWork.Wait();
+                    this.SignalNewWork.Reset();
                     Action action;
                     while (this.Actions.Count > 0 && this.Actions.TryDequeue(out action))
                     {
@@ -361,9 +363,6 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                             log.Error("An error occured while processing events.", e);
                         }
                     }
-                    // Work enqueued and signalled after the queue was drained but before this
-                    // reset loses its signal and waits for the next Set.
-                    this.SignalNewWork.Reset();
                 }
 
                 // Actions still queued when the loop ends are run once so they are not lost.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -22,6 +23,7 @@ using NorsaVex.CVM.Common.Domain.Common;
 using NorsaVex.CVM.Common.Domain.Compression;
 using NorsaVex.CVM.Common.Domain.LogView;
 using NorsaVex.CVM.Program.Application;
+using NorsaVex.CVM.Services.Background.OPCExport;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.Enums;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.OPCExportNodes;
@@ -297,6 +299,18 @@ namespace NorsaVex.CVM.Tests
             Thread.Sleep(2000);
             OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(3, 3, DateTime.UtcNow) }));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.MachineStateValues).Any(value => value.Id == 3 && value.MachineState == "Pump running")));
+        }
+
+        [Fact]
+        public void O3_TheWorkLoopOfAPlantWithoutATreeEndsOnDispose()
+        {
+            var model = new OPCPlantModel(export.Container);
+            model.Initialize("NoTree");
+            Assert.True(OpcExport.Until(() => !model.WorkIsAvailable));
+            // the first pass (connecting the OPC host, finding no tree) ends well within this
+            Thread.Sleep(1000);
+            model.Dispose();
+            Assert.True(((Task)typeof(OPCPlantModel).GetField("WorkTask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model)).Wait(5000));
         }
 
         [Fact]
