@@ -853,8 +853,8 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 var removedKeys = new List<string>();
                 var remainingKeys = opcHostEntries.Keys.ToList();
 
-                // A host whose port changed is closed and dropped, and since its key is no longer
-                // counted as remaining, it is not reconnected with the new port in this pass.
+                // A host whose port changed is closed and dropped, and since its key stays among the
+                // remaining ones, it is connected again with the new port below.
                 foreach (var key in opcHosts.Keys)
                 {
                     if (remainingKeys.Contains(key))
@@ -863,7 +863,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         {
                             removedKeys.Add(key);
                         }
-                        remainingKeys.Remove(key);
+                        else
+                        {
+                            remainingKeys.Remove(key);
+                        }
                     }
                     else
                     {

@@ -109,10 +109,13 @@ namespace NorsaVex.CVM.Tests
 
         public OpcServer Server { get; set; }
 
-        public OpcServer StartServer(string name)
+        /// <summary>The OPC host port that SaveServerConfig writes.</summary>
+        public string Port { get; set; } = "8620";
+
+        public OpcServer StartServer(string name, int port = 8620)
         {
             var server = new OpcServer(Path.Combine(folder, name));
-            Assert.True(server.Start(8620));
+            Assert.True(server.Start(port));
             return server;
         }
 
@@ -124,7 +127,7 @@ namespace NorsaVex.CVM.Tests
         public void SaveServerConfig(params string[] plants)
         {
             var configuration = new OpcExportConfiguration { Plants = plants.ToList() };
-            configuration.OpcAddresses.Add(new KeyValuePairSeriable<string, string>("localhost", "8620"));
+            configuration.OpcAddresses.Add(new KeyValuePairSeriable<string, string>("localhost", Port));
             configuration.ToFile(GlobalConstants.PathToOpcExportServiceConfigFile);
         }
 
@@ -299,6 +302,17 @@ namespace NorsaVex.CVM.Tests
             Thread.Sleep(2000);
             OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(3, 3, DateTime.UtcNow) }));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.MachineStateValues).Any(value => value.Id == 3 && value.MachineState == "Pump running")));
+
+            // A changed port of a host moves the export there, and back.
+            var moved = export.StartServer("moved", 8621);
+            var sent = export.Namespaces().Count;
+            export.Port = "8621";
+            export.SaveServerConfig(OpcExport.Plant);
+            Assert.True(OpcExport.Until(() => export.Namespaces(moved).Any(root => root.Caption == "OpcPlant [Main]")));
+            export.Port = "8620";
+            export.SaveServerConfig(OpcExport.Plant);
+            Assert.True(OpcExport.Until(() => export.Namespaces().Count > sent));
+            moved.Stop();
         }
 
         [Fact]
