@@ -939,13 +939,18 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         }
 
         /// <summary>
-        /// Runs on whatever thread the client raises the event from, not through the action queue,
-        /// so it can overlap with work in progress.
+        /// Raised on the client's thread; the values are sent through the action queue, so they are
+        /// never read while the work loop changes them.
         /// </summary>
         private void OpcClient_RequestForAllMeasurementValues(object sender, EventArgs e)
         {
-            this.SendScalarsToOpcHosts(this.Values.Values.ToList());
-            this.SendAlarmsToOpcHosts(this.SystemAlarmValues.Values.ToList(), this.AlarmValues.Values.ToList());
+            Action action = () =>
+            {
+                this.SendScalarsToOpcHosts(this.Values.Values.ToList());
+                this.SendAlarmsToOpcHosts(this.SystemAlarmValues.Values.ToList(), this.AlarmValues.Values.ToList());
+            };
+            this.Actions.Enqueue(action);
+            this.SignalNewWork.Set();
         }
 
         private void ExtractValuesOpcExportTree(OPCExportBaseNode node)
