@@ -1169,12 +1169,12 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             }
         }
         /// <summary>
-        /// The threshold is -1e36, so the default custom invalid value of -1e37 counts as invalid,
-        /// as does any more negative value.
+        /// Values of -1e36 and below are invalid, and so is the configured custom invalid value (its
+        /// default of -1e37 is below the threshold anyway).
         /// </summary>
         private bool IsInvalid(double value)
         {
-            return value <= -1e+36;
+            return value <= -1e+36 || value == this.customInvalidValue;
         }
         private bool IsNotInitialized(double value)
         {

@@ -240,8 +240,10 @@ namespace NorsaVex.CVM.Tests
         [Fact]
         public void O2_EventsThroughTheServiceReachTheOpcServerAsDynamicData()
         {
-            OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(5, 4.2, DateTime.UtcNow) }));
+            // -9999 is the tests' CustomInvalidValue (App.config): it is dropped as invalid.
+            OpcExport.Send(service => service.ImportScalarValues(OpcExport.Plant, new List<ScalarEntity> { OpcExport.Scalar(6, -9999, DateTime.UtcNow), OpcExport.Scalar(5, 4.2, DateTime.UtcNow) }));
             Assert.True(OpcExport.Until(() => export.Data().SelectMany(data => data.SampleValues).Any(value => value.Id == 5 && value.Value == 4.2)));
+            Assert.DoesNotContain(export.Data().SelectMany(data => data.SampleValues), value => value.Value == -9999);
 
             var ids = export.SaveAlarms(OpcExport.Alarm(5, AlarmCodeType.DangerHigh, AlarmKind.Red));
             OpcExport.Send(service => service.ChangedAlarms(OpcExport.Plant, ids));
