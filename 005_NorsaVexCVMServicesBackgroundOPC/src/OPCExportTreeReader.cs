@@ -2,6 +2,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 {
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Globalization;
     using System.Linq;
 
     using NorsaVex.CVM.Common.Core.Log;
@@ -433,9 +434,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         {
                             double val = 0d;
 
-                            // double.TryParse uses the current culture and leaves val at 0 when it
-                            // fails. On failure the scale becomes 0 and the raw text is logged.
-                            if (double.TryParse(this.upperLimits[(int)measurementNode.Id].Value, out val) == false)
+                            // The stored text has a point as decimal separator, whatever the culture,
+                            // and double.TryParse leaves val at 0 when it fails. On failure the scale
+                            // becomes 0 and the raw text is logged.
+                            if (double.TryParse(this.upperLimits[(int)measurementNode.Id].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val) == false)
                             {
                                 measurementNode.UpperScale = val;
                                 this.log.Error(
@@ -456,7 +458,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         {
                             double val = 0d;
 
-                            if (double.TryParse(this.lowerLimits[(int)measurementNode.Id].Value, out val) == false)
+                            if (double.TryParse(this.lowerLimits[(int)measurementNode.Id].Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val) == false)
                             {
                                 measurementNode.LowerScale = val;
                                 this.log.Error(

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -27,6 +28,7 @@ using NorsaVex.CVM.Services.Background.OPCExport;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.Enums;
 using NorsaVex.CVM.Services.Background.OPCExport.DataTransfer.OPCExportNodes;
+using NorsaVex.CVM.Services.Background.OPCExport.Interfaces;
 using NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunication;
 using NorsaVex.CVM.Services.Background.Shared.Interfaces;
 using OpcServerStandIn;
@@ -235,6 +237,20 @@ namespace NorsaVex.CVM.Tests
             Assert.Contains(data.SelectMany(item => item.SampleValues), value => value.Id == 6 && value.Value == 1.2 && value.Quality == OPCQuality.GOOD);
             Assert.Contains(data.SelectMany(item => item.MachineStateValues), value => value.Id == 3 && value.Value == 3 && value.MachineState == "Running");
             Assert.Contains(data.SelectMany(item => item.AlarmNodes), alarm => alarm.Id == 5 && alarm.AlertHigh.State && !alarm.DangerHigh.State);
+
+            // A stored scale reads the same under a culture with a decimal comma.
+            CmmPlant.Execute(OpcExport.Plant, "UPDATE generic_parameter SET value = '0.5' WHERE name = 'LowerScale'");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var root = export.Container.Resolve<IOPCExportTreeReader>().ReadFromDatabase(OpcExport.Plant);
+                Assert.Equal(0.5, ((OPCExportMeasurementNode)Tree(root).Single(node => node.Id == 5)).LowerScale);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
