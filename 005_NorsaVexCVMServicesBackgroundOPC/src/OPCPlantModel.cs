@@ -153,10 +153,10 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 {
                     System.Configuration.ConfigurationManager.RefreshSection("appSettings");
 
-                    // Reading the Datadump or CustomInvalidValue key throws if the key is missing
-                    // or not a valid bool; the outer catch then returns silently, leaving DataDump
-                    // true and the default invalid value.
-                    this.DataDump = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["Datadump"]);
+                    // A missing or invalid Datadump key turns dump mode off. Reading a missing
+                    // CustomInvalidValue key throws; the outer catch then returns silently, leaving
+                    // the default invalid value.
+                    bool.TryParse(System.Configuration.ConfigurationManager.AppSettings["Datadump"], out this.DataDump);
 
                     string CustomInvalidValue = System.Configuration.ConfigurationManager.AppSettings["CustomInvalidValue"];
                     // The value "none", in any letter case, keeps the default -1e37.
