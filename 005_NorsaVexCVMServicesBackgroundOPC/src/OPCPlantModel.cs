@@ -733,9 +733,9 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                     // because machine nodes also get a value entry during extraction.
                     this.ListOfMeasurementIds.AddRange(this.Values.Select(value => (int)value.Key));
 
-                    // The namespace file is written on a thread-pool task that reads PlantRoot
-                    // when it runs, so it can pick up a root that a later action has already
-                    // replaced.
+                    // The namespace file is written on a thread-pool task from the root extracted
+                    // here, even when a later action has already replaced PlantRoot.
+                    var namespaceRoot = this.PlantRoot;
                     Task.Factory.StartNew(() =>
                     {
                         try
@@ -743,7 +743,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                             log.Debug("Writing new namespace for plant: " + PlantName);
                             OpcExportNamespaceExport opcExportNamespaceExport = new OpcExportNamespaceExport();
                             opcExportNamespaceExport.Plant = PlantName;
-                            PlantRoot.ToNamespaceTag(opcExportNamespaceExport.OpcTags, new OPCNamespaceTag() { Identifier = string.Empty, DataType = OpcNamespaceNames.String });
+                            namespaceRoot.ToNamespaceTag(opcExportNamespaceExport.OpcTags, new OPCNamespaceTag() { Identifier = string.Empty, DataType = OpcNamespaceNames.String });
                             opcExportNamespaceExport.OpcTags = opcExportNamespaceExport.OpcTags.OrderBy(item => item.Identifier).ToList();
                             opcExportNamespaceExport.ToFile(System.IO.Path.Combine(GlobalConstants.PathToOpcExportServiceDirectory, PlantName + ".xml"));
                             log.Debug("Finished writing new namespace for plant: " + PlantName);
