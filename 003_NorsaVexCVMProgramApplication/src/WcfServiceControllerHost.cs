@@ -119,8 +119,7 @@ namespace NorsaVex.CVM.Program.Application
             }
 
             // Walks the whole accumulated list, so a repeated call skips names already present in
-            // a level. servicesToControl itself keeps the duplicates, which later makes Single in
-            // CheckLastContact throw.
+            // a level. servicesToControl itself keeps the duplicates.
             foreach ( var winService in servicesToControl )
             {
                 var num = winService.StartOrder;
@@ -518,11 +517,13 @@ namespace NorsaVex.CVM.Program.Application
                         {
                             if ( !RunningInConsolMode )
                             {
-                                // Single throws unless exactly one controlled service has this
-                                // name. The exception propagates to the control loop's catch, and
-                                // the Restart below is then skipped for this pass.
-                                var winService = servicesToControl.Single( item => item.ServiceName == dummy.ServiceId );
-                                winManager.ChangeServiceState( winService, ServiceControllerStatus.Stopped );
+                                // A registered client that is not a controlled service has no
+                                // service to stop; the Restart below still follows.
+                                var winService = servicesToControl.FirstOrDefault( item => item.ServiceName == dummy.ServiceId );
+                                if ( winService != null )
+                                {
+                                    winManager.ChangeServiceState( winService, ServiceControllerStatus.Stopped );
+                                }
                             }
 
                             log.DebugFormat( "Removed item." );
@@ -532,7 +533,11 @@ namespace NorsaVex.CVM.Program.Application
                     // Restart is reached while ThreadSynchronization is held. It sets stop, so the
                     // control loop leaves its while loop, and the restart task waits until every
                     // remaining registered service reports Stopped before calling Start again.
-                    Restart();
+                    // While the host stops (or already restarts), a missing client is only dropped.
+                    if ( !stop )
+                    {
+                        Restart();
+                    }
                 }
             }
         }

@@ -10,7 +10,12 @@ using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
 using System.Xml.Linq;
+using log4net;
+using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using NorsaVex.CVM.Common.BackgroundClients;
+using WCFStartStopServiceClient = NorsaVex.CVM.Common.BackgroundClients.WCFServiceController.WCFStartStopServiceClient;
 using NorsaVex.CVM.Common.Core.BaseClasses;
 using NorsaVex.CVM.Common.Core.Configuration;
 using NorsaVex.CVM.Common.Core.Interfaces;
@@ -54,6 +59,25 @@ namespace NorsaVex.CVM.Tests
         }
     }
 
+    /// <summary>Hands each event logged in this process to an action, holding no lock of its own while it runs.</summary>
+    public class ActionAppender : IAppender
+    {
+        private readonly Action<LoggingEvent> action;
+
+        public ActionAppender(Action<LoggingEvent> action)
+        {
+            this.action = action;
+        }
+
+        public string Name { get; set; }
+
+        public void DoAppend(LoggingEvent loggingEvent) => action(loggingEvent);
+
+        public void Close()
+        {
+        }
+    }
+
     /// <summary>
     /// The supervisor (003): its controller host in this process, and the program itself under mono-service with
     /// the test service (tests/NorsaVex.CVM.TestService) installed in the SCM stand-in.
@@ -91,6 +115,48 @@ namespace NorsaVex.CVM.Tests
                 // A stopped module would report its stop again, and that call could reach the next test's controller.
                 foreach (var module in modules.Where(module => module.CurrentState != WCFServiceState.Stopped)) module.Stop();
                 Until(() => modules.All(module => module.CurrentState == WCFServiceState.Stopped));
+                host.Abort();
+            }
+        }
+
+        [Fact]
+        public void ControllerHostRestartsForAnUncontrolledClientGoneSilentButNotWhileItStops()
+        {
+            var controller = new WcfServiceControllerHost();
+            var host = HostController(controller, Service("Level1", 1));
+            var client = new WCFServiceControllerClient("Level1");
+            var module = new EchoModule("Level1", 8603);
+            var service = Register(client, module);
+            // Registers and reports, then never pings: dropped after half the check interval.
+            var silent = new WCFStartStopServiceClient(new InstanceContext(new WCFServiceControllerClient("Silent")));
+            var status = new List<string>();
+            var appender = Log(logged => { lock (status) status.Add(logged.RenderedMessage); });
+            try
+            {
+                EchoModule.Journal.Clear();
+                controller.Start();
+                Assert.True(Until(() => controller.GetServiceState("Level1") == WCFServiceState.Started));
+                // S3: a client that is no controlled service goes silent: it is dropped and the levels are restarted.
+                silent.RegisterClient("Silent");
+                Assert.True(Until(() => { lock (EchoModule.Journal) return EchoModule.Journal.SkipWhile(command => command != "Level1 Stop").Contains("Level1 Start")
+                    && controller.GetServiceState("Level1") == WCFServiceState.Started; }));
+
+                // Gone silent while the host stops, it is dropped, and the system stays stopped.
+                silent.RegisterClient("Silent");
+                silent.SetState("Silent", WCFServiceState.Started);
+                lock (status) status.Clear();
+                controller.Stop();
+                Assert.True(Until(() => { lock (status) return status.Contains("------CVM v10 System Stopped-----"); }));
+                lock (status) Assert.DoesNotContain("------- Restart CVM v10 System -----------", status);
+            }
+            finally
+            {
+                ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
+                silent.Abort();
+                service.Dispose();
+                client.Dispose();
+                if (module.CurrentState != WCFServiceState.Stopped) module.Stop();
+                Until(() => module.CurrentState == WCFServiceState.Stopped);
                 host.Abort();
             }
         }
@@ -272,6 +338,14 @@ namespace NorsaVex.CVM.Tests
             {
                 return false;
             }
+        }
+
+        private static ActionAppender Log(Action<LoggingEvent> action)
+        {
+            var appender = new ActionAppender(action);
+            ((Hierarchy)LogManager.GetRepository()).Configured = true;
+            ((Hierarchy)LogManager.GetRepository()).Root.AddAppender(appender);
+            return appender;
         }
 
         private static bool Until(Func<bool> condition)
