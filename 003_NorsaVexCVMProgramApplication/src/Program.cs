@@ -121,10 +121,9 @@ namespace NorsaVex.CVM.Program.Application
                     }
                     else if (bool.Parse(ConfigurationManager.AppSettings["RedirectOutput"]))
                     {
-                        // FileMode.CreateNew throws when Supervisor.txt already exists, and that
-                        // sends the service into the catch below. A missing RedirectOutput setting
-                        // also throws there when bool.Parse runs.
-                        Console.SetOut(new StreamWriter(new FileStream(Path.Combine(GlobalConstants.ProgramDataCVM, "Log", "Supervisor.txt"), FileMode.CreateNew)) { AutoFlush = true });
+                        // Supervisor.txt of an earlier run is appended to. A missing RedirectOutput
+                        // setting throws into the catch below when bool.Parse runs.
+                        Console.SetOut(new StreamWriter(new FileStream(Path.Combine(GlobalConstants.ProgramDataCVM, "Log", "Supervisor.txt"), FileMode.Append)) { AutoFlush = true });
                     }
                 }
                 catch (Exception e)
@@ -163,6 +162,7 @@ namespace NorsaVex.CVM.Program.Application
                 
                 // Remove all singletons instances
                 unityBox.Dispose();
+                host.Close();
 
                 log.Debug("CVM Service Closed");
 

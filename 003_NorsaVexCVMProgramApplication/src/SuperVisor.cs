@@ -340,8 +340,8 @@ namespace NorsaVex.CVM.Program.Application
                 #endregion ThreadingContext
                 log.DebugFormat("Changing Startmode for {0} to {1}", Service, mode);
                 IList<WinService> serviceList = this.ReadServiceConfig();
-                // An unknown name is ignored, but the list is still written back, which rewrites
-                // the file unchanged.
+                // An unknown name, or a file that could not be read (an empty list), writes
+                // nothing back.
                 WinService service = serviceList.FirstOrDefault(item => item.ServiceName == Service);
 
                 if (service != null)
@@ -349,9 +349,8 @@ namespace NorsaVex.CVM.Program.Application
                     // Only WinServices.xml changes; the mode takes effect when this list is next
                     // passed to the manager.
                     service.ServiceStartType = this.ConvertToServiceStartMode(mode);
+                    this.WriteServiceConfig(serviceList);
                 }
-
-                this.WriteServiceConfig(serviceList);
             }
         }
 
@@ -369,9 +368,8 @@ namespace NorsaVex.CVM.Program.Application
                 if (service != null)
                 {
                     service.StartOrder = order;
+                    WriteServiceConfig(serviceList);
                 }
-
-                WriteServiceConfig(serviceList);
             }
         }
 
@@ -554,8 +552,8 @@ namespace NorsaVex.CVM.Program.Application
                     log.Error("Error while reading WinServices.xml ", exception);
                     log.Error("Please verify whether the correct file exists under the path <" +
                               ServicesConfigFilepath + ">");
-                    // A read failure gives an empty list. If that list is then written back, for
-                    // example by ChangeStartOrder, WinServices.xml ends up with no entries.
+                    // A read failure gives an empty list; ChangeStartOrder and ChangeStartMode
+                    // find no service in it and write nothing back.
                     return new List<WinService>();
                 }
 

@@ -174,6 +174,7 @@ namespace NorsaVex.CVM.Tests
             var xml = XDocument.Load(config);
             var settings = xml.Root.Element("appSettings");
             settings.Elements().Single(item => (string)item.Attribute("key") == "ServiceCheckInterval").SetAttributeValue("value", "6000");
+            settings.Elements().Single(item => (string)item.Attribute("key") == "RedirectOutput").SetAttributeValue("value", "true");
             settings.Add(new XElement("add", new XAttribute("key", "NorsaVex.TestService"), new XAttribute("value", Path.Combine(bin.FullName, "TestService", "NorsaVex.CVM.TestService.exe"))));
             settings.Elements().Single(item => (string)item.Attribute("key") == "log.configfile").SetAttributeValue("value", Path.Combine(folder, "Supervisor.log4net.config"));
             xml.Save(config);
@@ -183,7 +184,7 @@ namespace NorsaVex.CVM.Tests
             logConfig.Descendants("file").Single().SetAttributeValue("value", log);
             logConfig.Save(Path.Combine(folder, "Supervisor.log4net.config"));
             File.WriteAllBytes(Path.Combine(folder, "WinServices.xml"), new List<WinService> { Service("NorsaVex.TestService", 1), Service("NorsaVex.NotInstalled", 2, ServiceStartMode.Manual) }.ToBytes());
-            Directory.CreateDirectory(GlobalConstants.ProgramDataCVM);
+            Directory.CreateDirectory(Path.Combine(GlobalConstants.ProgramDataCVM, "Log"));
             File.WriteAllBytes(CvmXml, new CvmConfig { CvmTargetStateIsStarted = false }.ToBytes());
             var start = $"-l:{supervisorLock} -d:{folder} {folder}/NorsaVex.CVM.Program.Application.exe";
             Run("mono-service", start);
@@ -206,6 +207,12 @@ namespace NorsaVex.CVM.Tests
                     supervisor.ChangeStartMode("NorsaVex.NotInstalled", WinServiceStartMode.Disabled);
                     var changed = File.ReadAllBytes(Path.Combine(folder, "WinServices.xml")).ToObj<List<WinService>>()[1];
                     Assert.Equal("NorsaVex.NotInstalled|Disabled|3", changed.ToString());
+                    // A WinServices.xml that cannot be read (being written) is left as it is.
+                    File.WriteAllText(Path.Combine(folder, "WinServices.xml"), "");
+                    supervisor.ChangeStartOrder("NorsaVex.NotInstalled", 4);
+                    supervisor.ChangeStartMode("NorsaVex.NotInstalled", WinServiceStartMode.Manual);
+                    Assert.Equal("", File.ReadAllText(Path.Combine(folder, "WinServices.xml")));
+                    File.WriteAllBytes(Path.Combine(folder, "WinServices.xml"), new List<WinService> { Service("NorsaVex.TestService", 1), changed }.ToBytes());
 
                     // S3: with the check off, a killed service is only dropped; with it on, started again and driven to Started.
                     Assert.True(supervisor.ServiceCheckActive());
@@ -224,9 +231,10 @@ namespace NorsaVex.CVM.Tests
                 Assert.True(Until(() => !File.Exists(supervisorLock) && !File.Exists(ServiceLock)));
                 Assert.True(File.ReadAllBytes(CvmXml).ToObj<CvmConfig>().CvmTargetStateIsStarted);
 
-                // S1 from cvm.xml, then StopCvmServices stores Stopped and stops the service.
+                // S1 from cvm.xml (its output goes on in Supervisor.txt), then StopCvmServices stores Stopped and stops the service.
                 Run("mono-service", start);
                 Assert.True(Until(() => Echoes(8603)));
+                Assert.DoesNotContain("Unexpected Excepetion received during start", File.ReadAllText(log));
                 using (var supervisor = new SuperVisorClient())
                 {
                     Assert.True(supervisor.StopCvmServices());
