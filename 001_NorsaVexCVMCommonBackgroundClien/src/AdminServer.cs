@@ -36,7 +36,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         private Timer heartBeatTimer;
         /// <summary>
         /// While true, every read goes to the service instead of the cache. Any call that changes
-        /// plants on the server sets it, and only the change callbacks clear it.
+        /// plants on the server sets it, and only a reload of the whole list clears it.
         /// </summary>
         private bool cachedItemsOutdated;
 
@@ -412,11 +412,11 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         public void DatabaseListChanged()
         {
             // The cache is cleared and refilled under the lock, so readers never see a half-filled
-            // dictionary; a failing service call leaves it empty and cachedItemsOutdated
-            // unchanged.
+            // dictionary; a failing service call leaves it empty and marked outdated.
             lock (cachSynchronizer)
             {
                 cachedPlantEntries.Clear();
+                cachedItemsOutdated = true;
 
                 var entries = ExecuteFunctionOnClient(client => client.GetAllPlantNamesWithVersionInfo());
                 foreach (var plantEntry in entries)
@@ -457,10 +457,6 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     cachedPlantEntries[plantName].DataAcquisitionRunning = dataAcquisitionRunning;
                 }
             }
-
-            // This also clears a flag set by unrelated changes, so the cache is treated as current
-            // again after any acquisition callback.
-            cachedItemsOutdated = false;
 
             ExecuteInThread(() =>
             {
@@ -529,9 +525,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         {
             try
             {
-                // Unregistering needs an open channel; a failure here is only logged so the base
-                // disposal always runs.
-                if (CommunicationOpen)
+                // Unregistering needs an open channel and is left out on the finalizer thread; a
+                // failure here is only logged so the base disposal always runs.
+                if (disposing && CommunicationOpen)
                 {
                     UnregisterToChanges(uniqueId);
                 }
@@ -551,10 +547,14 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// </summary>
         private void DisposeHeartBeat()
         {
-            if (heartBeatTimer != null)
+            // Heartbeat ticks that fail together dispose from several threads at once.
+            lock (threadSynchronizer)
             {
-                heartBeatTimer.Dispose();
-                heartBeatTimer = null;
+                if (heartBeatTimer != null)
+                {
+                    heartBeatTimer.Dispose();
+                    heartBeatTimer = null;
+                }
             }
         }
 
@@ -576,16 +576,19 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// </summary>
         private void StartHeartBeatTimer()
         {
-            // Any earlier timer is disposed first, so at most one heartbeat timer runs per
-            // instance.
-            DisposeHeartBeat();
-
-            // Timer callbacks run on pool threads and may overlap if a heartbeat takes longer than
-            // the interval.
-            heartBeatTimer = new Timer(state =>
+            // Any earlier timer is disposed first, under the lock, so at most one heartbeat timer
+            // runs per instance even when a fault and a reconnect start it at once.
+            lock (threadSynchronizer)
             {
-                SendHeartBeat();
-            }, null, HeartBeatTime, HeartBeatTime);
+                DisposeHeartBeat();
+
+                // Timer callbacks run on pool threads and may overlap if a heartbeat takes longer
+                // than the interval.
+                heartBeatTimer = new Timer(state =>
+                {
+                    SendHeartBeat();
+                }, null, HeartBeatTime, HeartBeatTime);
+            }
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using CommonServiceLocator;
 using log4net;
@@ -146,6 +147,17 @@ namespace NorsaVex.CVM.Tests
             admin.StartDataAcquisition("W1");
             Assert.True(acquisitionChanged.Wait(10000));
             Assert.True(admin.VerifyIfDataAcquisitionIsRunning("W1"));
+
+            // A client that no list change reaches keeps its cache outdated after it creates a plant, whatever acquisition
+            // change comes in.
+            using (var unregistered = new AdminServer())
+            {
+                Assert.True(unregistered.ContainsPlant("Plant1"));
+                unregistered.UnregisterToChanges((string)typeof(AdminServer).GetField("uniqueId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(unregistered));
+                unregistered.CreateEntry("W1b");
+                unregistered.DataAcquisitionChanged("Plant1", false);
+                Assert.True(unregistered.ContainsPlant("W1b"));
+            }
         }
 
         [Fact]
