@@ -26,8 +26,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         public WCFServiceState ServiceState { get; set; }
 
         /// <summary>
-        /// Ids are kept locally so they can be registered again after a reconnect; not synchronized
-        /// with the heartbeat thread.
+        /// Ids are kept locally so they can be registered again after a reconnect; changed under the
+        /// client's lock, and the heartbeat walks a copy taken under it.
         /// </summary>
         private IList<string> registeredClients = new List<string>();
 
@@ -49,7 +49,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             {
                 this.ServiceState = serviceState;
                 var isWatch = Stopwatch.StartNew();
-                ExecuteActionOnClient(connection => connection.SetStateAsync(id, serviceState));
+                ExecuteActionOnClient(connection => connection.SetState(id, serviceState));
                 var message = string.Format("<{0}> Setting state to {2} via WCF took: {1}ms", id, isWatch.ElapsedMilliseconds, serviceState);
                 log.Debug(message);
             }
@@ -60,9 +60,12 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("RegisterClient"))
             {
                 // Keeps the list free of duplicates; the server call is still made every time.
-                if (!registeredClients.Contains(id))
+                lock (threadSynchronizer)
                 {
-                    registeredClients.Add(id);
+                    if (!registeredClients.Contains(id))
+                    {
+                        registeredClients.Add(id);
+                    }
                 }
                 ExecuteActionOnClient(connection =>
                 {
@@ -75,9 +78,12 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         {
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("UnRegisterClient"))
             {
-                if (registeredClients.Contains(id))
+                lock (threadSynchronizer)
                 {
-                    registeredClients.Remove(id);
+                    if (registeredClients.Contains(id))
+                    {
+                        registeredClients.Remove(id);
+                    }
                 }
                 ExecuteActionOnClient(connection =>
                 {
@@ -203,17 +209,24 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private void StartHeartBeatTimer()
         {
-            // Disposing the old timer first ensures only one heartbeat timer runs at a time.
-            DisposeHeartBeat();
-            heartBeatTimer = new Timer(state => SendHeartBeat(), null, HearBeatTime, HearBeatTime);
+            // Disposing the old timer first, under the lock, ensures only one heartbeat timer runs
+            // at a time.
+            lock (threadSynchronizer)
+            {
+                DisposeHeartBeat();
+                heartBeatTimer = new Timer(state => SendHeartBeat(), null, HearBeatTime, HearBeatTime);
+            }
         }
 
         private void DisposeHeartBeat()
         {
-            if (heartBeatTimer != null)
+            lock (threadSynchronizer)
             {
-                heartBeatTimer.Dispose();
-                heartBeatTimer = null;
+                if (heartBeatTimer != null)
+                {
+                    heartBeatTimer.Dispose();
+                    heartBeatTimer = null;
+                }
             }
         }
 
@@ -226,7 +239,12 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             {
                 try
                 {
-                    foreach (var clientName in registeredClients)
+                    List<string> clientNames;
+                    lock (threadSynchronizer)
+                    {
+                        clientNames = registeredClients.ToList();
+                    }
+                    foreach (var clientName in clientNames)
                     {
                         var isWatch = Stopwatch.StartNew();
                         // Failed pings are mostly swallowed by ExecuteFunctionOnClient; only a

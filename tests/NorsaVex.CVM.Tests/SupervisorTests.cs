@@ -162,6 +162,32 @@ namespace NorsaVex.CVM.Tests
         }
 
         [Fact]
+        public void ControllerClientPingsAnIdRegisteredWhileItsHeartbeatWalksTheIds()
+        {
+            var host = HostController(new WcfServiceControllerHost(), Service("W11", 1));
+            var client = new WCFServiceControllerClient("W11");
+            var registered = 0;
+            var pinged = new ManualResetEventSlim();
+            var appender = Log(logged =>
+            {
+                // The heartbeat logs each ping inside its walk over the ids: one more id registers there.
+                if (logged.RenderedMessage.StartsWith("Ping: <W11a>") && Interlocked.Exchange(ref registered, 1) == 0) client.RegisterClient("W11b");
+                if (logged.RenderedMessage.StartsWith("Ping: <W11b>")) pinged.Set();
+            });
+            try
+            {
+                client.RegisterClient("W11a");
+                Assert.True(pinged.Wait(20000));
+            }
+            finally
+            {
+                ((Hierarchy)LogManager.GetRepository()).Root.RemoveAppender(appender);
+                client.Dispose();
+                host.Abort();
+            }
+        }
+
+        [Fact]
         public void SupervisorUnderMonoServiceDrivesAnswersWatchesAndStopsTheConfiguredService()
         {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
