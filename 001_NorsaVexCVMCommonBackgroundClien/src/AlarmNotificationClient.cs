@@ -122,8 +122,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     {
                         FileWatcher = new ConfigurationFileWatcher<AlarmNotificationConfigurationContainer>(unityBox, GlobalConstants.PathToAlarmNotificationConfigFile);
                     }
-                    // On a retry the watcher already exists, so this handler can be attached more
-                    // than once.
+                    // On a retry the watcher already exists and has the handler: it is detached
+                    // first, so it is attached once.
+                    FileWatcher.ConfigurationFileChanged -= FileWatcherOnConfigurationFileChanged;
                     FileWatcher.ConfigurationFileChanged += FileWatcherOnConfigurationFileChanged;
                     FileWatcherOnConfigurationFileChanged(NotificationConfigurationProvider.LoadConfiguration());
                 }
@@ -157,12 +158,13 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         }
 
         /// <summary>
-        /// Only the subscriptions are removed here; the connection check timer keeps running.
+        /// The subscriptions are removed and the connection check timer is stopped.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             EventAggregator.UnSubscribe<AlarmChangedArg>(this);
             EventAggregator.UnSubscribe<SetupChangedArg>(this);
+            connectionCheckTimer.Dispose();
             base.Dispose(disposing);
         }
 

@@ -287,10 +287,14 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private void StartHeartBeatTimer()
         {
-            // Disposing any earlier timer first keeps only one heartbeat timer running.
-            DisposeHeartBeat();
+            // Disposing any earlier timer first, under the lock, keeps only one heartbeat timer
+            // running even when a fault and a reconnect start it at once.
+            lock (threadSynchronizer)
+            {
+                DisposeHeartBeat();
 
-            heartBeatTimer = new Timer(_ => { SendHeartBeat(); }, null, HeartBeatTime, HeartBeatTime);
+                heartBeatTimer = new Timer(_ => { SendHeartBeat(); }, null, HeartBeatTime, HeartBeatTime);
+            }
         }
 
         private void RefreshCompressionStatus()
@@ -363,11 +367,11 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private void OnCompressionStatusChanged(string plant, CompressionStatus compressionStatus)
         {
-            // Handlers are read twice; if the last one unsubscribes between the check and the
-            // call, this throws.
-            if (CompressionStatusChanged != null)
+            // Handlers are read once, so the last one unsubscribing meanwhile cannot make this throw.
+            var handler = CompressionStatusChanged;
+            if (handler != null)
             {
-                CompressionStatusChanged(this, new CompressionStatusChangedArgs
+                handler(this, new CompressionStatusChangedArgs
                 {
                     Plant = plant, 
                     Status = compressionStatus
@@ -377,10 +381,14 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private void DisposeHeartBeat()
         {
-            if (heartBeatTimer != null)
+            // Heartbeat ticks that fail together dispose from several threads at once.
+            lock (threadSynchronizer)
             {
-                heartBeatTimer.Dispose();
-                heartBeatTimer = null;
+                if (heartBeatTimer != null)
+                {
+                    heartBeatTimer.Dispose();
+                    heartBeatTimer = null;
+                }
             }
         }
 

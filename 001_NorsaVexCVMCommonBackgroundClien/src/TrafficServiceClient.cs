@@ -74,10 +74,8 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             // using block ends.
             using (ThreadContext.Stacks[LogConstants.Method].Push("OnAlarmChanged"))
             {
-                if (specialLog.IsDebugEnabled)
+                if (specialLog.IsDebugEnabled && eventArg != null)
                 {
-                    // The argument is dereferenced here before the null check below, so a null
-                    // event argument reaches this line only when debug logging is off.
                     specialLog.DebugFormat("Received following alarm ids. {0}", string.Join(", ", eventArg.AlarmIdList));
                 }
 
