@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Xml.Serialization;
 using NorsaVex.CVM.Common.Core.Tools;
 
 namespace NorsaVex.CVM.Services.Background.OPCExport.DataTransfer
@@ -9,9 +8,6 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.DataTransfer
     /// </summary>
     public class OPCExportDynamicsTransferContainer
     {
-        [XmlIgnore]
-        public object Lock { get; } = new object();
-
         public ulong StructureId { get; set; }
 
         public List<OPCSampleValue> SampleValues { get; set; } = new List<OPCSampleValue>();
