@@ -109,6 +109,9 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
             try {
                 var perfTime = Stopwatch.StartNew();
                 log.DebugFormat("<{0}> New Command {1}", Id, command);
+                // Under the services' lock, so a command waits until the last transition has
+                // reported, and no late completion handler overwrites the state it sets.
+                lock (LockObject)
                 switch (command) {
                     case WCFStateCommand.Initiate:
                         // A repeated command for the current target only re-reports the state and
