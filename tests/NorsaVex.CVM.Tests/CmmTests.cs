@@ -41,7 +41,7 @@ namespace NorsaVex.CVM.Tests
             // Mono's thread pool grows slowly; the clients' blocking calls would starve it.
             ThreadPool.SetMinThreads(100, 100);
             var folder = AppDomain.CurrentDomain.BaseDirectory;
-            var plantDb = Path.Combine(folder, "../../../../../011_NorsaVexCVMCommonDataAccessLayer/plantdb.sh");
+            var plantDb = Path.Combine(folder, "../../../../../NorsaVex.CVM.Common.DataAccessLayer/plantdb.sh");
             using (var process = Process.Start("bash", "\"" + plantDb + "\" " + Name)) process.WaitForExit();
             // node keys 1-6 (node ids 101-106): scalars, a unit of setup version 3, a tree node, a node not in the
             // tree, stale scalars, arrays

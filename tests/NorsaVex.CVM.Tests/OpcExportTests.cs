@@ -71,10 +71,10 @@ namespace NorsaVex.CVM.Tests
             GlobalConstants.PathToMachineStateNamesConfiguration = Path.Combine(folder, "MachineStateNames.txt");
             Directory.CreateDirectory(GlobalConstants.PathToOpcExportServiceDirectory);
             File.WriteAllText(GlobalConstants.PathToMachineStateNamesConfiguration, "3: \"Running\", \"Run\"\n");
-            using (var process = Process.Start("bash", $"\"{Repo}011_NorsaVexCVMCommonDataAccessLayer/plantdb.sh\" {Plant} {Plant2}")) process.WaitForExit();
+            using (var process = Process.Start("bash", $"\"{Repo}NorsaVex.CVM.Common.DataAccessLayer/plantdb.sh\" {Plant} {Plant2}")) process.WaitForExit();
             foreach (var plant in new[] { Plant, Plant2 })
             {
-                CmmPlant.Execute(plant, File.ReadAllText(Repo + "005_NorsaVexCVMServicesBackgroundOPC/samples/plant-tree.sql"));
+                CmmPlant.Execute(plant, File.ReadAllText(Repo + "NorsaVex.CVM.Services.Background.OPCExport/samples/plant-tree.sql"));
             }
 
             StandIn = new CvmServicesProcess();

@@ -194,7 +194,7 @@ namespace NorsaVex.CVM.Tests
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var supervisorLock = Path.Combine(folder, "supervisor.lock");
             Directory.CreateDirectory(folder);
-            foreach (var file in Directory.GetFiles(Path.Combine(bin.FullName, "../../../../../003_NorsaVexCVMProgramApplication/bin", bin.Parent.Name, bin.Name)))
+            foreach (var file in Directory.GetFiles(Path.Combine(bin.FullName, "../../../../../NorsaVex.CVM.Program.Application/bin", bin.Parent.Name, bin.Name)))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             var config = Path.Combine(folder, "NorsaVex.CVM.Program.Application.exe.config");
             var xml = XDocument.Load(config);
@@ -206,7 +206,7 @@ namespace NorsaVex.CVM.Tests
             xml.Save(config);
             // 003's log4net file, writing into this folder
             var log = Path.Combine(folder, "Supervisor.log");
-            var logConfig = XDocument.Load(Path.Combine(bin.FullName, "../../../../../003_NorsaVexCVMProgramApplication/Supervisor.log4net.config"));
+            var logConfig = XDocument.Load(Path.Combine(bin.FullName, "../../../../../NorsaVex.CVM.Program.Application/Supervisor.log4net.config"));
             logConfig.Descendants("file").Single().SetAttributeValue("value", log);
             logConfig.Save(Path.Combine(folder, "Supervisor.log4net.config"));
             File.WriteAllBytes(Path.Combine(folder, "WinServices.xml"), new List<WinService> { Service("NorsaVex.TestService", 1), Service("NorsaVex.NotInstalled", 2, ServiceStartMode.Manual) }.ToBytes());
