@@ -19,7 +19,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                         ClientBase<AlarmNotificationServiceClient.AlarmNotificationServiceClient>,
                         IAlarmNotificationService
     {
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         /// <summary>
         /// One day; a licence check result is reused until it is older than this.
@@ -28,9 +28,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private DateTime lastLicenseCheck = DateTime.UtcNow;
 
-        private IEventAggregator EventAggregator => unityBox.Resolve<IEventAggregator>();
+        private IEventAggregator EventAggregator => container.Resolve<IEventAggregator>();
 
-        private ILicenceService LicenceClient => unityBox.Resolve<ILicenceService>();
+        private ILicenceService LicenceClient => container.Resolve<ILicenceService>();
 
         private bool hasLicence;
 
@@ -45,7 +45,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// Resolved from the container on every access, so a replaced registration is picked up.
         /// </summary>
         private IConfigurationProvider<AlarmNotificationConfigurationContainer> NotificationConfigurationProvider =>
-            unityBox.Resolve<IConfigurationProvider<AlarmNotificationConfigurationContainer>>();
+            container.Resolve<IConfigurationProvider<AlarmNotificationConfigurationContainer>>();
 
         private IConfigurationFileWatcher<AlarmNotificationConfigurationContainer> FileWatcher { get; set; }
 
@@ -85,10 +85,10 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         {
         }
 
-        public AlarmNotificationClient(IUnityContainer unityBox)
+        public AlarmNotificationClient(IUnityContainer container)
             : base(GlobalConstants.AlarmNotificationServiceName)
         {
-            this.unityBox = unityBox;
+            this.container = container;
             isConnected = false;
 
             // Subscribed here before the configuration is read; the configuration handler later
@@ -120,7 +120,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     System.Threading.Thread.Sleep(500);
                     if (FileWatcher == null)
                     {
-                        FileWatcher = new ConfigurationFileWatcher<AlarmNotificationConfigurationContainer>(unityBox, GlobalConstants.PathToAlarmNotificationConfigFile);
+                        FileWatcher = new ConfigurationFileWatcher<AlarmNotificationConfigurationContainer>(container, GlobalConstants.PathToAlarmNotificationConfigFile);
                     }
                     // On a retry the watcher already exists and has the handler: it is detached
                     // first, so it is attached once.

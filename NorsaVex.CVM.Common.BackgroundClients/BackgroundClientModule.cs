@@ -20,55 +20,55 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// Each connector opens its connection lazily on first call, so registering here starts no
         /// communication.
         /// </summary>
-        public override void Initialize(IUnityContainer unityBox)
+        public override void Initialize(IUnityContainer container)
         {
             //Server
             log.DebugFormat("Initialize: Register IAdminServer in unity.");
-            unityBox.RegisterInstance<IAdminServer>(new AdminServer());
+            container.RegisterInstance<IAdminServer>(new AdminServer());
 
-            unityBox.RegisterInstance<IAdminServerConfig>(new AdminServerConfiguration());
+            container.RegisterInstance<IAdminServerConfig>(new AdminServerConfiguration());
 
             log.DebugFormat("Initialize: Register ILicenceService in unity.");
-            unityBox.RegisterInstance<ILicenceService>(new LicenceServer(unityBox));
+            container.RegisterInstance<ILicenceService>(new LicenceServer(container));
 
             log.DebugFormat("Initialize: Register IMoDServer in unity.");
-            unityBox.RegisterInstance<IMoDServer>(new MoDServer());
+            container.RegisterInstance<IMoDServer>(new MoDServer());
 
             log.DebugFormat("Initialize: Register ITrafficLightsService in unity.");
-            unityBox.RegisterInstance<ITrafficLightsService>(new TrafficServiceClient(unityBox));
+            container.RegisterInstance<ITrafficLightsService>(new TrafficServiceClient(container));
 
             log.DebugFormat("Initialize: Register ICompressionService in unity.");
-            unityBox.RegisterInstance<ICompressionService>(new CompressionServiceClient(unityBox));
+            container.RegisterInstance<ICompressionService>(new CompressionServiceClient(container));
 
             log.DebugFormat("Initialize: Register IAlarmServer in unity.");
-            unityBox.RegisterInstance<IAlarmServer>(new AlarmServer());
+            container.RegisterInstance<IAlarmServer>(new AlarmServer());
 
             //Client
             log.DebugFormat("Initialize: Register Client for IStatusService in unity.");
-            unityBox.RegisterInstance<IStatusService>(new StatusServerClient());
+            container.RegisterInstance<IStatusService>(new StatusServerClient());
 
             log.DebugFormat("Initialize: Register ISupervisorService in unity.");
-            unityBox.RegisterInstance<ISupervisorService>(new SuperVisorClient());
+            container.RegisterInstance<ISupervisorService>(new SuperVisorClient());
 
             log.DebugFormat("Initialize: Register ILogService in unity.");
-            unityBox.RegisterInstance<ILogService>(new LogAppenderServiceClient());
+            container.RegisterInstance<ILogService>(new LogAppenderServiceClient());
 
             log.DebugFormat("Initialize: Register WcfServiceControllerClient in unity.");
             // The name is only passed to the base for log messages; the client proxy picks its own
             // endpoint configuration.
-            unityBox.RegisterInstance<IWCFStartStopService>(new WCFServiceControllerClient("WCFServiceControllerClient"));
+            container.RegisterInstance<IWCFStartStopService>(new WCFServiceControllerClient("WCFServiceControllerClient"));
 
             // Optional services are registered only when their client configuration exists, so
             // resolving these interfaces fails where the service is not configured.
             if (ConfigurationExists("OPCExportServiceClient"))
             {
                 log.DebugFormat("Initialize: Register OpcExportEventclient in unity.");
-                unityBox.RegisterInstance<IOPCExportEventService>(new OpcExportEventClient());
+                container.RegisterInstance<IOPCExportEventService>(new OpcExportEventClient());
             }
             if (ConfigurationExists("AlarmNotificationServiceClient"))
             {
                 // Unlike the other registrations, the log message follows the registration.
-                unityBox.RegisterInstance<IAlarmNotificationService>(new AlarmNotificationClient());
+                container.RegisterInstance<IAlarmNotificationService>(new AlarmNotificationClient());
                 log.DebugFormat("Initialize: Register AlarmNotificationClient in unity.");
             }
         }

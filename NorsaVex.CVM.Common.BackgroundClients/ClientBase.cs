@@ -309,7 +309,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// <summary>
         /// The container argument is not used.
         /// </summary>
-        public LicenceServer(IUnityContainer unityBox) : base("NorsaVex.CVM.Services.Background.Licence.LicenceService")
+        public LicenceServer(IUnityContainer container) : base("NorsaVex.CVM.Services.Background.Licence.LicenceService")
         {
         }
 

@@ -42,7 +42,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         private static object cachSynchronizer = new object();
         private IDictionary<string, CompressionStatus> cachedStatus = new Dictionary<string, CompressionStatus>();
 
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
         
         private Timer heartBeatTimer;
 
@@ -53,7 +53,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private ITaskFactory TaskFactory
         {
-            get { return unityBox.Resolve<ITaskFactory>(); }
+            get { return container.Resolve<ITaskFactory>(); }
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         public CompressionServiceClient(IUnityContainer container)
             : base("NorsaVex.CVM.Services.Background.Compression.CompressionServer")
         {
-            unityBox = container;
+            this.container = container;
 
             var eventAggregator = container.Resolve<IEventAggregator>();
             // Subscribing here means setup changes and added measurements are forwarded as soon as

@@ -19,7 +19,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
     public class OpcExportEventClient : ClientBase<OPCExportEventServiceClient.OPCExportEventServiceClient>,
                                         IOPCExportEventService
     {
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         private const string validLicenseFound =
             "Found valid licence information for Opc Export.";
@@ -34,9 +34,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
 
         private bool isConnected;
 
-        private IEventAggregator EventAggregator => unityBox.Resolve<IEventAggregator>();
+        private IEventAggregator EventAggregator => container.Resolve<IEventAggregator>();
 
-        private ILicenceService LicenceClient => unityBox.Resolve<ILicenceService>();
+        private ILicenceService LicenceClient => container.Resolve<ILicenceService>();
 
         public OpcExportEventClient()
             : this(ServiceLocator.Current.GetInstance<IUnityContainer>()) 
@@ -76,10 +76,10 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             }
         }
 
-        public OpcExportEventClient(IUnityContainer unityBox)
+        public OpcExportEventClient(IUnityContainer container)
             : base("NorsaVex.CVM.Services.Background.OPCExport.OPCExportComService.")
         {
-            this.unityBox = unityBox;
+            this.container = container;
 
             EventAggregator.Subscribe<AlarmChangedArg>(this, OnAlarmChanged);
             EventAggregator.Subscribe<SetupChangedArg>(this, OnSetupChanged);

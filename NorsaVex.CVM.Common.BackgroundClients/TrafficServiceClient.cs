@@ -33,13 +33,13 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// <summary>
         /// CTOR
         /// </summary>
-        /// <param name="unityBox">The unity container to resolve the event aggregator from</param>
-        public TrafficServiceClient(IUnityContainer unityBox)
+        /// <param name="container">The unity container to resolve the event aggregator from</param>
+        public TrafficServiceClient(IUnityContainer container)
             : base("NorsaVex.CVM.Services.Background.TrafficLight.TrafficLightsServer")
         {
             // The container is used only here; the client keeps no reference to it after
             // subscribing.
-            IEventAggregator eventAggregator = unityBox.Resolve<IEventAggregator>();
+            IEventAggregator eventAggregator = container.Resolve<IEventAggregator>();
 
             // Both subscriptions pass this client as subscriber, so the events are delivered for
             // as long as the aggregator holds that registration.

@@ -34,50 +34,50 @@ namespace NorsaVex.CVM.Common.Core
 		/// <summary>
 		/// Initialize the interfaces, implementation and events for the unity box
 		/// </summary>
-		/// <param name="unityBox">
+		/// <param name="container">
 		/// The unity box.
 		/// </param>
-		public void Initialize(IUnityContainer unityBox)
+		public void Initialize(IUnityContainer container)
 		{
 			log.Debug("Initialize: Initialize the modules from the core component.");
 			// A single shared instance, so every consumer works against the same table of running
 			// timeouts.
-			unityBox.RegisterInstance<ITimeoutProvider>(new TimeoutProvider());
+			container.RegisterInstance<ITimeoutProvider>(new TimeoutProvider());
 
 			PerformanceCounters performanceCounters = new PerformanceCounters();
 			// Counter setup runs in the background and the instance is registered at once, so
 			// callers may resolve it before initialization has finished.
 			Task.Factory.StartNew(performanceCounters.InitializeAllPerformanceCounters);
-			unityBox.RegisterInstance<IPerformanceCounter>(performanceCounters);
+			container.RegisterInstance<IPerformanceCounter>(performanceCounters);
 
-			unityBox.RegisterInstance<IFile>(new File());
+			container.RegisterInstance<IFile>(new File());
 
-			unityBox.RegisterInstance<IRegistryReader>(new RegistryReader());
+			container.RegisterInstance<IRegistryReader>(new RegistryReader());
 
-			unityBox.RegisterType<IMachineStateNamesReader, MachineStateNamesReader>();
+			container.RegisterType<IMachineStateNamesReader, MachineStateNamesReader>();
 
-			unityBox.RegisterType<ITaskFactory, Tools.TaskFactory>();
+			container.RegisterType<ITaskFactory, Tools.TaskFactory>();
 
 			// OPC Export
 			var opcExportConfigurationProvider =
 				new ConfigurationProvider<OpcExportConfiguration>(
-					unityBox, 
+					container, 
 					GlobalConstants.PathToOpcExportServiceConfigFile);
 			// Each configuration provider is built once with its fixed file path and shared as an
 			// instance.
-			unityBox.RegisterInstance<IConfigurationProvider<OpcExportConfiguration>>(opcExportConfigurationProvider);
+			container.RegisterInstance<IConfigurationProvider<OpcExportConfiguration>>(opcExportConfigurationProvider);
 
 			// Alarm Notification
 			var alarmNotificationConfigurationProvider =
 				new ConfigurationProvider<AlarmNotificationConfigurationContainer>(
-					unityBox, 
+					container, 
 					GlobalConstants.PathToAlarmNotificationConfigFile);
-			unityBox.RegisterInstance<IConfigurationProvider<AlarmNotificationConfigurationContainer>>(
+			container.RegisterInstance<IConfigurationProvider<AlarmNotificationConfigurationContainer>>(
 				alarmNotificationConfigurationProvider);
 
 			// Registered as a type with Unity's default transient lifetime, so every resolve
 			// yields a separate watcher that its consumer owns and disposes.
-			unityBox.RegisterType<IFileWatcher, FileWatcher>();
+			container.RegisterType<IFileWatcher, FileWatcher>();
 		}
 
 		#endregion

@@ -31,7 +31,7 @@ namespace NorsaVex.CVM.Common.Core
         /// <summary>
         /// The unity box.
         /// </summary>
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         #endregion
 
@@ -40,12 +40,12 @@ namespace NorsaVex.CVM.Common.Core
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="unityBox">
+        /// <param name="container">
         /// Unity container to initialize the modules
         /// </param>
-        public ModuleInitializer(IUnityContainer unityBox)
+        public ModuleInitializer(IUnityContainer container)
         {
-            this.unityBox = unityBox;
+            this.container = container;
         }
 
         #endregion
@@ -102,7 +102,7 @@ namespace NorsaVex.CVM.Common.Core
                                     if (module != null)
                                     {
                                         this.log.DebugFormat("Load module {0}", module.GetType().Name);
-                                        module.Initialize(this.unityBox);
+                                        module.Initialize(this.container);
                                     }
                                 }
                                 catch (Exception ex)

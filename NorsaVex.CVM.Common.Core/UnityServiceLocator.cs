@@ -16,7 +16,7 @@ namespace NorsaVex.CVM.Common.Core
 		/// <summary>
 		/// The unity box.
 		/// </summary>
-		private readonly IUnityContainer unityBox;
+		private readonly IUnityContainer container;
 
 		#endregion
 
@@ -30,7 +30,7 @@ namespace NorsaVex.CVM.Common.Core
 		/// </param>
 		public UnityServiceLocator(IUnityContainer container)
 		{
-			this.unityBox = container;
+			this.container = container;
 		}
 
 		#endregion
@@ -50,42 +50,42 @@ namespace NorsaVex.CVM.Common.Core
 		{
 			// Resolve failures surface as Unity exceptions; no null is returned for unregistered
 			// types.
-			return this.unityBox.Resolve(serviceType);
+			return this.container.Resolve(serviceType);
 		}
 
 		#endregion
 
 		public object GetInstance(Type serviceType)
 		{
-			return this.unityBox.Resolve(serviceType);
+			return this.container.Resolve(serviceType);
 		}
 
 		public object GetInstance(Type serviceType, string key)
 		{
 			// A null key resolves the default, unnamed registration.
-			return this.unityBox.Resolve(serviceType, key);
+			return this.container.Resolve(serviceType, key);
 		}
 
 		public IEnumerable<object> GetAllInstances(Type serviceType)
 		{
 			// Unity's ResolveAll returns only named registrations, so the default unnamed one is
 			// not included.
-			return this.unityBox.ResolveAll(serviceType);
+			return this.container.ResolveAll(serviceType);
 		}
 
 		public TService GetInstance<TService>()
 		{
-			return this.unityBox.Resolve<TService>();
+			return this.container.Resolve<TService>();
 		}
 
 		public TService GetInstance<TService>(string key)
 		{
-			return this.unityBox.Resolve<TService>(key);
+			return this.container.Resolve<TService>(key);
 		}
 
 		public IEnumerable<TService> GetAllInstances<TService>()
 		{
-			return this.unityBox.ResolveAll<TService>();
+			return this.container.ResolveAll<TService>();
 		}
 	}
 }

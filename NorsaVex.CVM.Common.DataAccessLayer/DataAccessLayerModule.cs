@@ -14,22 +14,22 @@ namespace NorsaVex.CVM.Common.DataAccessLayer
     /// </summary>
     public class DataAccessLayerModule : IModule
     {
-        public void Initialize(IUnityContainer unityBox)
+        public void Initialize(IUnityContainer container)
         {
-            var connectionFactory = new DbConnectionFactory(unityBox);
-            unityBox.RegisterInstance<IDbConnectionFactory>(connectionFactory);
-            unityBox.RegisterInstance<IDatabaseHandler>(new DatabaseHandler(connectionFactory));
+            var connectionFactory = new DbConnectionFactory(container);
+            container.RegisterInstance<IDbConnectionFactory>(connectionFactory);
+            container.RegisterInstance<IDatabaseHandler>(new DatabaseHandler(connectionFactory));
 
             var measurementConnector = new MeasurementConnector();
-            unityBox.RegisterInstance<IScalarDbConnector>(measurementConnector);
-            unityBox.RegisterInstance<IMachineStateEntityConnector>(measurementConnector);
-            unityBox.RegisterInstance<IBinaryEntityConnector>(measurementConnector);
-            unityBox.RegisterInstance<IDutEntityConnector>(measurementConnector);
-            unityBox.RegisterInstance<ISpectrumEntityConnector>(measurementConnector);
-            unityBox.RegisterInstance<ISegConnector>(measurementConnector);
-            unityBox.RegisterInstance<INodeKeyDbConnector>(new NodeKeyDbConnector());
-            unityBox.RegisterInstance<IAlarmDbConnector>(new AlarmDbConnector());
-            unityBox.RegisterInstance<IOPCExportConnector>(new OPCExportConnector());
+            container.RegisterInstance<IScalarDbConnector>(measurementConnector);
+            container.RegisterInstance<IMachineStateEntityConnector>(measurementConnector);
+            container.RegisterInstance<IBinaryEntityConnector>(measurementConnector);
+            container.RegisterInstance<IDutEntityConnector>(measurementConnector);
+            container.RegisterInstance<ISpectrumEntityConnector>(measurementConnector);
+            container.RegisterInstance<ISegConnector>(measurementConnector);
+            container.RegisterInstance<INodeKeyDbConnector>(new NodeKeyDbConnector());
+            container.RegisterInstance<IAlarmDbConnector>(new AlarmDbConnector());
+            container.RegisterInstance<IOPCExportConnector>(new OPCExportConnector());
         }
     }
 }

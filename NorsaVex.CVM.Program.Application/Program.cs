@@ -161,7 +161,7 @@ namespace NorsaVex.CVM.Program.Application
                 }
                 
                 // Remove all singletons instances
-                unityBox.Dispose();
+                container.Dispose();
                 host.Close();
 
                 log.Debug("CVM Service Closed");

@@ -40,32 +40,32 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
     {
         private static ILog log = LogManager.GetLogger(typeof(CmmBl));
 
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
-        private IDbConnectionFactory ConnectionFactory => this.unityBox.Resolve<IDbConnectionFactory>();
+        private IDbConnectionFactory ConnectionFactory => this.container.Resolve<IDbConnectionFactory>();
 
-        private IDutEntityConnector DutConnector => this.unityBox.Resolve<IDutEntityConnector>();
+        private IDutEntityConnector DutConnector => this.container.Resolve<IDutEntityConnector>();
 
-        private ISpectrumEntityConnector SpectrumConnector => this.unityBox.Resolve<ISpectrumEntityConnector>();
+        private ISpectrumEntityConnector SpectrumConnector => this.container.Resolve<ISpectrumEntityConnector>();
 
-        private IPerformanceCounter PerformanceCounter => this.unityBox.Resolve<IPerformanceCounter>();
+        private IPerformanceCounter PerformanceCounter => this.container.Resolve<IPerformanceCounter>();
 
-        private ICompressionService CompressionService => this.unityBox.Resolve<ICompressionService>();
+        private ICompressionService CompressionService => this.container.Resolve<ICompressionService>();
 
-        private IScalarDbConnector ScalarDbConnector => this.unityBox.Resolve<IScalarDbConnector>();
+        private IScalarDbConnector ScalarDbConnector => this.container.Resolve<IScalarDbConnector>();
 
-        private IBinaryEntityConnector BinaryEntityConnector => this.unityBox.Resolve<IBinaryEntityConnector>();
+        private IBinaryEntityConnector BinaryEntityConnector => this.container.Resolve<IBinaryEntityConnector>();
 
         private IMachineStateEntityConnector MachineStateEntityConnector
-            => this.unityBox.Resolve<IMachineStateEntityConnector>();
+            => this.container.Resolve<IMachineStateEntityConnector>();
 
-        private INodeKeyDbConnector NodeKeyDbConnector => this.unityBox.Resolve<INodeKeyDbConnector>();
+        private INodeKeyDbConnector NodeKeyDbConnector => this.container.Resolve<INodeKeyDbConnector>();
 
-        private IEventAggregator EventAggregator => this.unityBox.Resolve<IEventAggregator>();
+        private IEventAggregator EventAggregator => this.container.Resolve<IEventAggregator>();
 
-        private IAlarmDbConnector AlarmConnector => this.unityBox.Resolve<IAlarmDbConnector>();
+        private IAlarmDbConnector AlarmConnector => this.container.Resolve<IAlarmDbConnector>();
 
-        private ISegConnector SegConnector => this.unityBox.Resolve<ISegConnector>();
+        private ISegConnector SegConnector => this.container.Resolve<ISegConnector>();
 
         /// <summary>
         ///     Initializes a new instance of the <see cref="CmmBl" /> class.
@@ -73,7 +73,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// <param name="container">A reference to the used unity container.</param>
         public CmmBl(IUnityContainer container)
         {
-            this.unityBox = container;
+            this.container = container;
         }
 
         /// <summary>

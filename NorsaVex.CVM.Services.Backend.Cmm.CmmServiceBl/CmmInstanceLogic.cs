@@ -37,7 +37,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// </summary>
         private static IDictionary<string, IDictionary<NodeKey, int>> cachedSetupVersions = new Dictionary<string, IDictionary<NodeKey, int>>();
         private static readonly Object ThreadSynchronizer = new Object();
-        private IUnityContainer unityBox;
+        private IUnityContainer container;
 
         /// <summary>
         /// Resolved from the container on every access rather than stored, so the registration
@@ -45,17 +45,17 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// </summary>
         private IEventAggregator EventAggregator
         {
-            get { return unityBox.Resolve<IEventAggregator>(); }
+            get { return container.Resolve<IEventAggregator>(); }
         }
 
         private IDbConnectionFactory ConnectionFactory
         {
-            get { return unityBox.Resolve<IDbConnectionFactory>(); }
+            get { return container.Resolve<IDbConnectionFactory>(); }
         }
 
         public CmmInstanceLogic(IUnityContainer container)
         {
-            unityBox = container;
+            this.container = container;
             // The subscription keeps the cache in step with setup edits; without it a changed
             // version would be served from cache until the process restarts.
             EventAggregator.Subscribe<SetupChangedArg>(this, OnSetupChanged);

@@ -19,16 +19,16 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// The instances are created once and registered as singletons, so each service's
         /// subscriptions and cached state live for the life of the container.
         /// </summary>
-        public void Initialize(IUnityContainer unityBox)
+        public void Initialize(IUnityContainer container)
         {
             log.Debug("Initialize: initialize the Cmm Service BL");
 
-            ICmmBl cmmBlInstance = new CmmBl(unityBox);
-            unityBox.RegisterInstance(cmmBlInstance);
+            ICmmBl cmmBlInstance = new CmmBl(container);
+            container.RegisterInstance(cmmBlInstance);
             // Constructing CmmInstanceLogic resolves IEventAggregator straight away, so the event
             // aggregator must already be registered before Initialize runs.
-            unityBox.RegisterInstance<ICmmInstanceLogic>(new CmmInstanceLogic(unityBox));
-            unityBox.RegisterInstance<IImportClientValidator>(new ImportClientValidator(unityBox));
+            container.RegisterInstance<ICmmInstanceLogic>(new CmmInstanceLogic(container));
+            container.RegisterInstance<IImportClientValidator>(new ImportClientValidator(container));
         }
     }
 }

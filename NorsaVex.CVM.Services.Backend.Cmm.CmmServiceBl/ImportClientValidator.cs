@@ -26,12 +26,12 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// </summary>
         private const long Ticks2100 = 4102444800L; // 2100-01-01
 
-        private IUnityContainer unityBox;
+        private IUnityContainer container;
         private ILog log = LogManager.GetLogger(typeof(ImportClientValidator));
 
         public ImportClientValidator(IUnityContainer container)
         {
-            unityBox = container;
+            this.container = container;
         }
 
         /// <summary>
@@ -97,7 +97,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             {
                 try
                 {
-                    var databaseHandler = unityBox.Resolve<IDatabaseHandler>();
+                    var databaseHandler = container.Resolve<IDatabaseHandler>();
                     bool databaseExist = databaseHandler.DatabaseExist(databaseName);
 
                     if (!databaseExist)

@@ -8,12 +8,12 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
 
     public class OpcExportServiceCommunication : IModule
     {
-        public void Initialize(IUnityContainer unityBox)
+        public void Initialize(IUnityContainer container)
         {
             // One shared endpoint manager instance serves every communicator that gets resolved.
-            unityBox.RegisterInstance(new TCPEndPointManager(typeof(OPCBackendClientProtocolHandler), false));
+            container.RegisterInstance(new TCPEndPointManager(typeof(OPCBackendClientProtocolHandler), false));
             // Registered as a plain type, so each resolve creates a new communicator.
-            unityBox.RegisterType<IOpcExportClient, OpcExportServiceCommunicator>();
+            container.RegisterType<IOpcExportClient, OpcExportServiceCommunicator>();
         }
     }
 }

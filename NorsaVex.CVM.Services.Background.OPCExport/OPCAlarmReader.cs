@@ -47,13 +47,13 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// The container is kept and resolved lazily, so the connection factory and the alarm
         /// connector are looked up again on every use.
         /// </summary>
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         public OPCAlarmReader(IUnityContainer unity)
         {
             using (((ThreadContextStacks)ThreadContext.Stacks)[LogConstants.Method].Push("OPCAlarmReader"))
             {
-                unityBox = unity;
+                container = unity;
             }
         }
 
@@ -68,9 +68,9 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// The factory is resolved on each access; its lifetime depends on how it is registered in
         /// the container.
         /// </summary>
-        private IDbConnectionFactory ConnectionFactory => this.unityBox.Resolve<IDbConnectionFactory>();
+        private IDbConnectionFactory ConnectionFactory => this.container.Resolve<IDbConnectionFactory>();
 
-        private IAlarmDbConnector AlarmConnector => this.unityBox.Resolve<IAlarmDbConnector>();
+        private IAlarmDbConnector AlarmConnector => this.container.Resolve<IAlarmDbConnector>();
 
         public List<Alarm> UpdateReadAlarmsFromDatabase(string plant, List<int> alarmIds)
         {

@@ -38,14 +38,14 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
         ILog log = LogManager.GetLogger(typeof(OPCExportPlantManager));
 
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         public OPCExportPlantManager(IUnityContainer unity)
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("OPCExportPlantManager"))
             {
                 log.Debug("Constructor Begin");
-                unityBox = unity;
+                container = unity;
                 currentOpcConfiguration = OpcExportConfiguration.LoadConfiguration();
                 
                 // Removing the handler before adding it keeps this instance from being subscribed
@@ -148,9 +148,9 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// These properties resolve from the container on every access instead of caching a
         /// reference.
         /// </summary>
-        IConfigurationFileWatcher<OpcExportConfiguration> OpcConfigurationFileWatcher { get { return unityBox.Resolve<IConfigurationFileWatcher<OpcExportConfiguration>>(); } }
-        IConfigurationProvider<OpcExportConfiguration> OpcExportConfiguration { get { return unityBox.Resolve<IConfigurationProvider<OpcExportConfiguration>>(); } }
-        IAdminServer AdminService { get { return unityBox.Resolve<IAdminServer>(); } }
+        IConfigurationFileWatcher<OpcExportConfiguration> OpcConfigurationFileWatcher { get { return container.Resolve<IConfigurationFileWatcher<OpcExportConfiguration>>(); } }
+        IConfigurationProvider<OpcExportConfiguration> OpcExportConfiguration { get { return container.Resolve<IConfigurationProvider<OpcExportConfiguration>>(); } }
+        IAdminServer AdminService { get { return container.Resolve<IAdminServer>(); } }
 
         IFileWatcher MachineStateNamesFileWatcher { get; set; }
 
@@ -328,7 +328,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                             // Only plants listed both in the configuration and by the admin
                             // service get a model. A duplicate name in the configuration fails
                             // TryAdd and is logged, not thrown.
-                            if (!plantModels.TryAdd(pcfgPlant, unityBox.Resolve<IOPCPlantModel>()))
+                            if (!plantModels.TryAdd(pcfgPlant, container.Resolve<IOPCPlantModel>()))
                             {
                                 log.Error("Could not create plant for OPC Export because it already exists.");
                             }
@@ -392,7 +392,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 }
                 // A model is resolved before the checks, so one is created even when the plant is
                 // rejected below.
-                IOPCPlantModel plantModel = unityBox.Resolve<IOPCPlantModel>();
+                IOPCPlantModel plantModel = container.Resolve<IOPCPlantModel>();
                 var plants = AdminService.GetAllPlantNames();
                 if (!plants.Contains(plant))
                 {

@@ -65,7 +65,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// <summary>
         /// The unity box.
         /// </summary>
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         #endregion
 
@@ -83,7 +83,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             {
                 this.log.Debug("Initialize a new instance of OPCExportTreeReader.");
 
-                this.unityBox = unity;
+                this.container = unity;
             }
         }
 
@@ -94,17 +94,17 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// <summary>
         /// Gets the <see cref="IDbConnectionFactory"/>.
         /// </summary>
-        private IDbConnectionFactory ConnectionFactory => this.unityBox.Resolve<IDbConnectionFactory>();
+        private IDbConnectionFactory ConnectionFactory => this.container.Resolve<IDbConnectionFactory>();
 
         /// <summary>
         /// Gets the <see cref="INodeKeyDbConnector"/>.
         /// </summary>
-        private INodeKeyDbConnector NodekeyConnector => this.unityBox.Resolve<INodeKeyDbConnector>();
+        private INodeKeyDbConnector NodekeyConnector => this.container.Resolve<INodeKeyDbConnector>();
 
         /// <summary>
         /// Gets the <see cref="IOPCExportConnector"/>.
         /// </summary>
-        private IOPCExportConnector OpcExportConnector => unityBox.Resolve<IOPCExportConnector>();
+        private IOPCExportConnector OpcExportConnector => container.Resolve<IOPCExportConnector>();
 
         /// <summary>
         /// Gets or sets the name of plant database.

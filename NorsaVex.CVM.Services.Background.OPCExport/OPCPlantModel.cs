@@ -143,11 +143,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
         #region Constructors
 
-        public OPCPlantModel(IUnityContainer unityBox)
+        public OPCPlantModel(IUnityContainer container)
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("OPCPlantModel"))
             {
-                this.unity = unityBox;
+                this.unity = container;
 
                 try
                 {

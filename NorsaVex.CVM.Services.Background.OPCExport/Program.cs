@@ -29,7 +29,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         {
             get
             {
-                return unityBox.Resolve<ICommunicationService>(GlobalConstants.OPCExportServiceName);
+                return container.Resolve<ICommunicationService>(GlobalConstants.OPCExportServiceName);
             }
         }
 
@@ -88,14 +88,14 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                     // resolved, since both depend on these registrations.
                     RegisterToUnity();
 
-                    Controller = new WcfServiceController(unityBox, GlobalConstants.OPCExportServiceName);
+                    Controller = new WcfServiceController(container, GlobalConstants.OPCExportServiceName);
                     Controller.AddServices(OPCExportCommunicationService);
 
-                    PlantManager = unityBox.Resolve<IOPCExportPlantManager>();
+                    PlantManager = container.Resolve<IOPCExportPlantManager>();
 
                     // Resolved again under the same name as the property; the handlers are
                     // attached before Controller.Run so the init and start events are not missed.
-                    var OPCExportComService = unityBox.Resolve<ICommunicationService>(GlobalConstants.OPCExportServiceName);
+                    var OPCExportComService = container.Resolve<ICommunicationService>(GlobalConstants.OPCExportServiceName);
                     // The plant manager is initialized with a restart failure limit of 5 once the
                     // communication service reports its init as finished.
                     OPCExportComService.InitFinished += (a, b) => PlantManager.Intialize(5);
@@ -160,16 +160,16 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         private void RegisterToUnity()
         {
             //Program Abhängigkeiten registrieren
-            unityBox.RegisterType<IOPCAlarmReader, OPCAlarmReader>();
+            container.RegisterType<IOPCAlarmReader, OPCAlarmReader>();
 
             // A single watcher instance is registered so every resolve shares the same
             // configuration and file watch.
-            var configFileWatcher = new ConfigurationFileWatcher<OpcExportConfiguration>(unityBox, GlobalConstants.PathToOpcExportServiceConfigFile);
-            unityBox.RegisterInstance<IConfigurationFileWatcher<OpcExportConfiguration>>(configFileWatcher);
+            var configFileWatcher = new ConfigurationFileWatcher<OpcExportConfiguration>(container, GlobalConstants.PathToOpcExportServiceConfigFile);
+            container.RegisterInstance<IConfigurationFileWatcher<OpcExportConfiguration>>(configFileWatcher);
 
-            unityBox.RegisterType<IOPCPlantModel, OPCPlantModel>();
-            unityBox.RegisterType<Services.Background.OPCExport.Interfaces.IOPCExportTreeReader, OPCExportTreeReader>();
-            unityBox.RegisterType<IOPCExportPlantManager, OPCExportPlantManager>();
+            container.RegisterType<IOPCPlantModel, OPCPlantModel>();
+            container.RegisterType<Services.Background.OPCExport.Interfaces.IOPCExportTreeReader, OPCExportTreeReader>();
+            container.RegisterType<IOPCExportPlantManager, OPCExportPlantManager>();
         }
     }
 }

@@ -354,8 +354,8 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         /// <summary>
         /// Initializes the specified unity box.
         /// </summary>
-        /// <param name="unityBox">The unity box.</param>
-        public virtual void Initialize(IUnityContainer unityBox)
+        /// <param name="container">The unity box.</param>
+        public virtual void Initialize(IUnityContainer container)
         {
             // The pushed method name stays on the log4net thread context stack only for the
             // duration of the using block.
@@ -364,7 +364,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                 log.DebugFormat("Initialize module {0}.", ServiceName);
                 // Registers this instance as ICommunicationService under its name; a second
                 // service with the same name replaces the earlier registration.
-                unityBox.RegisterInstance(ServiceName, (ICommunicationService) this);
+                container.RegisterInstance(ServiceName, (ICommunicationService) this);
             }
         }
     }

@@ -52,11 +52,11 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
             return AutoMapper.Mapper.Map<TDestination>(source);
         }
 
-        public void Initialize(IUnityContainer unityBox)
+        public void Initialize(IUnityContainer container)
         {
             // Registration does not call InitializeMapping; that must be triggered separately
             // before any conversion.
-            unityBox.RegisterInstance<IDataConverter>(ConverterName, this);
+            container.RegisterInstance<IDataConverter>(ConverterName, this);
             log.DebugFormat("Initialize: Initialize module {0}.", ConverterName);
             Console.WriteLine("----- Register DataConverter {0} -----", ConverterName);
         }

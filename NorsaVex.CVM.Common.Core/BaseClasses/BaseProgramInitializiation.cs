@@ -20,7 +20,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         /// <summary>
         /// The unity box
         /// </summary>
-        protected static IUnityContainer unityBox;
+        protected static IUnityContainer container;
 
         /// <summary>
         /// The controller
@@ -147,13 +147,13 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
             {
                 // Unregistered types are skipped rather than resolved, because resolving would
                 // build a new instance only to dispose it.
-                if (!unityBox.IsRegistered<T>())
+                if (!container.IsRegistered<T>())
                 {
                     return;
                 }
 
                 // Types that do not implement IDisposable resolve to null here and are left alone.
-                var commonLogController = unityBox.Resolve<T>() as IDisposable;
+                var commonLogController = container.Resolve<T>() as IDisposable;
                 commonLogController?.Dispose();
             }
             catch (Exception ex)
@@ -166,7 +166,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("LoadModules"))
             {
-                var moduleInitializer = new ModuleInitializer(unityBox);
+                var moduleInitializer = new ModuleInitializer(container);
                 moduleInitializer.LoadModules();
             }
         }
@@ -175,13 +175,13 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("InitializeUnityContainer"))
             {
-                unityBox = new UnityContainer();
+                container = new UnityContainer();
                 // The container registers itself so that modules can take IUnityContainer as a
                 // dependency.
-                unityBox.RegisterInstance(unityBox);
-                unityBox.RegisterInstance<IEventAggregator>(new EventAggregator());
+                container.RegisterInstance(container);
+                container.RegisterInstance<IEventAggregator>(new EventAggregator());
 
-                unityServiceLocator = new UnityServiceLocator(unityBox);
+                unityServiceLocator = new UnityServiceLocator(container);
                 // The provider returns the locator built from the container, so
                 // ServiceLocator.Current resolves from this container.
                 ServiceLocator.SetLocatorProvider(GetServiceLocator);

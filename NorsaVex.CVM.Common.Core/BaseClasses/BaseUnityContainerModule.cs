@@ -61,7 +61,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         /// <summary>
         /// Initializes the specified unity box.
         /// </summary>
-        /// <param name="unityBox">The unity box.</param>
-        public abstract void Initialize(IUnityContainer unityBox);
+        /// <param name="container">The unity box.</param>
+        public abstract void Initialize(IUnityContainer container);
     }
 }

@@ -11,6 +11,6 @@ namespace NorsaVex.CVM.Common.Core.Interfaces
     /// </summary>
     public interface IModule
     {
-        void Initialize(IUnityContainer unityBox);
+        void Initialize(IUnityContainer container);
     }
 }

@@ -32,7 +32,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
         private readonly string _cfgFilePath;
 
         private string _folderToWatch;
-        private IUnityContainer unityBox;
+        private IUnityContainer container;
         #endregion
 
         #region Constructors and Destructors
@@ -40,28 +40,28 @@ namespace NorsaVex.CVM.Common.Core.Tools
         /// <summary>
         /// Initializes a new instance of the <see cref="ConfigurationFileWatcher{T}"/> class.
         /// </summary>
-        /// <param name="unityBox">
+        /// <param name="container">
         /// The unity box.
         /// </param>
-        public ConfigurationFileWatcher(IUnityContainer unityBox)
-            : this(unityBox, null)
+        public ConfigurationFileWatcher(IUnityContainer container)
+            : this(container, null)
         {
         }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ConfigurationFileWatcher{T}"/> class.
         /// </summary>
-        /// <param name="unityBox">
+        /// <param name="container">
         /// The unity box.
         /// </param>
         /// <param name="absoluteCfgPath">
         /// Absolut path to config file.
         /// </param>
-        public ConfigurationFileWatcher(IUnityContainer unityBox, string absoluteCfgPath)
+        public ConfigurationFileWatcher(IUnityContainer container, string absoluteCfgPath)
         {
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("c'tor"))
             {
-                this.unityBox = unityBox;
+                this.container = container;
                 // With the registered FileWatcher, an empty path makes Initialize throw, and that
                 // exception is rethrown from this constructor.
                 if (!string.IsNullOrEmpty(absoluteCfgPath))
@@ -74,7 +74,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
                 {
                     // Each resolve gives this instance its own watcher, which it owns and disposes
                     // in Dispose.
-                    this.FileWatcher = unityBox.Resolve<IFileWatcher>();
+                    this.FileWatcher = container.Resolve<IFileWatcher>();
                     this.FileWatcher.Initialize(absoluteCfgPath);
                     this.FileWatcher.OnFileChanged += this.FileSystemWatcherOnChanged;
                     ConfigurationFileWatcher<T>.log.Info("File monitoring for configuration file enabled.");
@@ -121,7 +121,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
             {
                 // Resolved on every access, so an IConfigurationProvider<T> must be registered for
                 // T, as CoreModule does for its two configuration types.
-                return this.unityBox.Resolve<IConfigurationProvider<T>>();
+                return this.container.Resolve<IConfigurationProvider<T>>();
             }
         }
 

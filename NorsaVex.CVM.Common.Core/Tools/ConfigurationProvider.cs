@@ -16,18 +16,18 @@ namespace NorsaVex.CVM.Common.Core.Tools
     public class ConfigurationProvider<T> : IConfigurationProvider<T> where T : new()
     {
         private readonly string _absolutePathToConfig;
-        private IUnityContainer unityBox;
+        private IUnityContainer container;
 
         private IFile FileProvider
         {
-            get { return unityBox.Resolve<IFile>(); }
+            get { return container.Resolve<IFile>(); }
         }
 
         private ILog log = LogManager.GetLogger(typeof(ConfigurationProvider<T>));
 
         public ConfigurationProvider(IUnityContainer container, string absolutePathToConfig)
         {
-            unityBox = container;
+            this.container = container;
             _absolutePathToConfig = absolutePathToConfig;
         }
 

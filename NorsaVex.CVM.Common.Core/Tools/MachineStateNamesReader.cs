@@ -16,18 +16,18 @@ namespace NorsaVex.CVM.Common.Core.Tools
     /// </summary>
     public class MachineStateNamesReader : IMachineStateNamesReader
     {
-        private IUnityContainer unityBox;
+        private IUnityContainer container;
 
         private IFile FileProvider
         {
             // The file provider is resolved from the container on every access instead of being
             // cached, so it picks up any later registration.
-            get { return unityBox.Resolve<IFile>(); }
+            get { return container.Resolve<IFile>(); }
         }
 
         public MachineStateNamesReader(IUnityContainer container)
         {
-            unityBox = container;
+            this.container = container;
         }
 
         public IEnumerable<KeyValuePair<int, string>> ReadConfiguredMachineStateNames()

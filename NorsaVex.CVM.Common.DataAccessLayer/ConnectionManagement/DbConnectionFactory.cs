@@ -12,17 +12,17 @@ namespace NorsaVex.CVM.Common.DataAccessLayer.ConnectionManagement
     /// </summary>
     public class DbConnectionFactory : IDbConnectionFactory
     {
-        private readonly IUnityContainer unityBox;
+        private readonly IUnityContainer container;
 
         public DbConnectionFactory(IUnityContainer container)
         {
-            this.unityBox = container;
+            this.container = container;
         }
 
         /// <summary>
         /// Resolved on each use, so the admin client registered by any module serves.
         /// </summary>
-        private IAdminServer AdminServer => this.unityBox.Resolve<IAdminServer>();
+        private IAdminServer AdminServer => this.container.Resolve<IAdminServer>();
 
         public IConnection Create(string databaseName)
         {

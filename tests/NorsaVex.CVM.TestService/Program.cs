@@ -22,8 +22,8 @@ namespace NorsaVex.CVM.TestService
 
         public override void Run(params string[] args)
         {
-            Controller = new WcfServiceController(unityBox, "NorsaVex.TestService");
-            Controller.AddServices(unityBox.ResolveAll<ICommunicationService>().ToArray());
+            Controller = new WcfServiceController(container, "NorsaVex.TestService");
+            Controller.AddServices(container.ResolveAll<ICommunicationService>().ToArray());
             Controller.Run();
         }
 

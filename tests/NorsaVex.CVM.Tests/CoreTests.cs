@@ -31,9 +31,9 @@ namespace NorsaVex.CVM.Tests
     /// <summary>Found by ModuleInitializer beside Core, as this assembly's name matches *NorsaVex.CVM.*.</summary>
     public class TestModule : IModule
     {
-        public void Initialize(IUnityContainer unityBox)
+        public void Initialize(IUnityContainer container)
         {
-            unityBox.RegisterInstance("TestModule", "initialized");
+            container.RegisterInstance("TestModule", "initialized");
         }
     }
 
