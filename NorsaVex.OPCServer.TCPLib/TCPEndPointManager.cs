@@ -163,11 +163,11 @@ namespace NorsaVex.OPCServer.TCPLib {
         public List<TCPBaseProtocolHandler> getCurrentProtocolHandlers(IPEndPoint remoteEndPoint) {
             List<TCPBaseProtocolHandler> result = new List<TCPBaseProtocolHandler>();
             if (remoteEndPoint != null) {
-                TCPBaseProtocolHandler obj;
+                TCPBaseProtocolHandler protocolHandler;
                 foreach (TCPConnectionListEntry entry in connectionList.Values) {
-                    obj = entry.ManagedEntry as TCPBaseProtocolHandler;
-                    if (obj.RemoteEndPoint.ToString() == remoteEndPoint.ToString()) {
-                        result.Add(obj);
+                    protocolHandler = entry.ManagedEntry as TCPBaseProtocolHandler;
+                    if (protocolHandler.RemoteEndPoint.ToString() == remoteEndPoint.ToString()) {
+                        result.Add(protocolHandler);
                     }
                 }
             }
@@ -178,14 +178,14 @@ namespace NorsaVex.OPCServer.TCPLib {
         /// Returns null and logs an error when the key is not in the list.
         /// </summary>
         public TCPBaseProtocolHandler getCurrentProtocolHandler(Guid connectionKey) {
-            TCPBaseProtocolHandler obj = null;
+            TCPBaseProtocolHandler protocolHandler = null;
             try {
-                obj = connectionList[connectionKey].ManagedEntry as TCPBaseProtocolHandler;
+                protocolHandler = connectionList[connectionKey].ManagedEntry as TCPBaseProtocolHandler;
             }
             catch (Exception e) {
                 Logger.Log.Error(new StackFrame().GetMethod().Name + " Exception: " + e.GetType() + " from " + e.Source + ": " + e.Message + " instance id" + connectionKey.ToString());
             }
-            return obj;
+            return protocolHandler;
         }
 
         /// <summary>
