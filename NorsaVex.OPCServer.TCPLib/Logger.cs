@@ -176,16 +176,16 @@ namespace NorsaVex.OPCServer.TCPLib {
                     ManagementClass mClassObject = new ManagementClass(mClass);
                     ManagementObjectCollection oCollection = mClassObject.GetInstances();
                     foreach (ManagementObject o in oCollection) {
-                        foreach (PropertyData storage in o.Properties) {
+                        foreach (PropertyData property in o.Properties) {
                             try {
                                 // Only the whitelisted properties of each class are logged; all
                                 // others are skipped.
-                                if (((mClass == "Win32_Processor") && CPUProperties.Contains(storage.Name)) ||
-                                    ((mClass == "Win32_PhysicalMemory") && MemProperties.Contains(storage.Name)) ||
-                                    ((mClass == "Win32_OperatingSystem") && OSProperties.Contains(storage.Name))) {
+                                if (((mClass == "Win32_Processor") && CPUProperties.Contains(property.Name)) ||
+                                    ((mClass == "Win32_PhysicalMemory") && MemProperties.Contains(property.Name)) ||
+                                    ((mClass == "Win32_OperatingSystem") && OSProperties.Contains(property.Name))) {
                                     // An unset WMI property is null, and ToString then throws the
                                     // NullReferenceException caught below.
-                                    Log.Info(storage.Name + ": " + o[storage.Name].ToString());
+                                    Log.Info(property.Name + ": " + o[property.Name].ToString());
                                 }
                             }
                             catch (NullReferenceException) {
