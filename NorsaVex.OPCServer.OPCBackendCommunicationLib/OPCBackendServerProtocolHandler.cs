@@ -134,15 +134,15 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
         private bool checkVersion(string version)
         {
             string[] clientVersion = version.Split('.');
-            string[] serverVersion = "0.0.1".Split('.');
+            string[] serverVersion = OPCBackendCommunicationDefinitions.PROTOCOL_VERSION.Split('.');
             if ((clientVersion[0] == serverVersion[0]) && (clientVersion[1] == serverVersion[1]))
             {
-                Logger.Log.Debug($"client version accepted: remote endpoint {RemoteEndPoint}, local endpoint: {(LocalEndPoint != null ? LocalEndPoint.ToString() : "not available")},  client version: {version}, server version: {"0.0.1"}, instance id: {InstanceId}");
+                Logger.Log.Debug($"client version accepted: remote endpoint {RemoteEndPoint}, local endpoint: {(LocalEndPoint != null ? LocalEndPoint.ToString() : "not available")},  client version: {version}, server version: {OPCBackendCommunicationDefinitions.PROTOCOL_VERSION}, instance id: {InstanceId}");
                 return true;
             }
             else
             {
-                Logger.Log.Error($"version mismatch: remote endpoint {RemoteEndPoint}, local endpoint: {(LocalEndPoint != null ? LocalEndPoint.ToString() : "not available")},  client version: {version}, server version: {"0.0.1"}, instance id: {InstanceId}");
+                Logger.Log.Error($"version mismatch: remote endpoint {RemoteEndPoint}, local endpoint: {(LocalEndPoint != null ? LocalEndPoint.ToString() : "not available")},  client version: {version}, server version: {OPCBackendCommunicationDefinitions.PROTOCOL_VERSION}, instance id: {InstanceId}");
                 return false;
             }
         }
