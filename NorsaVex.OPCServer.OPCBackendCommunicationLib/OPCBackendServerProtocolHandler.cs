@@ -105,11 +105,10 @@ namespace NorsaVex.OPCServer.OPCBackendCommunicationLib
             // Counters and connection statistics are read one after the other, not as a single
             // snapshot.
             long[] all = counters.getAll();
-            OPCBackendServerStatistics stats = new OPCBackendServerStatistics(Connection.getStatistics())
+            return new OPCBackendServerStatistics(Connection.getStatistics())
             {
                 NumPackagesRcv = all[(int)COUNTER_ID.NUM_PACKAGES_RCV]
             };
-            return stats;
         }
 
         public void clearStatistics()
