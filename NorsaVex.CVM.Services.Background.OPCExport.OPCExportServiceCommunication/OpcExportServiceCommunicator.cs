@@ -163,7 +163,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                         client.OnStateChanged += ConnectionStateChanged;
                         client.OnAddressSpaceOK += OnAdressSpaceAccepted;
 
-                        client.OnError += this.C_OnError;
+                        client.OnError += this.OnCommunicationError;
 
                         this.log.DebugFormat("Connecting to OPC Host: {0}:{1}", host, port);
                         this.ConnectionId = $@"{host}_{port}";
@@ -424,7 +424,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
                         var opcClient = this.client as OPCBackendClientProtocolHandler;
                         opcClient.OnStateChanged -= this.ConnectionStateChanged;
                         opcClient.OnAddressSpaceOK -= this.OnAdressSpaceAccepted;
-                        opcClient.OnError -= this.C_OnError;
+                        opcClient.OnError -= this.OnCommunicationError;
 
                         opcClient.stopOperation();
                         this.client = null;
@@ -468,7 +468,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
             }
         }
 
-        private void C_OnError(object sender, OPCBackendClientProtocolHandler.OPCBACKEND_COMMUNICATION_ERRORS error)
+        private void OnCommunicationError(object sender, OPCBackendClientProtocolHandler.OPCBACKEND_COMMUNICATION_ERRORS error)
         {
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("C_OnError"))
             {
