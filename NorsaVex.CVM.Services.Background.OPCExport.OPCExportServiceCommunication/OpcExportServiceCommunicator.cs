@@ -57,9 +57,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport.OPCExportServiceCommunicati
         {
             this.unity = unityContainer;
 
-            string logFileName = "Logger.log.config";
-
-            NorsaVex.OPCServer.TCPLib.Logger.SetConfigFile(logFileName);
+            NorsaVex.OPCServer.TCPLib.Logger.SetConfigFile("Logger.log.config");
 
         }
 
