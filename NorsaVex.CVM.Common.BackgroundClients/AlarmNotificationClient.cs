@@ -169,24 +169,24 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         }
 
         private void OnAlarmChanged(
-            AlarmChangedArg obj)
+            AlarmChangedArg eventArg)
         {
 
             ValidateLicense();
             // Changes are dropped, not queued, while there is no licence or the last ping failed.
             if (hasLicence && isConnected)
             {
-                ChangedAlarms(obj.DatabaseName, obj.AlarmIdList);
+                ChangedAlarms(eventArg.DatabaseName, eventArg.AlarmIdList);
             }
         }
 
         private void OnSetupChanged(
-            SetupChangedArg obj)
+            SetupChangedArg eventArg)
         {
             ValidateLicense();
             if (hasLicence && isConnected)
             {
-                ChangedSetup(obj.DatabaseName);
+                ChangedSetup(eventArg.DatabaseName);
             }
         }
 

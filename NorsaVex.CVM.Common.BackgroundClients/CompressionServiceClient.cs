@@ -321,27 +321,27 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             Start(setupChangedArg.DatabaseName);
         }
 
-        private void OnSpectrumAdded(AddedSpectrumEntitiesArg obj)
+        private void OnSpectrumAdded(AddedSpectrumEntitiesArg eventArg)
         {
-            if (obj != null)
+            if (eventArg != null)
             {
-                AddMeasurements(obj.DatabaseName, obj.SpectrumEntities.OfType<MeasurementId>().ToList());
+                AddMeasurements(eventArg.DatabaseName, eventArg.SpectrumEntities.OfType<MeasurementId>().ToList());
             }
         }
 
-        private void OnMeasurementAdded(AddedMeasurementEntitiesArg obj)
+        private void OnMeasurementAdded(AddedMeasurementEntitiesArg eventArg)
         {
-            if (obj != null)
+            if (eventArg != null)
             {
-                AddMeasurements(obj.DatabaseName, obj.Measurements);
+                AddMeasurements(eventArg.DatabaseName, eventArg.Measurements);
             }
         }
 
-        private void OnScalarsAdded(AddedScalarEntitiesArg obj)
+        private void OnScalarsAdded(AddedScalarEntitiesArg eventArg)
         {
-            if (obj != null)
+            if (eventArg != null)
             {
-                AddMeasurements(obj.DatabaseName, obj.Entities.ToList());
+                AddMeasurements(eventArg.DatabaseName, eventArg.Entities.ToList());
             }
         }
 

@@ -99,39 +99,39 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         }
 
         private void OnScalarsAdded(
-            AddedScalarEntitiesArg obj)
+            AddedScalarEntitiesArg eventArg)
         {
-            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> New Scalars");
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {eventArg.DatabaseName} -> New Scalars");
             ValidateLicense();
             if (hasOpcExportLicence && isConnected)
             {
                 // Measurement ids are converted into scalar entities before they are sent.
                 ImportScalarValues(
-                    obj.DatabaseName,
-                    obj.Entities.ConvertMeasurementIdToScalarEntities().ToList());
+                    eventArg.DatabaseName,
+                    eventArg.Entities.ConvertMeasurementIdToScalarEntities().ToList());
             }
         }
 
         private void OnSetupChanged(
-            SetupChangedArg obj)
+            SetupChangedArg eventArg)
         {
-            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> Setup changed");
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {eventArg.DatabaseName} -> Setup changed");
             ValidateLicense();
             if (hasOpcExportLicence && isConnected)
             {
-                SetupChanged(obj.DatabaseName);
+                SetupChanged(eventArg.DatabaseName);
             }
         }
 
         private void OnAlarmChanged(
-            AlarmChangedArg obj)
+            AlarmChangedArg eventArg)
         {
-            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {obj.DatabaseName} -> New Alarms");
+            log.Debug($"{DateTime.UtcNow.ToLocalTime()} : {eventArg.DatabaseName} -> New Alarms");
             ValidateLicense();
             // While disconnected or unlicensed the change is skipped and is not sent later.
             if (hasOpcExportLicence && isConnected)
             {
-                ChangedAlarms(obj.DatabaseName, obj.AlarmIdList);
+                ChangedAlarms(eventArg.DatabaseName, eventArg.AlarmIdList);
             }
         }
 

@@ -51,11 +51,11 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// A null argument is ignored; otherwise the service rebuilds the plant tree for the
         /// database named in the event.
         /// </summary>
-        private void OnSetupChanged(SetupChangedArg obj)
+        private void OnSetupChanged(SetupChangedArg eventArg)
         {
-            if (obj != null)
+            if (eventArg != null)
             {
-                UpdatePlantTree(obj.DatabaseName);
+                UpdatePlantTree(eventArg.DatabaseName);
             }
         }
 
