@@ -48,9 +48,9 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             using (log4net.ThreadContext.Stacks[LogConstants.Method].Push("SetState"))
             {
                 this.ServiceState = serviceState;
-                var isWatch = Stopwatch.StartNew();
+                var watch = Stopwatch.StartNew();
                 ExecuteActionOnClient(connection => connection.SetState(id, serviceState));
-                var message = string.Format("<{0}> Setting state to {2} via WCF took: {1}ms", id, isWatch.ElapsedMilliseconds, serviceState);
+                var message = string.Format("<{0}> Setting state to {2} via WCF took: {1}ms", id, watch.ElapsedMilliseconds, serviceState);
                 log.Debug(message);
             }
         }
@@ -246,11 +246,11 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     }
                     foreach (var clientName in clientNames)
                     {
-                        var isWatch = Stopwatch.StartNew();
+                        var watch = Stopwatch.StartNew();
                         // Failed pings are mostly swallowed by ExecuteFunctionOnClient; only a
                         // missing endpoint reaches the catch blocks below.
                         Ping(clientName, this.ServiceState);
-                        log.DebugFormat("Ping: <{0}> with state <{1}> ({2} ms)", clientName, this.ServiceState, isWatch.ElapsedMilliseconds);
+                        log.DebugFormat("Ping: <{0}> with state <{1}> ({2} ms)", clientName, this.ServiceState, watch.ElapsedMilliseconds);
                     }
                 }
                 catch (EndpointNotFoundException ex)
