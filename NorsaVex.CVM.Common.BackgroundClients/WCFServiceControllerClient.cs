@@ -111,7 +111,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
         /// <summary>
         /// Heartbeat interval in milliseconds: first ping after 1 s, then every second.
         /// </summary>
-        private const int HearBeatTime = 1000;
+        private const int HeartBeatTime = 1000;
         private Timer heartBeatTimer;
 
         public void Init()
@@ -214,7 +214,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
             lock (threadSynchronizer)
             {
                 DisposeHeartBeat();
-                heartBeatTimer = new Timer(state => SendHeartBeat(), null, HearBeatTime, HearBeatTime);
+                heartBeatTimer = new Timer(state => SendHeartBeat(), null, HeartBeatTime, HeartBeatTime);
             }
         }
 
