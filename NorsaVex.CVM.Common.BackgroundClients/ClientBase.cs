@@ -195,12 +195,12 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                         stopwatch.ElapsedMilliseconds));
                     // Keeps the default value if the function throws, so a final failure returns
                     // default(TReturn).
-                    var retrun = default(TReturn);
+                    var result = default(TReturn);
                     try
                     {
                         stopwatch.Stop();
                         stopwatch = Tools.StartStopWatch();
-                        lock (client) retrun = function(client);
+                        lock (client) result = function(client);
                         log.Performance(string.Format("Execute of function to service needed {0}ms", stopwatch.ElapsedMilliseconds));
                         stopwatch.Stop();
                     }
@@ -241,7 +241,7 @@ namespace NorsaVex.CVM.Common.BackgroundClients
                     {
                         LogCommunicationException(ex, function.Method.Name);
                     }
-                    return retrun;
+                    return result;
                 }
             }
         }
