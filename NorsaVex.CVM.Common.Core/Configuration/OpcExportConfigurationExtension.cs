@@ -6,13 +6,6 @@ using Unity;
 
 namespace NorsaVex.CVM.Common.Core.Configuration
 {
-    [DataContract]
-    public class CvmConfig
-    {
-        [DataMember]
-        public bool CvmTargetStateIsStarted { get; set; }
-    }
-
     public static class OpcExportConfigurationExtension
     {
         /// <summary>

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace NorsaVex.CVM.Common.Core.Configuration
+{
+    [DataContract]
+    public class CvmConfig
+    {
+        [DataMember]
+        public bool CvmTargetStateIsStarted { get; set; }
+    }
+}
