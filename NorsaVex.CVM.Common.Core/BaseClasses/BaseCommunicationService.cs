@@ -119,13 +119,13 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                             // A separate instance of the service type is created just to run
                             // Initialize; it is not the instance the host uses for calls. The false
                             // argument allows only a public parameterless constructor.
-                            var i = (IInitializable) Activator.CreateInstance(Host.Description.ServiceType, false);
+                            var initializable = (IInitializable) Activator.CreateInstance(Host.Description.ServiceType, false);
 
                             // The handler is attached before Initialize is called so a synchronous
                             // completion event is not lost.
-                            i.OnInitialized += OnOnInitialized;
+                            initializable.OnInitialized += OnOnInitialized;
 
-                            i.Initialize();
+                            initializable.Initialize();
                         }
                         catch (Exception ex)
                         {

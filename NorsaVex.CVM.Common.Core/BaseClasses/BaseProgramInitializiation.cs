@@ -153,8 +153,8 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                 }
 
                 // Types that do not implement IDisposable resolve to null here and are left alone.
-                var commonLogController = container.Resolve<T>() as IDisposable;
-                commonLogController?.Dispose();
+                var disposable = container.Resolve<T>() as IDisposable;
+                disposable?.Dispose();
             }
             catch (Exception ex)
             {

@@ -32,9 +32,9 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
                     {
                         // Names of client endpoints are compared with case-sensitive ordinal
                         // equality; the first match wins.
-                        var endpoints = clientSectionGroup.Sections["client"] as ClientSection;
+                        var clientSection = clientSectionGroup.Sections["client"] as ClientSection;
 
-                        foreach (var endpoint in endpoints.Endpoints)
+                        foreach (var endpoint in clientSection.Endpoints)
                         {
                             var element = endpoint as ChannelEndpointElement;
                             if (element != null)

@@ -31,12 +31,12 @@ namespace NorsaVex.CVM.Common.Core.Configuration {
         /// Subscribes to coordinator commands at once, so a command can arrive before Run has
         /// registered this Id.
         /// </summary>
-        public WcfServiceController(IUnityContainer unity, String id) {
+        public WcfServiceController(IUnityContainer container, String id) {
             Id = id;
             services = new Dictionary<ICommunicationService, WCFServiceState>();
-            var cceClient = unity.Resolve<IWCFStartStopService>();
-            cceClient.OnCommand += OnCommand;
-            client = cceClient;
+            var startStopClient = container.Resolve<IWCFStartStopService>();
+            startStopClient.OnCommand += OnCommand;
+            client = startStopClient;
         }
 
         public override string ToString() {

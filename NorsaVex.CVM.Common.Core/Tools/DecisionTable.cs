@@ -62,13 +62,13 @@ namespace NorsaVex.CVM.Common.Core.Tools
                 // Each condition takes two consecutive bits, true first and false second, so the
                 // first condition gets 1 and 2 and the second gets 4 and 8. CheckLimit runs first
                 // so a rejected call leaves the counter unchanged.
-                var several = new Condition(predicate, 1L << outcomesCounter++, 1L << outcomesCounter++);
-                conditions.Add(several);
+                var condition = new Condition(predicate, 1L << outcomesCounter++, 1L << outcomesCounter++);
+                conditions.Add(condition);
 
                 // The regex trims a compiler-generated lambda name such as "<Method>b__0" down to
                 // "Method" for the log. A named method is logged unchanged.
                 log.DebugFormat("Added new condition: '{0}'", Regex.Replace(predicate.Method.Name, @"<(?<name>[\w\d]+)>.*", "${name}"));
-                return several;
+                return condition;
             }
         }
 
