@@ -29,12 +29,12 @@ namespace NorsaVex.CVM.Common.Core.OpcExport
         public int Indentation { get; set; }
         public OpcStructureType StructureType{ get; set; }
 
-        public OPCNamespaceTag AppendNew(string subItem, string DataType)
+        public OPCNamespaceTag AppendNew(string subItem, string dataType)
         {
             // Builds a child tag one level deeper, with its identifier joined by ".", e.g.
             // "Plant.Machine" plus "Speed" gives "Plant.Machine.Speed" at indentation + 1.
             // StructureType is not copied and keeps its default.
-            return new OPCNamespaceTag() { Identifier = this.Identifier + Separator + subItem, DataType = DataType, Indentation = this.Indentation + 1 };
+            return new OPCNamespaceTag() { Identifier = this.Identifier + Separator + subItem, DataType = dataType, Indentation = this.Indentation + 1 };
         }
     }
     /// <summary>
