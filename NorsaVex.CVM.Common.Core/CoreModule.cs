@@ -32,10 +32,10 @@ namespace NorsaVex.CVM.Common.Core
 		#region Public Methods and Operators
 
 		/// <summary>
-		/// Initialize the interfaces, implementation and events for the unity box
+		/// Initialize the interfaces, implementation and events for the Unity container
 		/// </summary>
 		/// <param name="container">
-		/// The unity box.
+		/// The Unity container.
 		/// </param>
 		public void Initialize(IUnityContainer container)
 		{

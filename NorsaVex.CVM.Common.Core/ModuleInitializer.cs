@@ -29,7 +29,7 @@ namespace NorsaVex.CVM.Common.Core
         private ILog log = LogManager.GetLogger(typeof(ModuleInitializer));
 
         /// <summary>
-        /// The unity box.
+        /// The Unity container.
         /// </summary>
         private readonly IUnityContainer container;
 

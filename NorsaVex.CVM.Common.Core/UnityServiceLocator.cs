@@ -14,7 +14,7 @@ namespace NorsaVex.CVM.Common.Core
 		#region Fields
 
 		/// <summary>
-		/// The unity box.
+		/// The Unity container.
 		/// </summary>
 		private readonly IUnityContainer container;
 
@@ -38,7 +38,7 @@ namespace NorsaVex.CVM.Common.Core
 		#region Public Methods and Operators
 
 		/// <summary>
-		/// Resolves the requested service from the unity box.
+		/// Resolves the requested service from the Unity container.
 		/// </summary>
 		/// <param name="serviceType">
 		/// The service Type.

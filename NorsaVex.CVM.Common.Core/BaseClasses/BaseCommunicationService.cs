@@ -352,9 +352,9 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         protected abstract void CreateHost();
 
         /// <summary>
-        /// Initializes the specified unity box.
+        /// Initializes the specified Unity container.
         /// </summary>
-        /// <param name="container">The unity box.</param>
+        /// <param name="container">The Unity container.</param>
         public virtual void Initialize(IUnityContainer container)
         {
             // The pushed method name stays on the log4net thread context stack only for the

@@ -18,7 +18,7 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
     public abstract class BaseProgramInitializiation
     {
         /// <summary>
-        /// The unity box
+        /// The Unity container
         /// </summary>
         protected static IUnityContainer container;
 

@@ -59,9 +59,9 @@ namespace NorsaVex.CVM.Common.Core.BaseClasses
         }
 
         /// <summary>
-        /// Initializes the specified unity box.
+        /// Initializes the specified Unity container.
         /// </summary>
-        /// <param name="container">The unity box.</param>
+        /// <param name="container">The Unity container.</param>
         public abstract void Initialize(IUnityContainer container);
     }
 }

@@ -41,7 +41,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
         /// Initializes a new instance of the <see cref="ConfigurationFileWatcher{T}"/> class.
         /// </summary>
         /// <param name="container">
-        /// The unity box.
+        /// The Unity container.
         /// </param>
         public ConfigurationFileWatcher(IUnityContainer container)
             : this(container, null)
@@ -52,7 +52,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
         /// Initializes a new instance of the <see cref="ConfigurationFileWatcher{T}"/> class.
         /// </summary>
         /// <param name="container">
-        /// The unity box.
+        /// The Unity container.
         /// </param>
         /// <param name="absoluteCfgPath">
         /// Absolut path to config file.
