@@ -109,7 +109,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
         {
             // Sentinel for an invalid reading; compare against this function rather than a copied
             // literal.
-            return -1e37f;
+            return GlobalConstants.MWSInvalidValue;
         }
 
         public static bool AnyTaskIsRunning(params Task[] tasks)
