@@ -309,8 +309,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
         public static T FromFile<T>(string path)
         {
             var byteArray = File.ReadAllBytes(path);
-            var data = byteArray.ToObj<T>();
-            return data;
+            return byteArray.ToObj<T>();
         }
 
         /// <summary>
@@ -349,8 +348,7 @@ namespace NorsaVex.CVM.Common.Core.Tools
             var regex = new Regex("FROM (?<table>.*) AS");
             var match = regex.Match(sql);
 
-            var table = match.Groups["table"].Value;
-            return table;
+            return match.Groups["table"].Value;
         }
 
         /// <summary>
