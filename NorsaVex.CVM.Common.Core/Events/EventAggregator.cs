@@ -170,7 +170,7 @@ namespace NorsaVex.CVM.Common.Core.Events
                             typeof(T).ToString().Split('.').Last(), actions.Count());
                         log.Debug(msg);
 
-                        if (typeof(T).ToString().Split('.').Last().ToString() == "AlarmChangedArg")
+                        if (typeof(T).ToString().Split('.').Last() == "AlarmChangedArg")
                             log.Warn("Changed or new Alarms: " + args);
 
                         // Callbacks run in order on the caller's thread; an exception from one
