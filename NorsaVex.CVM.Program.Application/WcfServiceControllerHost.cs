@@ -122,19 +122,19 @@ namespace NorsaVex.CVM.Program.Application
             // a level. servicesToControl itself keeps the duplicates.
             foreach ( var winService in servicesToControl )
             {
-                var num = winService.StartOrder;
-                if ( orderedList.ContainsKey( num ) )
+                var startOrder = winService.StartOrder;
+                if ( orderedList.ContainsKey( startOrder ) )
                 {
-                    if ( !orderedList[ num ].Any( item => item.ServiceName == winService.ServiceName ) )
+                    if ( !orderedList[ startOrder ].Any( item => item.ServiceName == winService.ServiceName ) )
                     {
-                        orderedList[ num ].Add( winService );
+                        orderedList[ startOrder ].Add( winService );
                     }
                 }
                 else
                 {
                     var winServices = new List<WinService>( );
                     winServices.Add( winService );
-                    orderedList.Add( num, winServices );
+                    orderedList.Add( startOrder, winServices );
                 }
             }
 
