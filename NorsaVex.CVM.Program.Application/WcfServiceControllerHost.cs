@@ -510,16 +510,16 @@ namespace NorsaVex.CVM.Program.Application
 
                     foreach ( var key in serviceToRemove )
                     {
-                        ServiceMetaDataContainer dummy;
+                        ServiceMetaDataContainer removed;
                         Console.WriteLine( "Removing Client <{0}> because last contact limit is exceeded", RegisteredServices[ key ].ServiceId );
                         log.ErrorFormat( "Client <{0}> is no longer available. Restart CVM System required.", RegisteredServices[ key ].ServiceId );
-                        if ( RegisteredServices.TryRemove( key, out dummy ) )
+                        if ( RegisteredServices.TryRemove( key, out removed ) )
                         {
                             if ( !RunningInConsolMode )
                             {
                                 // A registered client that is not a controlled service has no
                                 // service to stop; the Restart below still follows.
-                                var winService = servicesToControl.FirstOrDefault( item => item.ServiceName == dummy.ServiceId );
+                                var winService = servicesToControl.FirstOrDefault( item => item.ServiceName == removed.ServiceId );
                                 if ( winService != null )
                                 {
                                     winManager.ChangeServiceState( winService, ServiceControllerStatus.Stopped );
