@@ -432,8 +432,7 @@ namespace NorsaVex.CVM.Program.Application
                                 }
                                 else
                                 {
-                                    string m = "Not all services have registered so far. Waiting for the remaining one(s).";
-                                    log.Debug( m );
+                                    log.Debug( "Not all services have registered so far. Waiting for the remaining one(s)." );
                                 }
                             }
 
