@@ -151,9 +151,9 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         {
             // The DateTime has Kind Unspecified, so the bounds are compared against the raw tick
             // count without any time-zone shift.
-            long unixTicks = new DateTime(1970, 1, 1).AddSeconds(Ticks2000).Ticks;
-            long utcTs = new DateTime(1970, 1, 1).AddSeconds(Ticks2100).Ticks;
-            return (ticks >= unixTicks) && (ticks < utcTs);
+            long lowerBoundTicks = new DateTime(1970, 1, 1).AddSeconds(Ticks2000).Ticks;
+            long upperBoundTicks = new DateTime(1970, 1, 1).AddSeconds(Ticks2100).Ticks;
+            return (ticks >= lowerBoundTicks) && (ticks < upperBoundTicks);
         }
     }
 }
