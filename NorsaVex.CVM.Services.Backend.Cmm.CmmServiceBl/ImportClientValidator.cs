@@ -19,12 +19,12 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         // Seconds in day units, used to test future time:
         private const double HeaderMaxTimeAhead = 4.0*DayInSec;
         // The times must been between 2000-01-01 and 2100-01-01 (universal times):
-        private const long Ticks2000 = 946684800L;
+        private const long UnixSeconds2000 = 946684800L;
         /// <summary>
         /// Both bounds are seconds since 1970-01-01, not DateTime ticks; LegalTicks turns them into
         /// ticks.
         /// </summary>
-        private const long Ticks2100 = 4102444800L; // 2100-01-01
+        private const long UnixSeconds2100 = 4102444800L; // 2100-01-01
 
         private IUnityContainer container;
         private ILog log = LogManager.GetLogger(typeof(ImportClientValidator));
@@ -151,8 +151,8 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         {
             // The DateTime has Kind Unspecified, so the bounds are compared against the raw tick
             // count without any time-zone shift.
-            long lowerBoundTicks = new DateTime(1970, 1, 1).AddSeconds(Ticks2000).Ticks;
-            long upperBoundTicks = new DateTime(1970, 1, 1).AddSeconds(Ticks2100).Ticks;
+            long lowerBoundTicks = new DateTime(1970, 1, 1).AddSeconds(UnixSeconds2000).Ticks;
+            long upperBoundTicks = new DateTime(1970, 1, 1).AddSeconds(UnixSeconds2100).Ticks;
             return (ticks >= lowerBoundTicks) && (ticks < upperBoundTicks);
         }
     }
