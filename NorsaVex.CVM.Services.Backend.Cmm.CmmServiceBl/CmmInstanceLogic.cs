@@ -72,10 +72,10 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             {
                 valid = false;
                 NodeKey nodeKey = identity.GetRequesterNodeKey();
-                List<ReturnInfo> list = GetCmmSetupVersion(nodeKey, out setupVersion).ToList();
-                if (list.Any())
+                List<ReturnInfo> returnInfos = GetCmmSetupVersion(nodeKey, out setupVersion).ToList();
+                if (returnInfos.Any())
                 {
-                    return list;
+                    return returnInfos;
                 }
 
                 // Evaluated even when the lookup leaves -1, so a unit reporting -1 counts as valid
@@ -83,18 +83,18 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                 valid = setupVersion == identity.SetupVersion;
                 if (!valid && setupVersion > -1)
                 {
-                    string text = string.Format("Wrong setup version: '{0}' != '{1}'", identity.SetupVersion, setupVersion);
-                    list.Add(ErrorCodeType.SetupWrong.AsReturnInfo(-1, text));
-                    log.Info(text);
+                    string msg = string.Format("Wrong setup version: '{0}' != '{1}'", identity.SetupVersion, setupVersion);
+                    returnInfos.Add(ErrorCodeType.SetupWrong.AsReturnInfo(-1, msg));
+                    log.Info(msg);
                 }
                 else if (setupVersion == -1)
                 {
-                    string text = string.Format("Coud not find a matching cmm. (NodeId = '{0}')", nodeKey.NodeId);
-                    list.Add(ErrorCodeType.NoSuchCmm.AsReturnInfo(-1, text));
-                    log.Error(text);
+                    string msg = string.Format("Coud not find a matching cmm. (NodeId = '{0}')", nodeKey.NodeId);
+                    returnInfos.Add(ErrorCodeType.NoSuchCmm.AsReturnInfo(-1, msg));
+                    log.Error(msg);
                 }
 
-                return list;
+                return returnInfos;
             }
         }
 
