@@ -169,7 +169,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         /// Any failure, including a missing database or unit, is only logged and never reported to
         /// the caller. The elapsed time is logged in every case.
         /// </summary>
-        public void SetLastContactCmm(Identity identity, DateTime tolc)
+        public void SetLastContactCmm(Identity identity, DateTime lastContact)
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("SetLastContactCmm"))
             {
@@ -197,7 +197,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                             return;
                         }
 
-                        cmm.LastContact = tolc;
+                        cmm.LastContact = lastContact;
                         cmms.SaveChanges();
                     }
                 }

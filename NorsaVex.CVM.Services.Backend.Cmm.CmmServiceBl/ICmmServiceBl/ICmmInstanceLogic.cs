@@ -15,7 +15,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.ICmmServiceBl
 
         IEnumerable<ReturnInfo> GetCmmSetupVersion(NodeKey nodeKey, out int setupVersion);
 
-        void SetLastContactCmm(Identity identity, DateTime tolc);
+        void SetLastContactCmm(Identity identity, DateTime lastContact);
 
         DateTime GetLastContactCmm(Identity identity);
     }
