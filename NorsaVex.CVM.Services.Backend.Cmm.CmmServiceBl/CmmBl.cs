@@ -464,24 +464,24 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             try
             {
                 List<ReturnInfo> returnInfos = new List<ReturnInfo>();
-                List<T> sortedEntityList = entityList.ToList();
+                List<T> entities = entityList.ToList();
 
                 // If the plant's compression service is not in the Started state, nothing is
                 // written and one InternalError is returned per submitted item, e.g. 5 scalars
                 // give 5 errors.
-                if (!this.VerifyIfCompressionOfPlantIsRunning(database, sortedEntityList.Count, returnInfos))
+                if (!this.VerifyIfCompressionOfPlantIsRunning(database, entities.Count, returnInfos))
                 {
                     return returnInfos;
                 }
 
                 using (IConnection connection = this.ConnectionFactory.Create(database))
                 {
-                    this.ReadNodeKeysFromDatabaseForAlarms(sortedEntityList, connection, returnInfos);
+                    this.ReadNodeKeysFromDatabaseForAlarms(entities, connection, returnInfos);
                     // Order matters: node keys are resolved first so stale values can be compared
                     // per node key; duplicates are removed afterwards so only the first of several
                     // equal items in the request is saved.
-                    this.RemoveMeasurementsWhichAreOlderAsTheLatestOne(database, sortedEntityList, returnInfos);
-                    ICollection<T> nodeKeyBaseItemList = RemoveDuplicatedScalarsFromList(sortedEntityList);
+                    this.RemoveMeasurementsWhichAreOlderAsTheLatestOne(database, entities, returnInfos);
+                    ICollection<T> nodeKeyBaseItemList = RemoveDuplicatedScalarsFromList(entities);
 
                     int count = 0;
                     // If every item was filtered out, no save runs and the result list holds only
