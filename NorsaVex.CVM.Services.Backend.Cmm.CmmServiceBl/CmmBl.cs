@@ -92,11 +92,11 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
             {
                 // The save step is passed as a delegate so the shared routine can run compression
                 // checks, node key resolution and filtering before writing.
-                Func<IConnection, IEnumerable<ScalarEntity>, int> bl = (connection, scalars) =>
+                Func<IConnection, IEnumerable<ScalarEntity>, int> saveAction = (connection, scalars) =>
                     {
                         return this.ScalarDbConnector.SaveScalars(connection, scalars);
                     };
-                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, scalarEntityList, bl);
+                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, scalarEntityList, saveAction);
             }
         }
 
@@ -325,11 +325,11 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
 
                 // The arguments are checked before the delegate is built because the shared
                 // routine reads the database name from identity and enumerates the list.
-                Func<IConnection, IEnumerable<MachineStateEntity>, int> bl = (connection, machineStateEntities) =>
+                Func<IConnection, IEnumerable<MachineStateEntity>, int> saveAction = (connection, machineStateEntities) =>
                     {
                         return this.MachineStateEntityConnector.SaveMachineStateInDatabase(connection, machineStateEntities);
                     };
-                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, machineEntityList, bl);
+                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, machineEntityList, saveAction);
             }
         }
 
@@ -359,11 +359,11 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
                     throw new ArgumentNullException(nameof(binaryEntityList));
                 }
 
-                Func<IConnection, IEnumerable<BinaryEntity>, int> bl = (connection, binaryEntities) =>
+                Func<IConnection, IEnumerable<BinaryEntity>, int> saveAction = (connection, binaryEntities) =>
                     {
                         return this.BinaryEntityConnector.SaveBinariesInDatabase(connection, binaryEntities);
                     };
-                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, binaryEntityList, bl);
+                return this.PrepareNodeKeyBaseItemsAndSaveToDatabase(identity.DatabaseName, binaryEntityList, saveAction);
             }
         }
 
