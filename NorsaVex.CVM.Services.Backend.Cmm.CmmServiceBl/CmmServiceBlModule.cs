@@ -23,8 +23,7 @@ namespace NorsaVex.CVM.Services.Backend.Cmm.CmmServiceBl
         {
             log.Debug("Initialize: initialize the Cmm Service BL");
 
-            ICmmBl cmmBlInstance = new CmmBl(container);
-            container.RegisterInstance(cmmBlInstance);
+            container.RegisterInstance<ICmmBl>(new CmmBl(container));
             // Constructing CmmInstanceLogic resolves IEventAggregator straight away, so the event
             // aggregator must already be registered before Initialize runs.
             container.RegisterInstance<ICmmInstanceLogic>(new CmmInstanceLogic(container));
