@@ -8,7 +8,6 @@ using NorsaVex.CVM.Common.DataAccessLayer.Interfaces;
 using NorsaVex.CVM.Common.DataAccessLayer.Interfaces.Connector;
 using NorsaVex.CVM.Common.Domain.Common;
 using log4net;
-using log4net.Util;
 using CommonServiceLocator;
 using Unity;
 
@@ -51,7 +50,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
         public OPCAlarmReader(IUnityContainer unity)
         {
-            using (((ThreadContextStacks)ThreadContext.Stacks)[LogConstants.Method].Push("OPCAlarmReader"))
+            using (ThreadContext.Stacks[LogConstants.Method].Push("OPCAlarmReader"))
             {
                 container = unity;
             }
@@ -74,7 +73,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
         public List<Alarm> UpdateReadAlarmsFromDatabase(string plant, List<int> alarmIds)
         {
-            using (((ThreadContextStacks)ThreadContext.Stacks)[LogConstants.Method].Push("UpdateReadAlarmsFromDatabase"))
+            using (ThreadContext.Stacks[LogConstants.Method].Push("UpdateReadAlarmsFromDatabase"))
             {
                 try
                 {
@@ -113,7 +112,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
         public List<Alarm> ReadAlarmsFromDatabase(string plant)
         {
-            using (((ThreadContextStacks)ThreadContext.Stacks)[LogConstants.Method].Push("ReadAlarmsFromDatabase"))
+            using (ThreadContext.Stacks[LogConstants.Method].Push("ReadAlarmsFromDatabase"))
             {
                 try
                 {
@@ -152,7 +151,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// </summary>
         public List<Alarm> ReadNodeRelatedAlarmsFromDatabase(string plant, params uint[] nodekeyId)
         {
-            using (((ThreadContextStacks)ThreadContext.Stacks)[LogConstants.Method].Push("ReadNodeRelatedAlarmsFromDatabase"))
+            using (ThreadContext.Stacks[LogConstants.Method].Push("ReadNodeRelatedAlarmsFromDatabase"))
             {
                 try
                 {
