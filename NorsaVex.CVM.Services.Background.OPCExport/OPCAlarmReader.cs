@@ -87,11 +87,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
                     // One connection per call, disposed when the block exits, including on the
                     // early return of the result.
-                    using (IConnection dDbConnection = this.ConnectionFactory.Create(plant))
+                    using (IConnection connection = this.ConnectionFactory.Create(plant))
                     {
                         // Unlike the other readers, a null result is not checked here; ToList on a
                         // null result throws, and the catch below turns that into an empty list.
-                        var alarms = this.AlarmConnector.GetAlarms(dDbConnection, alarmIds);
+                        var alarms = this.AlarmConnector.GetAlarms(connection, alarmIds);
 
                         // ToList runs the query before the connection is disposed, so a lazily
                         // evaluated result is read while the connection is still open.
@@ -122,11 +122,11 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         return new List<Alarm>();
                     }
 
-                    using (IConnection dDbConnection = this.ConnectionFactory.Create(plant))
+                    using (IConnection connection = this.ConnectionFactory.Create(plant))
                     {
                         // Both active alarms and alarms that are not yet acknowledged are returned
                         // for the plant.
-                        var alarms = this.AlarmConnector.GetActiveOrNotAcknowledgedAlarms(dDbConnection);
+                        var alarms = this.AlarmConnector.GetActiveOrNotAcknowledgedAlarms(connection);
                         // A null result is logged as an error and reported as an empty list, the
                         // same as a thrown exception.
                         if (alarms != null)
@@ -170,9 +170,9 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                     // list, while a null array throws and is caught below.
                     Parallel.ForEach<uint>(nodekeyId, (uint id) =>
                     {
-                        using (IConnection dDbConnection = this.ConnectionFactory.Create(plant))
+                        using (IConnection connection = this.ConnectionFactory.Create(plant))
                         {
-                            var alarms = this.AlarmConnector.GetActiveAlarmsForNode(dDbConnection, (int)id);
+                            var alarms = this.AlarmConnector.GetActiveAlarmsForNode(connection, (int)id);
                             if (alarms == null)
                             {
                                 // A null result for one node is only logged, and the alarms found
