@@ -105,8 +105,8 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 case MeasurementType.Analyze_ShaftTilt:
                 case MeasurementType.EnergySingleValue:
                     // Only this path can throw, and it throws solely for a detector value that has
-                    // no matching case in MapMeasurementType.
-                    return MapMeasurementType(detector);
+                    // no matching case in MapDetectorType.
+                    return MapDetectorType(detector);
 
                 // This group is listed for clarity only, since the default branch returns the same
                 // undef value.
@@ -147,7 +147,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// This maps each domain detector one to one onto the export detector with the same name;
         /// the two enums are matched by case label, not by their numeric values.
         /// </summary>
-        private static DetectorType MapMeasurementType(Domain.Setup.Enums.DetectorType detector)
+        private static DetectorType MapDetectorType(Domain.Setup.Enums.DetectorType detector)
         {
             switch (detector)
             {
