@@ -37,7 +37,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         private IUnityContainer unity;
         private bool DataDump = true;
         private int SendSetupCallCount = 0;
-        private readonly double customInvalidValue = -1e+37;
+        private readonly double customInvalidValue = GlobalConstants.InvalidValue;
         private const double notInitializedValue = double.NaN;
         private OPCExportPlantNode PlantRoot 
         { 
@@ -1174,7 +1174,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         /// </summary>
         private bool IsInvalid(double value)
         {
-            return value <= -1e+36 || value == this.customInvalidValue;
+            return value <= GlobalConstants.InvalidValueLimit || value == this.customInvalidValue;
         }
         private bool IsNotInitialized(double value)
         {
