@@ -964,7 +964,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
 
                 // This placeholder timestamp is earlier than any real sample, so the first real
                 // sample always replaces the start value.
-                DateTime endTimeOfTime = new DateTime(1950, 1, 1, 13, 37, 0);
+                DateTime initialTimestamp = new DateTime(1950, 1, 1, 13, 37, 0);
 
                 this.OPCExportNodes.Add(node.Id, node);
 
@@ -988,13 +988,13 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         Id = meas.Id,
                         Quality = OPCQuality.NotInitialized,
                         Value = notInitializedValue,
-                        Timestamp = endTimeOfTime
+                        Timestamp = initialTimestamp
                     });
                 }
                 else if (typeof(OPCExportMachineNode) == node.GetType())
                 {
-                    var meas = node as OPCExportMachineNode;
-                    if (meas == null)
+                    var machine = node as OPCExportMachineNode;
+                    if (machine == null)
                     {
                         return;
                     }
@@ -1012,13 +1012,13 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         runningString = "Running";
                     }
 
-                    ListOfMachineIds.Add(meas.Id);
+                    ListOfMachineIds.Add(machine.Id);
 
-                    this.Values.Add(meas.Id, new OPCMachineStateValue()
+                    this.Values.Add(machine.Id, new OPCMachineStateValue()
                     {
-                        Id = meas.Id,
+                        Id = machine.Id,
                         MachineState = runningString,
-                        Timestamp = endTimeOfTime,
+                        Timestamp = initialTimestamp,
                         Value = 3 // Machine Running
                     });
                 }
