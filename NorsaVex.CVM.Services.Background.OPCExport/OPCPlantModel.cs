@@ -770,14 +770,14 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                 // database, so hosts get the new setup together with known states.
                 this.SendAlarmsToOpcHosts(this.SystemAlarmValues.Values.ToList(), this.AlarmValues.Values.ToList());
 
-                var recentAlarmIds = this.OPCExportNodes.Keys.ToList();
-                var alarms = this.AlarmReader.ReadNodeRelatedAlarmsFromDatabase(this.PlantName, recentAlarmIds.ToArray());
+                var nodeIds = this.OPCExportNodes.Keys.ToList();
+                var alarms = this.AlarmReader.ReadNodeRelatedAlarmsFromDatabase(this.PlantName, nodeIds.ToArray());
 
                 // Remaining items have no alarm state
                 var alarmsDistinctIds = alarms.Select(alarm => alarm.NodeKeyId).Distinct().Select(item => (uint)item);
                 // Nodes with no alarm rows in the database get alarm nodes with every flag
                 // cleared, so the hosts see a defined inactive state instead of nothing.
-                var artificalAlarmItems = recentAlarmIds.Except(alarmsDistinctIds);
+                var artificalAlarmItems = nodeIds.Except(alarmsDistinctIds);
                 this.CreateArtificalAlarmItems(artificalAlarmItems);
 
                 // This overload rebuilds both the alarm node and the system alarm node for every
@@ -788,7 +788,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             }
         }
 
-        private void CreateArtificalAlarmItems(IEnumerable<uint> except)
+        private void CreateArtificalAlarmItems(IEnumerable<uint> nodeIds)
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("CreateArtificalAlarmItems"))
             {
@@ -798,7 +798,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                     List<OPCSystemAlarmNode> publishingSystemAlarms = new List<OPCSystemAlarmNode>();
                     List<OPCAlarmNode> alarmNodes = new List<OPCAlarmNode>();
 
-                    foreach (var id in except)
+                    foreach (var id in nodeIds)
                     {
                         if (OPCExportNodes.ContainsKey(id))
                         {
