@@ -237,13 +237,13 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         {
             using (ThreadContext.Stacks[LogConstants.Method].Push("CompareOpcServiceHosts"))
             {
-                var aOpcHooks = a.OpcAddresses;
-                var bOpcHooks = b.OpcAddresses;
+                var aOpcAddresses = a.OpcAddresses;
+                var bOpcAddresses = b.OpcAddresses;
                 bool areDictionariesEqual = true;
-                foreach (var aValue in aOpcHooks)
+                foreach (var aValue in aOpcAddresses)
                 {
                     KeyValuePairSeriable<string, string> bValue = null;
-                    foreach (var item in bOpcHooks)
+                    foreach (var item in bOpcAddresses)
                     {
                         if (item.Key == aValue.Key)
                         {
@@ -321,21 +321,21 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
                         }
                         return;
                     }
-                    foreach (var pcfgPlant in currentOpcConfiguration.Plants)
+                    foreach (var configuredPlant in currentOpcConfiguration.Plants)
                     {
-                        if (existingPlants.Contains(pcfgPlant))
+                        if (existingPlants.Contains(configuredPlant))
                         {
                             // Only plants listed both in the configuration and by the admin
                             // service get a model. A duplicate name in the configuration fails
                             // TryAdd and is logged, not thrown.
-                            if (!plantModels.TryAdd(pcfgPlant, container.Resolve<IOPCPlantModel>()))
+                            if (!plantModels.TryAdd(configuredPlant, container.Resolve<IOPCPlantModel>()))
                             {
                                 log.Error("Could not create plant for OPC Export because it already exists.");
                             }
                         }
                         else
                         {
-                            log.Error("Configured plant <" + pcfgPlant + "> does not exist. Check OPC Export Configuration in Compass Commander.");
+                            log.Error("Configured plant <" + configuredPlant + "> does not exist. Check OPC Export Configuration in Compass Commander.");
                         }
                     }
 
