@@ -226,8 +226,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
             using (ThreadContext.Stacks[LogConstants.Method].Push("ConvertDbItemsToOPCExportItems"))
             {
                 TreeNode rootNode = treeNodes.Values.FirstOrDefault(node => node.Visible && node.DbNodeKey == 1);
-                var root = this.RecursiveNodeTransformation(rootNode);
-                return root;
+                return this.RecursiveNodeTransformation(rootNode);
             }
         }
 
