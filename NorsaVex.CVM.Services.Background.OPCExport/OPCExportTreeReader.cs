@@ -63,7 +63,7 @@ namespace NorsaVex.CVM.Services.Background.OPCExport
         private Dictionary<int, NodeKey> nodeKeys = new Dictionary<int, NodeKey>();
 
         /// <summary>
-        /// The unity box.
+        /// The Unity container.
         /// </summary>
         private readonly IUnityContainer container;
 
